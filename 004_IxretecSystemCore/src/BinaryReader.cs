@@ -3,7 +3,7 @@ namespace Ixretec.SystemCore
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using SimplifyIO;
+    using static SimplifyIO;
 
     /// <summary>
     /// A custom binary reader with compression for smaller ints and slightly modified interface.

@@ -2,7 +2,7 @@ namespace Ixretec.SystemCore
 {
     using System.IO;
     using System.Text;
-    using SimplifyIO;
+    using static SimplifyIO;
 
     /// <summary>
     /// A custom binary writer with compression for smaller ints and slightly modified interface.

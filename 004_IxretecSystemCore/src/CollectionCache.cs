@@ -33,6 +33,7 @@ namespace Ixretec.SystemCore
 		public static List<T> GetList<T>() {return ListCache<T>.pool.Acquire();}
 		public static void ReleaseList<T>(ref List<T> value) {ListCache<T>.pool.Release(ref value);}
 		public static ReleasePool<List<T>>.AcquireScope GetListScoped<T>() {return ListCache<T>.pool.AcquireScoped();}
+		public static ReleasePool<List<T>>.AcquireScope GetListScoped<T>(out List<T> value) {var scope = ListCache<T>.pool.AcquireScoped(); value = scope.Value; return scope;}
 		public static ReleasePool<List<T>>.CountScope CheckListCountScoped<T>() {return ListCache<T>.pool.CheckCountScoped();}
 
 		public static class DictionaryCache<T, U>
@@ -67,6 +68,7 @@ namespace Ixretec.SystemCore
 		public static StringBuilder GetStringBuilder() {return StringBuilderCache.pool.Acquire();}
 		public static void ReleaseStringBuilder(ref StringBuilder value) {StringBuilderCache.pool.Release(ref value);}
 		public static ReleasePool<StringBuilder>.AcquireScope GetStringBuilderScoped() {return StringBuilderCache.pool.AcquireScoped();}
+		public static ReleasePool<StringBuilder>.AcquireScope GetStringBuilderScoped(out StringBuilder value) {var scope = StringBuilderCache.pool.AcquireScoped(); value = scope.Value; return scope;}
 		public static ReleasePool<StringBuilder>.CountScope CheckStringBuilderCountScoped() {return StringBuilderCache.pool.CheckCountScoped();}
 
 		public static class MemoryStreamCache

@@ -9,5 +9,7 @@ namespace Ixretec.SystemCore
         /// Fixes the priority type to int, ordered by Comparer&lt;int&gt;.Default.
         /// </summary>
         public PriorityQueue() : base(Comparer<int>.Default) { }
+
+        public bool IsEmpty() { return Count == 0; }
     }
 }

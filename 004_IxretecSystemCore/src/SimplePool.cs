@@ -22,6 +22,10 @@ namespace Ixretec.SystemCore
             this.releaseFunc = releaseFunc;
         }
 
+        public SimplePool(Func<T> constructor, Action<T> onRelease) : this(constructor, null, onRelease)
+        {
+        }
+
         public T Acquire()
         {
             lock (freeObjects)

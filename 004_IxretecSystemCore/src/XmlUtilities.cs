@@ -29,6 +29,20 @@ namespace Ixretec.SystemCore
         /// Values containing markup characters are written as CDATA; a value already containing
         /// "]]&gt;" is not split, and null value throws.
         /// </summary>
+        /// <summary>
+        /// The attribute's integer value, or defaultValue when it is missing or not an integer.
+        /// </summary>
+        {
+            XmlAttribute attribute = node?.Attributes?[zName];
+            return (attribute != null && int.TryParse(attribute.Value, out int value)) ? value : defaultValue;
+        }
+
+        public static bool GetBoolAttribute(XmlNode node, string zName, bool defaultValue)
+        {
+            XmlAttribute attribute = node?.Attributes?[zName];
+            return (attribute != null && bool.TryParse(attribute.Value, out bool value)) ? value : defaultValue;
+        }
+
         public static void WriteElementString(XmlWriter writer, string node, string value)
         {
             if (value.Contains("<") || value.Contains(">") || value.Contains("&"))

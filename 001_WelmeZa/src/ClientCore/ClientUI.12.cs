@@ -255,7 +255,7 @@ namespace WelmeZa.ClientCore
 
                             _ = Task.Run(async () =>
                             {
-                                await mManager.Renderer.prepareNetworkOverlay(SelectedPlayer(), pWidget.GetDataEnum<NetworkType>());
+                                await mManager.Renderer.prepareNetworkOverlay(mManager.getActivePlayer(), pWidget.GetDataEnum<NetworkType>());
                                 return true;
                             });
                         }

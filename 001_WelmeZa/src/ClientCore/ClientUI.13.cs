@@ -235,20 +235,6 @@ namespace WelmeZa.ClientCore
 
             NUM_TYPES
         };
-        public enum ReminderType
-        {
-            CITY_GOVERNOR,
-            CITY_AGENT,
-            AGENT_MISSION,
-            COUNCIL_CHARACTER,
-            COUNCIL_MISSION,
-            TUTOR,
-
-            FAMILY_RELIGION_HEAD,
-            LEADER,
-
-            NUM_TYPES
-        }
 
         public enum TileWidgetModeType
         {

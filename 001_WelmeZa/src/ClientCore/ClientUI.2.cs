@@ -9,7 +9,7 @@ using WelmeZa.GameCore.Text;
 
 namespace WelmeZa.ClientCore
 {
-    public class ClientUI : TextHelper, IUIEventListener
+    public partial class ClientUI : TextHelper, IUIEventListener
     {
         /// <summary>
         /// Fills the attack preview for the selected unit against the previewed tile. It writes two

@@ -155,7 +155,7 @@ namespace WelmeZa.ClientCore
 					List<UIActionButtonData> actionButtons = pool0.Value;
 
 					// FAMILY
-					for (ResourceType eLoopResource = 0; (sbyte)eLoopResource < Infos.resourcesNum(); eLoopResource = (ResourceType)((sbyte)eLoopResource + 1))
+					for (ResourceType eLoopResource = 0; (sbyte)eLoopResource < (sbyte)Infos.resourcesNum(); eLoopResource = (ResourceType)((sbyte)eLoopResource + 1))
 					{
 						// The first check offers sending the luxury; the return offer is shown
 						// only when sending is not possible, so one resource never gets both
@@ -191,7 +191,7 @@ namespace WelmeZa.ClientCore
 					string missionAgentType = Infos.family(eSelectedFamily).mzType;
 
 					// MISSIONS
-					for (MissionType eLoopMission = 0; (int)eLoopMission < Infos.missionsNum(); eLoopMission = (MissionType)((int)eLoopMission + 1))
+					for (MissionType eLoopMission = 0; (int)eLoopMission < (int)Infos.missionsNum(); eLoopMission = (MissionType)((int)eLoopMission + 1))
 					{
 						InfoMission infoMission = Infos.mission(eLoopMission);
 
@@ -449,7 +449,7 @@ namespace WelmeZa.ClientCore
 				return;
 			}
 
-			for (PromotionType eLoopPromotion = 0; (int)eLoopPromotion < Infos.promotionsNum(); eLoopPromotion = (PromotionType)((int)eLoopPromotion + 1))
+			for (PromotionType eLoopPromotion = 0; (int)eLoopPromotion < (int)Infos.promotionsNum(); eLoopPromotion = (PromotionType)((int)eLoopPromotion + 1))
 			{
 				// The first canPromote decides whether a button appears; the call with the extra
 				// true sets whether it can be pressed.
@@ -504,7 +504,7 @@ namespace WelmeZa.ClientCore
 				return;
 			}
 
-			for (UnitType eLoopUnit = 0; (int)eLoopUnit < Infos.unitsNum(); eLoopUnit = (UnitType)((int)eLoopUnit + 1))
+			for (UnitType eLoopUnit = 0; (int)eLoopUnit < (int)Infos.unitsNum(); eLoopUnit = (UnitType)((int)eLoopUnit + 1))
 			{
 				// As with promotions, the first canUpgrade decides whether an upgrade is listed
 				// and the call with the extra true decides whether it is enabled.

@@ -68,7 +68,7 @@ namespace WelmeZa.ClientCore
         /// <summary>
         /// positionConverter maps a position and a scale to the tooltip's screen position.
         /// </summary>
-        void SetSimpleTooltip(StringBuilder text, string linkId, Func<Vector2, float, Vector2> positionConverter, bool bForce = false);
+        void SetSimpleTooltip(StringBuilder text, string linkId, Func<Vector2, float, Vector2> positionConverter = null, bool bForce = false);
         void SetSimpleTooltip(StringBuilder text, string linkId, Func<Vector2, float, Vector2> positionConverter, string tooltipType, string tooltipAttributeName, bool bForce = false);
         /// <summary>
         /// populateFunc fills in the tooltip content and returns whether anything was shown.
@@ -174,5 +174,16 @@ namespace WelmeZa.ClientCore
 
 
 
+    }
+
+    public static class UserInterfaceExtensions
+    {
+        /// <summary>
+        /// Sets an attribute from a bool or number in the same text form as ToStringCached.
+        /// </summary>
+        public static void SetUIAttribute<T>(this IUserInterface ui, string attributeTag, T value, bool forceSet = false) where T : struct
+        {
+            ui.SetUIAttribute(attributeTag, value.ToStringCached(), forceSet);
+        }
     }
 }

@@ -64,7 +64,7 @@ namespace WelmeZa.ClientCore
         /// A numeric string is read as an index, so "3" gives the value 3 even when a name is also
         /// possible.
         /// </summary>
-        public static T GetDataEnum<T>(this WidgetData widgetData, int iIndex, GameCore.Infos pInfos = null) where T : struct
+        public static T GetDataEnum<T>(this WidgetData widgetData, int iIndex = 0, GameCore.Infos pInfos = null) where T : struct
         {
             string data = widgetData[iIndex];
             if (int.TryParse(data, out int idxValue))

@@ -811,7 +811,7 @@ namespace WelmeZa.GameCore
         {
             if (getSuffix() != iNewValue)
             {
-                updateLastData(DirtyType.mzCustomName, mpCurrentData.miSuffix, ref mpLastUpdateData.miSuffix);
+                updateLastData(DirtyType.miSuffix, mpCurrentData.miSuffix, ref mpLastUpdateData.miSuffix);
                 mpCurrentData.miSuffix = iNewValue;
             }
         }

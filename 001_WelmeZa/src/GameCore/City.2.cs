@@ -10,7 +10,7 @@ namespace WelmeZa.GameCore
     //
     public partial class City : GameCoreObject
     {
-        protected virtual HelpText HelpText { get; }
+        protected virtual HelpText HelpText => game().HelpText;
 
         //
         // get methods
@@ -699,6 +699,120 @@ namespace WelmeZa.GameCore
         // Unique ID
 
         protected int miID = -1;
+
+        /// <summary>
+        /// One value per NetworkData field, named after it. FIRST marks every field, as for a city
+        /// just created.
+        /// </summary>
+        public enum DirtyType
+        {
+            FIRST,
+
+            mzName,
+            meName,
+            miFoundedTurn,
+            miTileID,
+            miGovernorID,
+            miGovernorTurn,
+            miGiftedTurn,
+            miRaidedTurn,
+            miCaptureTurns,
+            miAssimilateTurns,
+            miCitizens,
+            miCitizensQueue,
+            miGrowthCount,
+            miUnitProductionCount,
+            miDamage,
+            miHPMaxExtra,
+            miHealExtra,
+            miRangeChange,
+            miStrengthModifier,
+            miImprovementCostModifier,
+            miAdjacentClassCostModifier,
+            miSpecialistCostModifier,
+            miSpecialistRuralTrainTimeModifier,
+            miSpecialistUrbanCostModifier,
+            miSpecialistUrbanTrainTimeModifier,
+            miProjectCostModifier,
+            miDiscipleTrainTimeModifier,
+            miHurryDiscontentModifier,
+            miAutoBuildUnlock,
+            miNoHurryUnlock,
+            miHurryCivicsUnlock,
+            miHurryTrainingUnlock,
+            miHurryMoneyUnlock,
+            miHurryOrdersUnlock,
+            miHurryPopulationUnlock,
+            miEnablesGovernorUnlock,
+            miAlwaysConnectedUnlock,
+            miBuyTileUnlock,
+            miNoRandomReligionSpreadUnlock,
+            miHurryCivicsCount,
+            miHurryTrainingCount,
+            miHurryMoneyCount,
+            miHurryPopulationCount,
+            miHurryOrdersCount,
+            miBuyTileCount,
+            miUrbanTiles,
+            miSaltWaterTiles,
+            miMilitaryUnitCount,
+            miFinishedImprovementCountAll,
+            miSpecialistCount,
+            miUrbanSpecialistCount,
+            miSpecialistProducedCount,
+            miReligionCount,
+            mbCapturedCapital,
+            mePlayer,
+            meFirstPlayer,
+            meLastPlayer,
+            meCapturePlayer,
+            meTribe,
+            meFamily,
+            mLastCompletedBuild,
+            maiImprovementModifier,
+            maiImprovementRiverModifier,
+            maiImprovementClassModifier,
+            maiYieldModifier,
+            maiYieldProgress,
+            maiYieldOverflow,
+            maiProjectCount,
+            maiImprovementCount,
+            maiImprovementClassCount,
+            maiFinishedImprovementCount,
+            maiFinishedImprovementClassCount,
+            maiImprovementClassDevelopTurnChange,
+            maiNoImprovementClassMaxUnlock,
+            maiHurryCivicsUnlock,
+            maiHurryTrainingUnlock,
+            maiHurryMoneyUnlock,
+            maiHurryPopulationUnlock,
+            maiHurryOrdersUnlock,
+            maiFreeUnitEffectCityUnlock,
+            maiUnitCostModifier,
+            maiUnitTrainModifier,
+            maiUnitTraitCostModifier,
+            maiUnitTraitTrainModifier,
+            maiMilitaryUnitFamilyCount,
+            maiLuxuryTurn,
+            maiAgentTurn,
+            maiAgentCharacterID,
+            maiTeamCultureStep,
+            maiTeamDiscontentLevel,
+            maiTeamDiscontentLevelHighest,
+            mabReligion,
+            mabConnectedPlayer,
+            maePlayerFamily,
+            maeTeamCulture,
+            maaiEffectCityImprovementYieldChange,
+            maaiEffectCityImprovementClassYieldChange,
+            msiTerritoryTiles,
+            mseEventStoryOption,
+            mdEventStoryTurn,
+            mdEffectCityCounts,
+            mllBuildQueue,
+
+            NUM_TYPES
+        }
 
         /// <summary>
         /// This is the saved and synchronised city state. Per-type arrays are sized from the infos,

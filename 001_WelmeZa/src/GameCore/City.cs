@@ -802,7 +802,7 @@ namespace WelmeZa.GameCore
         {
             // Once the culture reaches the last index, further growth raises the culture step
             // instead of the culture. For example, with 5 cultures, index 4 grows its step.
-            if ((int)(getTeamCulture(getTeam())) == (infos().culturesNum() - 1))
+            if ((int)(getTeamCulture(getTeam())) == ((int)infos().culturesNum() - 1))
             {
                 setTeamCultureStep(getTeam(), getTeamCultureStep(getTeam()) + 1);
             }
@@ -1147,6 +1147,1177 @@ namespace WelmeZa.GameCore
             updateLastData(DirtyType.mllBuildQueue, mpCurrentData.mllBuildQueue, ref mpLastUpdateData.mllBuildQueue);
             // The front node must exist, since RemoveAt(0) on an empty List throws.
             getBuildQueue().RemoveAt(0);
+        }
+        #endregion
+
+        #region Identity
+        protected virtual Text.TextManager TextManager => game().textManager();
+
+        /// <summary>
+        /// Server side setup: the city is founded on pTile for ePlayer (or for eTribe when the
+        /// player is NONE), with its family and name. The founding turn is the current turn.
+        /// </summary>
+        public virtual void init(Game pGame, int iID, Tile pTile, PlayerType ePlayer, TribeType eTribe, FamilyType eFamily, CityNameType eName)
+        {
+            mpGame = pGame;
+            miID = iID;
+
+            mpCurrentData = new NetworkData(infos(), pTile.getID(), ePlayer, pGame);
+            mpLastUpdateData = new NetworkData(infos(), pTile.getID(), ePlayer, pGame);
+            makeDirty(DirtyType.FIRST);
+
+            mpCurrentData.miFoundedTurn = game().getTurn();
+            mpCurrentData.meTribe = eTribe;
+            mpCurrentData.meName = eName;
+            mpCurrentData.meFirstPlayer = ePlayer;
+            mpCurrentData.meLastPlayer = ePlayer;
+
+            if (eFamily != FamilyType.NONE)
+            {
+                setFamily(eFamily);
+            }
+        }
+
+        /// <summary>
+        /// Client side setup: the data is filled afterwards from the network stream.
+        /// </summary>
+        public virtual void initClient(Game pGame, bool bLastData)
+        {
+            mpGame = pGame;
+            mpCurrentData = new NetworkData(pGame.infos(), -1, PlayerType.NONE, pGame);
+
+            if (bLastData)
+            {
+                mpLastUpdateData = new NetworkData(pGame.infos(), -1, PlayerType.NONE, pGame);
+            }
+        }
+
+        public virtual int getID()
+        {
+            return miID;
+        }
+
+        public virtual int getTileID()
+        {
+            return mpCurrentData.miTileID;
+        }
+
+        public virtual Tile tile()
+        {
+            return game().tile(getTileID());
+        }
+
+        public virtual int getFoundedTurn()
+        {
+            return mpCurrentData.miFoundedTurn;
+        }
+
+        public virtual CityNameType getNameType()
+        {
+            return mpCurrentData.meName;
+        }
+
+        /// <summary>
+        /// A custom name wins over the name type. Without either the name is empty.
+        /// </summary>
+        public virtual string getName()
+        {
+            if (!string.IsNullOrEmpty(mpCurrentData.mzName))
+            {
+                return mpCurrentData.mzName;
+            }
+
+            if (getNameType() != CityNameType.NONE)
+            {
+                return TextManager.TEXT(infos().cityName(getNameType()).meName);
+            }
+
+            return "";
+        }
+
+        public virtual PlayerType getPlayer()
+        {
+            return mpCurrentData.mePlayer;
+        }
+
+        public virtual bool hasPlayer()
+        {
+            return getPlayer() != PlayerType.NONE;
+        }
+
+        public virtual Player player()
+        {
+            return (hasPlayer()) ? game().player(getPlayer()) : null;
+        }
+
+        public virtual TeamType getTeam()
+        {
+            return (hasPlayer()) ? player().getTeam() : TeamType.NONE;
+        }
+
+        public virtual PlayerType getFirstPlayer()
+        {
+            return mpCurrentData.meFirstPlayer;
+        }
+
+        public virtual PlayerType getLastPlayer()
+        {
+            return mpCurrentData.meLastPlayer;
+        }
+
+        /// <summary>
+        /// The team of the last player to hold the city. It stays set while a tribe holds it.
+        /// </summary>
+        public virtual TeamType getLastTeam()
+        {
+            if (getLastPlayer() != PlayerType.NONE)
+            {
+                return game().player(getLastPlayer()).getTeam();
+            }
+
+            return TeamType.NONE;
+        }
+
+        public virtual TribeType getTribe()
+        {
+            return mpCurrentData.meTribe;
+        }
+
+        public virtual bool isTribe()
+        {
+            return getTribe() != TribeType.NONE;
+        }
+
+        public virtual Tribe tribe()
+        {
+            return (isTribe()) ? game().tribe(getTribe()) : null;
+        }
+
+        public virtual InfoTribe tribeInfo()
+        {
+            return infos().tribe(getTribe());
+        }
+
+        public virtual NationType getNation()
+        {
+            return (hasPlayer()) ? player().getNation() : NationType.NONE;
+        }
+
+        /// <summary>
+        /// The nation of the player who founded the city, or null when a tribe founded it.
+        /// </summary>
+        public virtual InfoNation firstNation()
+        {
+            if (getFirstPlayer() == PlayerType.NONE)
+            {
+                return null;
+            }
+
+            NationType eNation = game().player(getFirstPlayer()).getNation();
+            return (eNation != NationType.NONE) ? infos().nation(eNation) : null;
+        }
+
+        public virtual bool isCapital()
+        {
+            return hasPlayer() && (player().getCapitalCityID() == getID());
+        }
+
+        public virtual FamilyType getFamily()
+        {
+            return mpCurrentData.meFamily;
+        }
+
+        public virtual bool hasFamily()
+        {
+            return getFamily() != FamilyType.NONE;
+        }
+
+        public virtual InfoFamilyClass familyClass()
+        {
+            return infos().familyClass(game().getFamilyClass(getFamily()));
+        }
+
+        /// <summary>
+        /// The family luxury effects depend on the family, so they are bracketed around the
+        /// change (see resetLuxury).
+        /// </summary>
+        public virtual void setFamily(FamilyType eNewValue)
+        {
+            if (getFamily() != eNewValue)
+            {
+                resetLuxuryAll(-1);
+                updateLastData(DirtyType.meFamily, mpCurrentData.meFamily, ref mpLastUpdateData.meFamily);
+                mpCurrentData.meFamily = eNewValue;
+                resetLuxuryAll(1);
+
+                if (hasPlayer())
+                {
+                    setPlayerFamily(getPlayer(), eNewValue);
+                }
+
+                updateFamilyOpinion();
+            }
+        }
+
+        public virtual bool hasFamilyOpinion()
+        {
+            return hasPlayer() && hasFamily();
+        }
+
+        public virtual OpinionFamilyType getFamilyOpinion()
+        {
+            return (hasFamilyOpinion()) ? player().getFamilyOpinion(getFamily()) : OpinionFamilyType.NONE;
+        }
+
+        /// <summary>
+        /// The family's opinion of the player counts this city (its connection, discontent and
+        /// governor), so the player recomputes it.
+        /// </summary>
+        public virtual void updateFamilyOpinion()
+        {
+            if (hasFamilyOpinion())
+            {
+                player().updateFamilyOpinion(getFamily());
+            }
+        }
+
+        public virtual PlayerColorType getPrimaryPlayerColor(Player pActivePlayer)
+        {
+            if (hasPlayer())
+            {
+                return player().getPrimaryPlayerColor(pActivePlayer);
+            }
+            else if (isTribe())
+            {
+                return infos().teamColor(tribeInfo().meTeamColor).meTeamPlayerColor;
+            }
+
+            return PlayerColorType.NONE;
+        }
+
+        public virtual PlayerColorType getSecondaryPlayerColor(Player pActivePlayer)
+        {
+            if (hasPlayer())
+            {
+                return player().getSecondaryPlayerColor(pActivePlayer);
+            }
+            else if (isTribe())
+            {
+                return infos().teamColor(tribeInfo().meTeamColor).meTeamPlayerColor;
+            }
+
+            return PlayerColorType.NONE;
+        }
+
+        /// <summary>
+        /// Family cities draw their border in the family class pattern; others use the plain one.
+        /// </summary>
+        public virtual BorderPatternType getBorderPattern(Player pActivePlayer)
+        {
+            if (hasPlayer() && hasFamily())
+            {
+                return familyClass().meBorderPattern;
+            }
+
+            return 0;
+        }
+
+        public virtual int getTradeNetwork()
+        {
+            return tile().getTradeNetwork(getTeam());
+        }
+
+        public virtual bool isRaidedMinTurns(int iMinTurns)
+        {
+            return (mpCurrentData.miRaidedTurn != -1) && ((game().getTurn() - mpCurrentData.miRaidedTurn) < iMinTurns);
+        }
+        #endregion
+
+        #region EffectCity
+        public virtual DictionaryList<EffectCityType, int> getEffectCityCounts()
+        {
+            return mpCurrentData.mdEffectCityCounts;
+        }
+
+        public virtual int getEffectCityCount(EffectCityType eIndex)
+        {
+            return (getEffectCityCounts().TryGetValue(eIndex, out int iValue)) ? iValue : 0;
+        }
+
+        /// <summary>
+        /// An entry that falls to 0 is removed, so only active effects are iterated. The effect's
+        /// unlocks and modifiers are applied with the count.
+        /// </summary>
+        public virtual void changeEffectCityCount(EffectCityType eIndex, int iChange)
+        {
+            if (iChange != 0)
+            {
+                int iNewValue = getEffectCityCount(eIndex) + iChange;
+
+                updateLastData(DirtyType.mdEffectCityCounts, mpCurrentData.mdEffectCityCounts, ref mpLastUpdateData.mdEffectCityCounts);
+                if (iNewValue == 0)
+                {
+                    mpCurrentData.mdEffectCityCounts.Remove(eIndex);
+                }
+                else
+                {
+                    mpCurrentData.mdEffectCityCounts[eIndex] = iNewValue;
+                }
+
+                InfoEffectCity pEffectCity = infos().effectCity(eIndex);
+
+                if (pEffectCity.mbAutoBuild) changeCount(DirtyType.miAutoBuildUnlock, ref mpCurrentData.miAutoBuildUnlock, ref mpLastUpdateData.miAutoBuildUnlock, iChange);
+                if (pEffectCity.mbNoHurry) changeCount(DirtyType.miNoHurryUnlock, ref mpCurrentData.miNoHurryUnlock, ref mpLastUpdateData.miNoHurryUnlock, iChange);
+                if (pEffectCity.mbHurryCivics) changeCount(DirtyType.miHurryCivicsUnlock, ref mpCurrentData.miHurryCivicsUnlock, ref mpLastUpdateData.miHurryCivicsUnlock, iChange);
+                if (pEffectCity.mbHurryTraining) changeCount(DirtyType.miHurryTrainingUnlock, ref mpCurrentData.miHurryTrainingUnlock, ref mpLastUpdateData.miHurryTrainingUnlock, iChange);
+                if (pEffectCity.mbHurryMoney) changeCount(DirtyType.miHurryMoneyUnlock, ref mpCurrentData.miHurryMoneyUnlock, ref mpLastUpdateData.miHurryMoneyUnlock, iChange);
+                if (pEffectCity.mbHurryOrders) changeCount(DirtyType.miHurryOrdersUnlock, ref mpCurrentData.miHurryOrdersUnlock, ref mpLastUpdateData.miHurryOrdersUnlock, iChange);
+                if (pEffectCity.mbHurryPopulation) changeCount(DirtyType.miHurryPopulationUnlock, ref mpCurrentData.miHurryPopulationUnlock, ref mpLastUpdateData.miHurryPopulationUnlock, iChange);
+                if (pEffectCity.mbEnablesGovernor) changeCount(DirtyType.miEnablesGovernorUnlock, ref mpCurrentData.miEnablesGovernorUnlock, ref mpLastUpdateData.miEnablesGovernorUnlock, iChange);
+                if (pEffectCity.mbAlwaysConnected) changeCount(DirtyType.miAlwaysConnectedUnlock, ref mpCurrentData.miAlwaysConnectedUnlock, ref mpLastUpdateData.miAlwaysConnectedUnlock, iChange);
+                if (pEffectCity.mbBuyTile) changeCount(DirtyType.miBuyTileUnlock, ref mpCurrentData.miBuyTileUnlock, ref mpLastUpdateData.miBuyTileUnlock, iChange);
+                changeCount(DirtyType.miStrengthModifier, ref mpCurrentData.miStrengthModifier, ref mpLastUpdateData.miStrengthModifier, pEffectCity.miStrengthModifier * iChange);
+                changeCount(DirtyType.miHurryDiscontentModifier, ref mpCurrentData.miHurryDiscontentModifier, ref mpLastUpdateData.miHurryDiscontentModifier, pEffectCity.miHurryDiscontentModifier * iChange);
+
+                for (YieldType eYield = 0; eYield < infos().yieldsNum(); eYield++)
+                {
+                    int iModifier = pEffectCity.maiYieldModifier[(int)eYield];
+                    if (iModifier != 0)
+                    {
+                        updateLastData(DirtyType.maiYieldModifier, mpCurrentData.maiYieldModifier, ref mpLastUpdateData.maiYieldModifier);
+                        mpCurrentData.maiYieldModifier[(int)eYield] += iModifier * iChange;
+                    }
+                }
+            }
+        }
+
+        protected virtual void changeCount(DirtyType eDirty, ref int iValue, ref int iLastValue, int iChange)
+        {
+            if (iChange != 0)
+            {
+                updateLastData(eDirty, iValue, ref iLastValue);
+                iValue += iChange;
+            }
+        }
+
+        /// <summary>
+        /// Every effect that depends on the city's owner or territory is removed (-1) or applied
+        /// (+1). The callers bracket an ownership or territory change with the two calls.
+        /// </summary>
+        public virtual void resetAllCityEffect(int iChange)
+        {
+            resetLuxuryAll(iChange);
+            resetTeamCulture(iChange);
+            resetReligionCityEffect(iChange);
+            resetReligionOpinionCityEffect(iChange);
+
+            if (isConnected())
+            {
+                changeEffectCityCount(infos().Globals.CONNECTED_EFFECTCITY, iChange);
+            }
+            if (isCapital())
+            {
+                changeEffectCityCount(infos().Globals.CAPITAL_EFFECTCITY, iChange);
+            }
+        }
+
+        /// <summary>
+        /// The state religion effect applies while the city holds the owner's state religion.
+        /// </summary>
+        protected virtual void resetReligionCityEffect(int iChange)
+        {
+            if (hasPlayer() && player().hasStateReligion())
+            {
+                ReligionType eStateReligion = player().getStateReligion();
+                if (isReligion(eStateReligion))
+                {
+                    EffectCityType eEffectCity = infos().religion(eStateReligion).meStateEffectCity;
+                    if (eEffectCity != EffectCityType.NONE)
+                    {
+                        changeEffectCityCount(eEffectCity, iChange);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The effect of the state religion's opinion of the player applies while the city holds
+        /// that religion.
+        /// </summary>
+        protected virtual void resetReligionOpinionCityEffect(int iChange)
+        {
+            if (hasPlayer() && player().hasStateReligion())
+            {
+                ReligionType eStateReligion = player().getStateReligion();
+                if (isReligion(eStateReligion))
+                {
+                    EffectCityType eEffectCity = infos().opinionReligion(player().getReligionOpinion(eStateReligion)).meEffectCity;
+                    if (eEffectCity != EffectCityType.NONE)
+                    {
+                        changeEffectCityCount(eEffectCity, iChange);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The owner's religion opinions count the religions of its cities, so they are
+        /// recomputed.
+        /// </summary>
+        public virtual void updateReligionOpinionAll()
+        {
+            if (hasPlayer())
+            {
+                player().updateReligionOpinionAll();
+            }
+        }
+        #endregion
+
+        #region Counts
+        public virtual int getCitizens()
+        {
+            return mpCurrentData.miCitizens;
+        }
+
+        /// <summary>
+        /// Population is citizens plus specialists.
+        /// </summary>
+        public virtual int getPopulation()
+        {
+            return getCitizens() + getSpecialistCount();
+        }
+
+        public virtual int getUrbanTiles()
+        {
+            return mpCurrentData.miUrbanTiles;
+        }
+
+        public virtual void changeUrbanTiles(int iChange)
+        {
+            changeCount(DirtyType.miUrbanTiles, ref mpCurrentData.miUrbanTiles, ref mpLastUpdateData.miUrbanTiles, iChange);
+        }
+
+        /// <summary>
+        /// Citizens live on the urban tiles that no urban specialist holds. This is how many
+        /// citizens have no such tile.
+        /// </summary>
+        public virtual int citizensNeedingUrbanTiles()
+        {
+            return Math.Max(0, getCitizens() - (getUrbanTiles() - getUrbanSpecialistCount()));
+        }
+
+        public virtual void changeSaltWaterTiles(int iChange)
+        {
+            changeCount(DirtyType.miSaltWaterTiles, ref mpCurrentData.miSaltWaterTiles, ref mpLastUpdateData.miSaltWaterTiles, iChange);
+        }
+
+        public virtual int getSpecialistCount()
+        {
+            return mpCurrentData.miSpecialistCount;
+        }
+
+        public virtual int getUrbanSpecialistCount()
+        {
+            return mpCurrentData.miUrbanSpecialistCount;
+        }
+
+        /// <summary>
+        /// A specialist on a territory tile counts here, in the urban count when its class is
+        /// urban, and gives its effect to the city.
+        /// </summary>
+        public virtual void changeSpecialist(SpecialistType eSpecialist, int iChange)
+        {
+            changeCount(DirtyType.miSpecialistCount, ref mpCurrentData.miSpecialistCount, ref mpLastUpdateData.miSpecialistCount, iChange);
+
+            InfoSpecialist pSpecialist = infos().specialist(eSpecialist);
+            if (pSpecialist.mbUrban)
+            {
+                changeCount(DirtyType.miUrbanSpecialistCount, ref mpCurrentData.miUrbanSpecialistCount, ref mpLastUpdateData.miUrbanSpecialistCount, iChange);
+            }
+
+            if (pSpecialist.meEffectCity != EffectCityType.NONE)
+            {
+                changeEffectCityCount(pSpecialist.meEffectCity, iChange);
+            }
+        }
+
+        public virtual int getMilitaryUnitCount()
+        {
+            return mpCurrentData.miMilitaryUnitCount;
+        }
+
+        public virtual int getMilitaryUnitFamilyCount(FamilyType eIndex)
+        {
+            return mpCurrentData.maiMilitaryUnitFamilyCount[(int)eIndex];
+        }
+
+        public virtual int getReligionCount()
+        {
+            return mpCurrentData.miReligionCount;
+        }
+
+        protected virtual void changeReligionCount(int iChange)
+        {
+            changeCount(DirtyType.miReligionCount, ref mpCurrentData.miReligionCount, ref mpLastUpdateData.miReligionCount, iChange);
+        }
+
+        /// <summary>
+        /// The religions here other than the owner's state religion.
+        /// </summary>
+        public virtual int getReligionNonStateCount()
+        {
+            int iCount = getReligionCount();
+
+            if (hasPlayer() && player().hasStateReligion() && isReligion(player().getStateReligion()))
+            {
+                iCount--;
+            }
+
+            return iCount;
+        }
+
+        public virtual int getProjectCount(ProjectType eIndex)
+        {
+            return mpCurrentData.maiProjectCount[(int)eIndex];
+        }
+
+        public virtual int getStrengthModifier()
+        {
+            return mpCurrentData.miStrengthModifier;
+        }
+
+        /// <summary>
+        /// The base strength plus the population share, raised by the city's strength modifier.
+        /// </summary>
+        public virtual int strength()
+        {
+            int iStrength = infos().Globals.CITY_STRENGTH_BASE + (getPopulation() * infos().Globals.CITY_STRENGTH_PER);
+            return infos().utils().modify(iStrength, getStrengthModifier(), false);
+        }
+
+        public virtual int getHPMax()
+        {
+            return infos().Globals.CITY_HP + mpCurrentData.miHPMaxExtra;
+        }
+
+        public virtual int getDamage()
+        {
+            return mpCurrentData.miDamage;
+        }
+
+        public virtual int getHP()
+        {
+            return getHPMax() - getDamage();
+        }
+
+        /// <summary>
+        /// The price of buying pTile: the base cost, raised by each tile bought before.
+        /// </summary>
+        public virtual int getBuyTileCost(Tile pTile)
+        {
+            int iCost = infos().Globals.BUY_TILE_COST + (mpCurrentData.miBuyTileCount * infos().Globals.BUY_TILE_COST_PER);
+            return iCost * (pTile.distanceTile(tile()));
+        }
+        #endregion
+
+        #region Yield
+        public virtual int getYieldProgress(YieldType eIndex)
+        {
+            return mpCurrentData.maiYieldProgress[(int)eIndex];
+        }
+
+        public virtual void setYieldProgress(YieldType eIndex, int iNewValue)
+        {
+            if (getYieldProgress(eIndex) != iNewValue)
+            {
+                updateLastData(DirtyType.maiYieldProgress, mpCurrentData.maiYieldProgress, ref mpLastUpdateData.maiYieldProgress);
+                mpCurrentData.maiYieldProgress[(int)eIndex] = iNewValue;
+            }
+        }
+
+        /// <summary>
+        /// With bCheckLevel, discontent progress that reaches the level threshold raises the
+        /// discontent level and carries the rest over.
+        /// </summary>
+        public virtual void changeYieldProgress(YieldType eIndex, int iChange, bool bCheckLevel = true)
+        {
+            setYieldProgress(eIndex, getYieldProgress(eIndex) + iChange);
+
+            if (bCheckLevel && eIndex == infos().Globals.DISCONTENT_YIELD)
+            {
+                int iThreshold = infos().Helpers.getDiscontentLevelThreshold(getDiscontentLevel());
+                while (iThreshold > 0 && getYieldProgress(eIndex) >= iThreshold)
+                {
+                    setYieldProgress(eIndex, getYieldProgress(eIndex) - iThreshold);
+                    changeDiscontentLevel(1);
+                    iThreshold = infos().Helpers.getDiscontentLevelThreshold(getDiscontentLevel());
+                }
+            }
+        }
+
+        public virtual int getYieldModifier(YieldType eIndex)
+        {
+            return mpCurrentData.maiYieldModifier[(int)eIndex];
+        }
+
+        /// <summary>
+        /// The city's rate of a yield in tenths: every active effect's rate times its count, plus
+        /// the defending rate. With bModified the city's yield modifier and the discontent
+        /// modifier are applied.
+        /// </summary>
+        public virtual int calculateCurrentYield(YieldType eYield, bool bModified = true)
+        {
+            int iYield = 0;
+
+            foreach (KeyValuePair<EffectCityType, int> kEffectCityCount in getEffectCityCounts())
+            {
+                iYield += (getEffectCityYieldRate(kEffectCityCount.Key, eYield) * kEffectCityCount.Value);
+            }
+
+            iYield += calculateYieldRateDefending(eYield);
+
+            if (bModified)
+            {
+                iYield = infos().utils().modify(iYield, getYieldModifier(eYield) + getDiscontentLevelYieldModifier(eYield), false);
+            }
+
+            return iYield;
+        }
+
+        /// <summary>
+        /// The rate spent on a build: the current yield, raised by the city's train modifiers when
+        /// the build is a unit (iType is the unit type).
+        /// </summary>
+        public virtual int getYield(YieldType eYield, BuildType eBuild, int iType)
+        {
+            int iModifier = 0;
+
+            if (eBuild == infos().Globals.UNIT_BUILD)
+            {
+                UnitType eUnit = (UnitType)iType;
+                iModifier += mpCurrentData.maiUnitTrainModifier[(int)eUnit];
+
+                foreach (UnitTraitType eTrait in infos().unit(eUnit).maeUnitTrait)
+                {
+                    iModifier += mpCurrentData.maiUnitTraitTrainModifier[(int)eTrait];
+                }
+            }
+
+            return infos().utils().modify(calculateCurrentYield(eYield), iModifier, false);
+        }
+        #endregion
+
+        #region Build
+        public virtual int getBuildProgress(CityQueueData pQueueInfo)
+        {
+            return pQueueInfo.miProgress;
+        }
+
+        public virtual bool isAutoBuild()
+        {
+            return mpCurrentData.miAutoBuildUnlock > 0;
+        }
+
+        /// <summary>
+        /// Moves the node at iOldIndex to iNewIndex, shifting the nodes between them.
+        /// </summary>
+        public virtual void moveBuildQueue(int iNewIndex, int iOldIndex)
+        {
+            if (iNewIndex != iOldIndex)
+            {
+                updateLastData(DirtyType.mllBuildQueue, mpCurrentData.mllBuildQueue, ref mpLastUpdateData.mllBuildQueue);
+                CityQueueData pNode = getBuildQueue()[iOldIndex];
+                getBuildQueue().RemoveAt(iOldIndex);
+                getBuildQueue().Insert(iNewIndex, pNode);
+            }
+        }
+
+        /// <summary>
+        /// A queued node can be cancelled when it stands at iIndex and has not been hurried.
+        /// </summary>
+        public virtual bool canCancelBuildQueue(CityQueueData pQueueInfo, int iIndex)
+        {
+            return (getBuildQueueNode(iIndex) == pQueueInfo) && !pQueueInfo.mbHurried;
+        }
+        #endregion
+
+        #region Hurry
+        public virtual bool isNoHurry()
+        {
+            return mpCurrentData.miNoHurryUnlock > 0;
+        }
+
+        public virtual bool isHurryOrders()
+        {
+            return mpCurrentData.miHurryOrdersUnlock > 0;
+        }
+
+        public virtual bool isHurryOrders(BuildType eBuild)
+        {
+            return mpCurrentData.maiHurryOrdersUnlock[(int)eBuild] > 0;
+        }
+
+        public virtual int getHurryOrdersCount()
+        {
+            return mpCurrentData.miHurryOrdersCount;
+        }
+
+        public virtual void incrementHurryOrdersCount()
+        {
+            changeCount(DirtyType.miHurryOrdersCount, ref mpCurrentData.miHurryOrdersCount, ref mpLastUpdateData.miHurryOrdersCount, 1);
+        }
+
+        /// <summary>
+        /// Each hurry kind is allowed by the build type's own flag, a city unlock or an unlock for
+        /// the current build type.
+        /// </summary>
+        public virtual bool canHurry(CityBuildHurryType eHurry)
+        {
+            BuildType eBuild = getCurrentBuildType();
+            InfoBuild pBuild = infos().build(eBuild);
+
+            switch (eHurry)
+            {
+                case CityBuildHurryType.CIVICS:
+                    return pBuild.mbHurryCivics || mpCurrentData.miHurryCivicsUnlock > 0 || mpCurrentData.maiHurryCivicsUnlock[(int)eBuild] > 0;
+                case CityBuildHurryType.TRAINING:
+                    return pBuild.mbHurryTraining || mpCurrentData.miHurryTrainingUnlock > 0 || mpCurrentData.maiHurryTrainingUnlock[(int)eBuild] > 0;
+                case CityBuildHurryType.MONEY:
+                    return pBuild.mbHurryMoney || mpCurrentData.miHurryMoneyUnlock > 0 || mpCurrentData.maiHurryMoneyUnlock[(int)eBuild] > 0;
+                case CityBuildHurryType.ORDERS:
+                    return canHurryOrders();
+                case CityBuildHurryType.POPULATION:
+                    return pBuild.mbHurryPopulation || mpCurrentData.miHurryPopulationUnlock > 0 || mpCurrentData.maiHurryPopulationUnlock[(int)eBuild] > 0;
+            }
+
+            return false;
+        }
+
+        public virtual int getHurryCount(CityBuildHurryType eHurry)
+        {
+            switch (eHurry)
+            {
+                case CityBuildHurryType.CIVICS: return mpCurrentData.miHurryCivicsCount;
+                case CityBuildHurryType.TRAINING: return mpCurrentData.miHurryTrainingCount;
+                case CityBuildHurryType.MONEY: return mpCurrentData.miHurryMoneyCount;
+                case CityBuildHurryType.ORDERS: return mpCurrentData.miHurryOrdersCount;
+                case CityBuildHurryType.POPULATION: return mpCurrentData.miHurryPopulationCount;
+            }
+
+            return 0;
+        }
+
+        public virtual YieldType getHurryYield(CityBuildHurryType eHurry)
+        {
+            switch (eHurry)
+            {
+                case CityBuildHurryType.CIVICS: return infos().Globals.CIVICS_YIELD;
+                case CityBuildHurryType.TRAINING: return infos().Globals.TRAINING_YIELD;
+                case CityBuildHurryType.MONEY: return infos().Globals.MONEY_YIELD;
+                case CityBuildHurryType.ORDERS: return infos().Globals.ORDERS_YIELD;
+            }
+
+            return YieldType.NONE;
+        }
+
+        /// <summary>
+        /// Orders use their own price. The other yields pay the whole remainder of the build, 10%
+        /// more for each earlier hurry of that kind; population hurries cost one citizen.
+        /// </summary>
+        public virtual int getHurryCost(CityBuildHurryType eHurry)
+        {
+            if (eHurry == CityBuildHurryType.ORDERS)
+            {
+                return getHurryOrdersCost();
+            }
+            else if (eHurry == CityBuildHurryType.POPULATION)
+            {
+                return 1;
+            }
+
+            CityQueueData kBuild = getCurrentBuild();
+            int iCost = getBuildDiffWholePositive(kBuild) * (10 + getHurryCount(eHurry)) / 10;
+            return getModifiedHurryCost(iCost, kBuild);
+        }
+
+        public virtual bool canHurryBuild(CityBuildHurryType eHurry)
+        {
+            if (!hasPlayer() || !hasBuild())
+            {
+                return false;
+            }
+
+            if (isNoHurry() || isBuildNoHurry())
+            {
+                return false;
+            }
+
+            if (!canHurry(eHurry))
+            {
+                return false;
+            }
+
+            if (eHurry == CityBuildHurryType.POPULATION)
+            {
+                return getCitizens() > getHurryCost(eHurry);
+            }
+
+            return player().getYieldStockpileWhole(getHurryYield(eHurry)) >= getHurryCost(eHurry);
+        }
+
+        public virtual bool canHurryCivicsBuild()
+        {
+            return canHurryBuild(CityBuildHurryType.CIVICS);
+        }
+
+        public virtual bool canHurryTrainingBuild()
+        {
+            return canHurryBuild(CityBuildHurryType.TRAINING);
+        }
+
+        public virtual bool canHurryMoneyBuild()
+        {
+            return canHurryBuild(CityBuildHurryType.MONEY);
+        }
+
+        public virtual bool canHurryPopulationBuild()
+        {
+            return canHurryBuild(CityBuildHurryType.POPULATION);
+        }
+
+        /// <summary>
+        /// The city's cost modifier for the kind of build is applied: unit cost for units, project
+        /// cost for projects and specialist cost for specialists.
+        /// </summary>
+        public virtual int getModifiedHurryCost(int iCost, CityQueueData pQueueInfo)
+        {
+            int iModifier = 0;
+
+            if (pQueueInfo.meBuild == infos().Globals.UNIT_BUILD)
+            {
+                iModifier = mpCurrentData.maiUnitCostModifier[pQueueInfo.miType];
+            }
+            else if (pQueueInfo.meBuild == infos().Globals.PROJECT_BUILD)
+            {
+                iModifier = mpCurrentData.miProjectCostModifier;
+            }
+            else if (pQueueInfo.meBuild == infos().Globals.SPECIALIST_BUILD)
+            {
+                iModifier = mpCurrentData.miSpecialistCostModifier;
+            }
+
+            return Math.Max(0, infos().utils().modify(iCost, iModifier, false));
+        }
+
+        /// <summary>
+        /// Discontent added by a hurry, raised by the city's hurry discontent modifier.
+        /// </summary>
+        public virtual int getHurryDiscontent()
+        {
+            return Math.Max(0, infos().utils().modify(infos().Globals.HURRY_DISCONTENT, mpCurrentData.miHurryDiscontentModifier, false));
+        }
+        #endregion
+
+        #region Governor
+        public virtual int getGovernorID()
+        {
+            return mpCurrentData.miGovernorID;
+        }
+
+        public virtual bool hasGovernor()
+        {
+            return getGovernorID() != -1;
+        }
+
+        public virtual Character governor()
+        {
+            return (hasGovernor()) ? game().character(getGovernorID()) : null;
+        }
+
+        public virtual bool isEnablesGovernor()
+        {
+            return mpCurrentData.miEnablesGovernorUnlock > 0;
+        }
+
+        /// <summary>
+        /// The link is kept both ways, as for agents: the old governor is released before the ID
+        /// changes and the new one points at this city after it.
+        /// </summary>
+        public virtual void setGovernorID(int iNewValue)
+        {
+            if (getGovernorID() != iNewValue)
+            {
+                Character pPrevCharacter = governor();
+                Character pNewCharacter = game().character(iNewValue);
+
+                if (pPrevCharacter != null)
+                {
+                    pPrevCharacter.setCityGovernorID(-1);
+                }
+
+                updateLastData(DirtyType.miGovernorID, mpCurrentData.miGovernorID, ref mpLastUpdateData.miGovernorID);
+                mpCurrentData.miGovernorID = iNewValue;
+
+                if (pNewCharacter != null)
+                {
+                    pNewCharacter.setCityGovernorID(getID());
+                }
+
+                updateFamilyOpinion();
+            }
+        }
+
+        public virtual int getGovernorTurn()
+        {
+            return mpCurrentData.miGovernorTurn;
+        }
+
+        public virtual void setGovernorTurn(int iNewValue)
+        {
+            if (getGovernorTurn() != iNewValue)
+            {
+                updateLastData(DirtyType.miGovernorTurn, mpCurrentData.miGovernorTurn, ref mpLastUpdateData.miGovernorTurn);
+                mpCurrentData.miGovernorTurn = iNewValue;
+            }
+        }
+
+        public virtual void clearGovernor()
+        {
+            setGovernorID(-1);
+            setGovernorTurn(-1);
+        }
+        #endregion
+
+        #region CultureEvent
+        /// <summary>
+        /// Growing culture fires the owner's culture event trigger for this city.
+        /// </summary>
+        protected virtual void doCultureEvent()
+        {
+            if (hasPlayer())
+            {
+                player().doEventTrigger(infos().Globals.CITY_CULTURE_EVENTTRIGGER, this);
+            }
+        }
+        #endregion
+
+        #region FoundReligion
+        /// <summary>
+        /// The game founds the religion with this city as its holy city, then the city takes it.
+        /// The founding stat and event go to the owner.
+        /// </summary>
+        public virtual void foundReligion(ReligionType eReligion, bool bStateReligion = false, bool bTriggerEvent = true)
+        {
+            game().setReligionHolyCity(eReligion, getID());
+            setReligion(eReligion, true);
+
+            if (hasPlayer())
+            {
+                player().incrementLeaderStat(infos().Globals.RELIGION_FOUNDED_STAT);
+
+                if (bStateReligion)
+                {
+                    player().setStateReligion(eReligion);
+                }
+
+                if (bTriggerEvent)
+                {
+                    player().doEventTrigger(infos().Globals.RELIGION_FOUNDED_EVENTTRIGGER, this, eReligion);
+                }
+            }
+        }
+        #endregion
+
+        #region Capture
+        public virtual PlayerType getCapturePlayer()
+        {
+            return mpCurrentData.meCapturePlayer;
+        }
+
+        /// <summary>
+        /// A city can be taken once its HP are gone.
+        /// </summary>
+        public virtual bool isVulnerable()
+        {
+            return getHP() <= 0;
+        }
+
+        public virtual void changeDamage(int iChange)
+        {
+            int iNewValue = Math.Max(0, Math.Min(getHPMax(), getDamage() + iChange));
+            changeCount(DirtyType.miDamage, ref mpCurrentData.miDamage, ref mpLastUpdateData.miDamage, iNewValue - getDamage());
+        }
+        #endregion
+
+        #region Improvements
+        /// <summary>
+        /// Counts the improvements on the territory, by type and by class.
+        /// </summary>
+        public virtual void changeImprovementCount(ImprovementType eIndex, int iChange)
+        {
+            if (iChange != 0)
+            {
+                updateLastData(DirtyType.maiImprovementCount, mpCurrentData.maiImprovementCount, ref mpLastUpdateData.maiImprovementCount);
+                mpCurrentData.maiImprovementCount[(int)eIndex] += iChange;
+
+                ImprovementClassType eClass = infos().improvement(eIndex).meClass;
+                if (eClass != ImprovementClassType.NONE)
+                {
+                    updateLastData(DirtyType.maiImprovementClassCount, mpCurrentData.maiImprovementClassCount, ref mpLastUpdateData.maiImprovementClassCount);
+                    mpCurrentData.maiImprovementClassCount[(int)eClass] += iChange;
+                }
+            }
+        }
+        #endregion
+
+        #region CityList
+        /// <summary>
+        /// Every yield's current value, less those eFlags leave out.
+        /// </summary>
+        public virtual YieldValues calculateNetYields(YieldFlags eFlags)
+        {
+            YieldValues pValues = new YieldValues((int)infos().yieldsNum());
+
+            for (YieldType eYield = 0; eYield < infos().yieldsNum(); eYield++)
+            {
+                if ((eFlags & YieldFlags.NO_CULTURE) != 0 && eYield == infos().Globals.CULTURE_YIELD)
+                {
+                    continue;
+                }
+                if ((eFlags & YieldFlags.NO_DISCONTENT) != 0 && eYield == infos().Globals.DISCONTENT_YIELD)
+                {
+                    continue;
+                }
+
+                pValues.maiValues[(int)eYield] = calculateCurrentYield(eYield);
+            }
+
+            return pValues;
+        }
+
+        public virtual int calculateYield(YieldType eYield)
+        {
+            return calculateCurrentYield(eYield);
+        }
+
+        /// <summary>
+        /// The culture level, counting the steps past the last culture.
+        /// </summary>
+        public virtual int getLevel()
+        {
+            return (int)getCulture() + getCultureStep();
+        }
+
+        /// <summary>
+        /// How many players hold a family in this city.
+        /// </summary>
+        public virtual int getNumFamilies()
+        {
+            int iCount = 0;
+
+            for (PlayerType eLoopPlayer = 0; eLoopPlayer < game().getNumPlayers(); eLoopPlayer++)
+            {
+                if (hasPlayerFamily(eLoopPlayer))
+                {
+                    iCount++;
+                }
+            }
+
+            return iCount;
+        }
+
+        /// <summary>
+        /// The religions here, a holy city counting once more for each religion it is holy to.
+        /// </summary>
+        public virtual int getReligionRating()
+        {
+            int iRating = getReligionCount();
+
+            for (ReligionType eReligion = 0; eReligion < infos().religionsNum(); eReligion++)
+            {
+                if (isReligionHolyCity(eReligion))
+                {
+                    iRating++;
+                }
+            }
+
+            return iRating;
+        }
+
+        public virtual CityStatusType getStatus()
+        {
+            if (hasGovernor())
+            {
+                return CityStatusType.GOVERNOR;
+            }
+            else if (canHaveGovenor())
+            {
+                return CityStatusType.NO_GOVERNOR;
+            }
+
+            return CityStatusType.GOVERNOR_DISABLED;
+        }
+        #endregion
+
+        #region MilitaryUnits
+        /// <summary>
+        /// Counts the owner's military units in the territory, in all and by family.
+        /// </summary>
+        public virtual void changeMilitaryUnitCount(FamilyType eFamily, int iChange)
+        {
+            changeCount(DirtyType.miMilitaryUnitCount, ref mpCurrentData.miMilitaryUnitCount, ref mpLastUpdateData.miMilitaryUnitCount, iChange);
+
+            if (eFamily != FamilyType.NONE)
+            {
+                updateLastData(DirtyType.maiMilitaryUnitFamilyCount, mpCurrentData.maiMilitaryUnitFamilyCount, ref mpLastUpdateData.maiMilitaryUnitFamilyCount);
+                mpCurrentData.maiMilitaryUnitFamilyCount[(int)eFamily] += iChange;
+            }
+        }
+        #endregion
+
+        #region BorderFill
+        /// <summary>
+        /// Claims each tile outside any territory whose neighbours all lie in this city's
+        /// territory, so the borders enclose no gaps.
+        /// </summary>
+        public virtual void doBorderFill()
+        {
+            using (var scopedKeyList = CollectionCache.GetListScoped<int>())
+            {
+                List<int> aiTerritoryTiles = scopedKeyList.Value;
+                aiTerritoryTiles.AddRange(getTerritoryTiles());
+
+                foreach (int iTileID in aiTerritoryTiles)
+                {
+                    Tile pTile = game().tile(iTileID);
+
+                    for (DirectionType eDirection = 0; eDirection < DirectionType.NUM_TYPES; eDirection++)
+                    {
+                        Tile pGapTile = pTile.tileAdjacent(eDirection);
+                        if (pGapTile == null || pGapTile.hasCityTerritory())
+                        {
+                            continue;
+                        }
+
+                        bool bEnclosed = true;
+
+                        for (DirectionType eGapDirection = 0; eGapDirection < DirectionType.NUM_TYPES; eGapDirection++)
+                        {
+                            Tile pAdjacentTile = pGapTile.tileAdjacent(eGapDirection);
+                            if (pAdjacentTile != null && pAdjacentTile.getCityTerritory() != getID())
+                            {
+                                bEnclosed = false;
+                                break;
+                            }
+                        }
+
+                        if (bEnclosed)
+                        {
+                            pGapTile.setOwner(getPlayer(), getTribe(), getID(), true, true);
+                        }
+                    }
+                }
+            }
         }
         #endregion
     }

@@ -2,6 +2,7 @@ using Ixretec.SystemCore;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 namespace WelmeZa.GameCore
@@ -1042,5 +1043,1052 @@ namespace WelmeZa.GameCore
                 SideStripCleanup();
             }
         }
+
+        //
+        // SETUP
+        //
+
+        /// <summary>
+        /// The constructor MapBuilder looks up by reflection. The map size comes from the game's
+        /// map size when it has one; terrain, resource and improvement types are looked up by
+        /// name, and a name the game data lacks leaves that type NONE.
+        /// </summary>
+        public DefaultMapScript(ref MapParameters mapParameters, Infos infos)
+        {
+            this.mapParameters = mapParameters;
+            this.infos = infos;
+            random = new Ixretec.SystemCore.Random(mapParameters.ulSeed);
+            players = mapParameters.lPlayers;
+
+            if (mapParameters.eMapSize != MapSizeType.NONE)
+            {
+                MapWidth = infos.mapSize(mapParameters.eMapSize).miWidth;
+                MapHeight = infos.mapSize(mapParameters.eMapSize).miHeight;
+            }
+
+            WATER_TERRAIN = infos.getType<TerrainType>("TERRAIN_WATER", false);
+            LUSH_TERRAIN = infos.getType<TerrainType>("TERRAIN_LUSH", false);
+            TEMPERATE_TERRAIN = infos.getType<TerrainType>("TERRAIN_TEMPERATE", false);
+            TROPICAL_TERRAIN = infos.getType<TerrainType>("TERRAIN_TROPICAL", false);
+            DESERT_TERRAIN = infos.getType<TerrainType>("TERRAIN_DESERT", false);
+            TUNDRA_TERRAIN = infos.getType<TerrainType>("TERRAIN_TUNDRA", false);
+            WET_TERRAIN = infos.getType<TerrainType>("TERRAIN_WET", false);
+
+            FOREST_VEGETATION = infos.getType<VegetationType>("VEGETATION_FOREST", false);
+            SCRUB_VEGETATION = infos.getType<VegetationType>("VEGETATION_SCRUB", false);
+
+            IRON_RESOURCE = infos.getType<ResourceType>("RESOURCE_IRON", false);
+            HORSE_RESOURCE = infos.getType<ResourceType>("RESOURCE_HORSE", false);
+            STONE_RESOURCE = infos.getType<ResourceType>("RESOURCE_STONE", false);
+            GOLD_RESOURCE = infos.getType<ResourceType>("RESOURCE_GOLD", false);
+            SILVER_RESOURCE = infos.getType<ResourceType>("RESOURCE_SILVER", false);
+            GEM_RESOURCE = infos.getType<ResourceType>("RESOURCE_GEM", false);
+
+            resourceImprovements[ResourceImprovement.FARM] = infos.getType<ImprovementType>("IMPROVEMENT_FARM", false);
+            resourceImprovements[ResourceImprovement.PASTURE] = infos.getType<ImprovementType>("IMPROVEMENT_PASTURE", false);
+            resourceImprovements[ResourceImprovement.MINE] = infos.getType<ImprovementType>("IMPROVEMENT_MINE", false);
+            resourceImprovements[ResourceImprovement.QUARRY] = infos.getType<ImprovementType>("IMPROVEMENT_QUARRY", false);
+            resourceImprovements[ResourceImprovement.CAMP] = infos.getType<ImprovementType>("IMPROVEMENT_CAMP", false);
+            resourceImprovements[ResourceImprovement.NETS] = infos.getType<ImprovementType>("IMPROVEMENT_NETS", false);
+            resourceImprovements[ResourceImprovement.GROVE] = infos.getType<ImprovementType>("IMPROVEMENT_GROVE", false);
+
+            richResourceDistributions = new List<Action<TileData>> { AddWealthyResources, AddRichCenterResources, AddRichSuburbResources, FarmingSpecialtyRich, GroveSpecialtyRich, FarmGroveMixRich, QuarrySpecialtyRich, CampSpecialtyRich, FoodPastureSpecialtyRich, PasturesCampsMixRich, MineSpecialtyRich };
+            richResourceDistributionsCoastal = new List<Action<TileData>>(richResourceDistributions) { WaterSpecialityWithFoodOnLandRich, WaterSpecialityWithProductionOnLandRich };
+            normalResourceDistributions = new List<Action<TileData>> { AddSecondRingBonanzaResources, AddProductionRichResources, AddClusterResources, AddThirdRingBonanzaResources };
+            normalResourceDistributionsCoastal = new List<Action<TileData>>(normalResourceDistributions) { WaterSpecialityWithFoodOnLandRich };
+            poorResourceDistributions = new List<Action<TileData>> { AddClusterResources, AddSecondRingBonanzaResources };
+            poorResourceDistributionsCoastal = new List<Action<TileData>>(poorResourceDistributions) { WaterSpecialityWithFoodOnLandRich };
+        }
+
+        public virtual int MapWidth { get; protected set; } = 36;
+        public virtual int MapHeight { get; protected set; } = 28;
+        public virtual int MinCitySiteDistance { get; protected set; } = 4;
+        public virtual bool MapEdgesSafe { get; protected set; } = true;
+
+        /// <summary>
+        /// A map file's tiles replace generation: Build then only copies them.
+        /// </summary>
+        public virtual void AssignMapData(MapData mapData)
+        {
+            this.mapData = mapData;
+            MapWidth = mapData.getMapWidth();
+            MapHeight = mapData.getMapHeight();
+            MapEdgesSafe = mapData.areMapEdgesSafe();
+        }
+
+        public virtual IEnumerable<TileData> GetTileData()
+        {
+            return Tiles;
+        }
+
+        public virtual int GetPlayerStart(PlayerType ePlayer)
+        {
+            return playerStarts.TryGetValue(ePlayer, out int iTileID) ? iTileID : -1;
+        }
+
+        public virtual void GetInvalidTilesForAI(PlayerType ePlayer, List<int> aiTiles)
+        {
+        }
+
+        public virtual void GetPriorityTilesForAI(PlayerType ePlayer, List<int> aiTiles)
+        {
+        }
+
+        /// <summary>
+        /// Generates the whole map in order: land and sea from a height field, terrain by
+        /// latitude and moisture, mountains and volcanoes, rain and rain shadow, rivers,
+        /// vegetation, city sites, player starts and then resources around them.
+        /// </summary>
+        public virtual bool Build()
+        {
+            using (new UnityProfileScope("DefaultMapScript.Build"))
+            {
+                if (mapData != null)
+                {
+                    Tiles = mapData.getTilesData();
+                    return Tiles.Count > 0;
+                }
+
+                if (MapWidth <= 0 || MapHeight <= 0)
+                {
+                    return false;
+                }
+
+                InitTiles();
+                GenerateElevation();
+                GenerateTerrain();
+
+                AddMountains(random.Next(360), MountainPercent, 30, true, 20, 60, 30, 50.0);
+                AddVolcanicMountains(-1, Math.Max(1, MapWidth * MapHeight / 1500));
+
+                ResetDistances();
+                MeasureMountainStrength();
+                ApplyOceanicRains();
+
+                AddRivers();
+                AddVegetation();
+
+                ResetDistances();
+                AddCitySites();
+                AddPlayerStarts();
+
+                if (mapParameters.IsMultiplayer())
+                {
+                    AddBalancedPlayerStartResources();
+                }
+                else
+                {
+                    AddRandomPlayerStartResources();
+                }
+                AddCitySiteResources();
+                AddUnaffiliatedResources();
+                MirrorResources();
+
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Latitude runs 0 at the middle row to 90 at the top and bottom rows.
+        /// </summary>
+        protected virtual void InitTiles()
+        {
+            Tiles = new List<TileData>(MapWidth * MapHeight);
+            for (int i = 0; i < MapWidth * MapHeight; i++)
+            {
+                TileData tile = new TileData(i);
+                tile.miLatitude = Math.Abs(TileY(tile) * 2 - (MapHeight - 1)) * 90 / Math.Max(1, MapHeight);
+                Tiles.Add(tile);
+            }
+        }
+
+        /// <summary>
+        /// Tiles below the water level of a smooth height field become sea; the field falls off
+        /// toward the map edges, so land gathers in the middle.
+        /// </summary>
+        protected virtual void GenerateElevation()
+        {
+            heightGen = new NoiseGenerator(MapWidth, MapHeight, random.NextSeed());
+            heightGen.AddNoise(Math.Max(MapWidth, MapHeight) / 3.0f, 1.0f, 0.5f);
+            heightGen.Normalize();
+
+            List<float> afLevels = new List<float>();
+            foreach (TileData tile in Tiles)
+            {
+                int iEdge = infos.utils().distanceFromEdge(tile.ID, MapWidth, MapHeight);
+                float fFalloff = Math.Min(1.0f, iEdge / 3.0f);
+                tile.miElevation = (int)(1000 * heightGen.GetValue(TileX(tile), TileY(tile)) * fFalloff);
+                afLevels.Add(tile.miElevation);
+            }
+
+            afLevels.Sort();
+            int iWaterLevel = (int)afLevels[Math.Min(afLevels.Count - 1, afLevels.Count * WaterPercent / 100)];
+            int iHillLevel = (int)afLevels[Math.Min(afLevels.Count - 1, afLevels.Count * (100 - HillPercent) / 100)];
+
+            foreach (TileData tile in Tiles)
+            {
+                if (tile.miElevation < iWaterLevel)
+                {
+                    tile.meTerrain = WATER_TERRAIN;
+                    tile.meHeight = infos.Globals.COAST_HEIGHT;
+                }
+                else
+                {
+                    tile.meTerrain = TEMPERATE_TERRAIN;
+                    tile.meHeight = (tile.miElevation >= iHillLevel) ? infos.Globals.HILL_HEIGHT : infos.Globals.DEFAULT_HEIGHT;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Land far from the equator turns to tundra; elsewhere a moisture field makes it lush,
+        /// temperate or, in the warm half, tropical.
+        /// </summary>
+        protected virtual void GenerateTerrain()
+        {
+            NoiseGenerator moistureGen = new NoiseGenerator(MapWidth, MapHeight, random.NextSeed());
+            moistureGen.AddNoise(Math.Max(MapWidth, MapHeight) / 4.0f, 1.0f, 0.5f);
+            moistureGen.Normalize();
+
+            foreach (TileData tile in Tiles)
+            {
+                if (IsWater(tile))
+                {
+                    continue;
+                }
+
+                float fMoisture = moistureGen.GetValue(TileX(tile), TileY(tile));
+                if (tile.miLatitude >= TundraLatitude)
+                {
+                    tile.meTerrain = TUNDRA_TERRAIN;
+                }
+                else if (fMoisture > 0.66f)
+                {
+                    tile.meTerrain = LUSH_TERRAIN;
+                }
+                else if (fMoisture < 0.33f && tile.miLatitude <= CoolLatitude)
+                {
+                    tile.meTerrain = TROPICAL_TERRAIN;
+                }
+                else
+                {
+                    tile.meTerrain = TEMPERATE_TERRAIN;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Rivers start at high ground and follow the flow network down to the sea; about one
+        /// river per 150 tiles is drawn.
+        /// </summary>
+        protected virtual void AddRivers()
+        {
+            using (new UnityProfileScope("DefaultMapScript.AddRivers"))
+            {
+                DoRiverConnections();
+
+                List<TileData> sources = GetRiverSources().ToList();
+                sources.Shuffle(random.NextSeed());
+
+                Dictionary<int, TileData> riverTiles = new Dictionary<int, TileData>();
+                int iNumRivers = Math.Max(1, MapWidth * MapHeight / 150);
+                foreach (TileData source in sources)
+                {
+                    if (iNumRivers <= 0)
+                    {
+                        break;
+                    }
+                    if (riverTiles.ContainsKey(source.ID))
+                    {
+                        continue;
+                    }
+
+                    TileEdge edge = GetTangentialRiverFlowEdge(source) ?? GetRadialRiverFlowEdge(source);
+                    if (edge != null)
+                    {
+                        DoRiver(edge, riverTiles);
+                        iNumRivers--;
+                    }
+                }
+
+                ResetDistances(false);
+            }
+        }
+
+        /// <summary>
+        /// Forest grows on lush and temperate land, scrub on tropical land; mountains, deserts,
+        /// tundra and water stay bare.
+        /// </summary>
+        protected virtual void AddVegetation()
+        {
+            foreach (TileData tile in Tiles)
+            {
+                if (IsWater(tile) || IsMountainAny(tile) || tile.meVegetation != VegetationType.NONE)
+                {
+                    continue;
+                }
+
+                if ((tile.meTerrain == LUSH_TERRAIN || tile.meTerrain == TEMPERATE_TERRAIN) && random.Next(100) < ForestPercent)
+                {
+                    tile.meVegetation = FOREST_VEGETATION;
+                }
+                else if (tile.meTerrain == TROPICAL_TERRAIN && random.Next(100) < ScrubPercent)
+                {
+                    tile.meVegetation = SCRUB_VEGETATION;
+                }
+            }
+        }
+
+        /// <summary>
+        /// City sites go on passable land away from the map edge, at least MinCitySiteDistance
+        /// from each other; fresh water is tried first, then the rest in random order.
+        /// </summary>
+        protected virtual void AddCitySites()
+        {
+            using (new UnityProfileScope("DefaultMapScript.AddCitySites"))
+            {
+                List<TileData> candidates = Tiles.Where(x => !IsWater(x) && !IsMountainAny(x) && !x.mbBoundary && GetDistanceFromBoundary(x) > 2).ToList();
+                candidates.Shuffle(random.NextSeed());
+                candidates = candidates.OrderBy(x => IsFreshWaterAccess(x) ? 0 : 1).ToList();
+
+                List<TileData> sites = new List<TileData>();
+                foreach (TileData tile in candidates)
+                {
+                    if (sites.All(x => TileDistance(x.ID, tile.ID) >= MinCitySiteDistance))
+                    {
+                        tile.meCitySite = CitySiteType.ACTIVE;
+                        tile.meVegetation = VegetationType.NONE;
+                        sites.Add(tile);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Each player takes the city site farthest from the starts already given, so players
+        /// spread over the land; that site becomes an active start.
+        /// </summary>
+        protected virtual void AddPlayerStarts()
+        {
+            List<TileData> sites = Tiles.Where(x => x.meCitySite == CitySiteType.ACTIVE).ToList();
+
+            for (int i = 0; i < players.Count && sites.Count > 0; i++)
+            {
+                TileData bestSite = null;
+                int iBestDistance = -1;
+                foreach (TileData site in sites)
+                {
+                    int iDistance = (playerStarts.Count == 0) ? GetDistanceFromBoundary(site) : playerStarts.Values.Min(x => TileDistance(x, site.ID));
+                    if (iDistance > iBestDistance)
+                    {
+                        iBestDistance = iDistance;
+                        bestSite = site;
+                    }
+                }
+
+                bestSite.meCitySite = CitySiteType.ACTIVE_START;
+                playerStarts[(PlayerType)i] = bestSite.ID;
+                sites.Remove(bestSite);
+            }
+        }
+
+        //
+        // TILES
+        //
+
+        protected virtual TileData GetTile(int iTileID)
+        {
+            return (iTileID >= 0 && iTileID < Tiles.Count) ? Tiles[iTileID] : null;
+        }
+
+        protected virtual TileData GetTile(int iX, int iY)
+        {
+            if (iX < 0 || iY < 0 || iX >= MapWidth || iY >= MapHeight)
+            {
+                return null;
+            }
+            return GetTile(iX + iY * MapWidth);
+        }
+
+        protected virtual TileData TileAdjacent(TileData tile, DirectionType dir)
+        {
+            if (tile == null)
+            {
+                return null;
+            }
+            return GetTile(infos.utils().tileIDAdjacent(tile.ID, dir, MapWidth, MapHeight));
+        }
+
+        protected virtual int TileX(TileData tile)
+        {
+            return tile.ID % MapWidth;
+        }
+
+        protected virtual int TileY(TileData tile)
+        {
+            return tile.ID / MapWidth;
+        }
+
+        protected virtual bool YIsEven(int iY)
+        {
+            return (iY % 2) == 0;
+        }
+
+        protected virtual int TileDistance(int iTileA, int iTileB)
+        {
+            return infos.utils().distance(iTileA % MapWidth, iTileA / MapWidth, iTileB % MapWidth, iTileB / MapWidth);
+        }
+
+        protected virtual int CountAdjacent(TileData tile, Func<TileData, bool> predicate)
+        {
+            int count = 0;
+            for (DirectionType dir = DirectionType.NW; dir < DirectionType.NUM_TYPES; dir++)
+            {
+                TileData adjTile = TileAdjacent(tile, dir);
+                if (adjTile != null && predicate(adjTile))
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// A 60-degree sector per direction: 0 degrees is east and angles turn toward north.
+        /// </summary>
+        protected virtual DirectionType AngleToDirection(int iAngle)
+        {
+            DirectionType[] aeDirections = { DirectionType.E, DirectionType.NE, DirectionType.NW, DirectionType.W, DirectionType.SW, DirectionType.SE };
+            int iSector = (int)Math.Round((((iAngle % 360) + 360) % 360) / 60.0) % 6;
+            return aeDirections[iSector];
+        }
+
+        protected virtual bool IsWater(TileData tile)			{ return tile != null && tile.meTerrain == WATER_TERRAIN; }
+        protected virtual bool IsMountainAny(TileData tile)		{ return tile != null && (tile.meHeight == infos.Globals.MOUNTAIN_HEIGHT || tile.meHeight == infos.Globals.VOLCANO_HEIGHT); }
+        protected virtual bool IsFlat(TileData tile)			{ return tile != null && tile.meHeight == infos.Globals.DEFAULT_HEIGHT; }
+        protected virtual bool IsFlatOrHills(TileData tile)		{ return tile != null && (tile.meHeight == infos.Globals.DEFAULT_HEIGHT || tile.meHeight == infos.Globals.HILL_HEIGHT); }
+        protected virtual bool IsDesert(TileData tile)			{ return tile != null && tile.meTerrain == DESERT_TERRAIN; }
+        protected virtual bool IsTundra(TileData tile)			{ return tile != null && tile.meTerrain == TUNDRA_TERRAIN; }
+        protected virtual bool HasVegetation(TileData tile)		{ return tile != null && tile.meVegetation != VegetationType.NONE; }
+        protected virtual bool IsForest(TileData tile)			{ return tile != null && FOREST_VEGETATION != VegetationType.NONE && tile.meVegetation == FOREST_VEGETATION; }
+        protected virtual bool IsScrub(TileData tile)			{ return tile != null && SCRUB_VEGETATION != VegetationType.NONE && tile.meVegetation == SCRUB_VEGETATION; }
+
+        //
+        // DISTANCES
+        //
+
+        /// <summary>
+        /// Fills a cache with each tile's step distance to the nearest tile matching the test,
+        /// breadth first from all of them at once; with none, every tile gets int.MaxValue.
+        /// </summary>
+        protected virtual void CalculateDistances(Dictionary<int, int> distances, Func<TileData, bool> isSource)
+        {
+            distances.Clear();
+            ArrayDeque<TileData> queue = new ArrayDeque<TileData>();
+            foreach (TileData tile in Tiles)
+            {
+                if (isSource(tile))
+                {
+                    distances[tile.ID] = 0;
+                    queue.AddBack(tile);
+                }
+            }
+
+            while (!queue.IsEmpty())
+            {
+                TileData tile = queue.RemoveFront();
+                for (DirectionType dir = DirectionType.NW; dir < DirectionType.NUM_TYPES; dir++)
+                {
+                    TileData adjTile = TileAdjacent(tile, dir);
+                    if (adjTile != null && !distances.ContainsKey(adjTile.ID))
+                    {
+                        distances[adjTile.ID] = distances[tile.ID] + 1;
+                        queue.AddBack(adjTile);
+                    }
+                }
+            }
+
+            foreach (TileData tile in Tiles)
+            {
+                distances.TryAdd(tile.ID, int.MaxValue);
+            }
+        }
+
+        protected virtual void CalculateDistancesFromWater()		{ CalculateDistances(distancesFromWater, x => x.isWater(infos)); }
+        protected virtual void CalculateDistancesFromLand()			{ CalculateDistances(distancesFromLand, x => !x.isWater(infos)); }
+        protected virtual void CalculateDistancesFromSaltWater()	{ CalculateDistances(distancesFromOcean, x => x.isSaltWater(infos)); }
+        protected virtual void CalculateDistancesFromRiver()		{ CalculateDistances(distancesFromRiver, IsRiver); }
+        protected virtual void CalculateDistancesFromBoundary()		{ CalculateDistances(distancesFromBoundary, x => x.mbBoundary); }
+        protected virtual void CalculateDistancesFromUrban()		{ CalculateDistances(distancesFromUrban, x => x.meTerrain == infos.Globals.URBAN_TERRAIN); }
+        protected virtual void CalculateDistancesFromResource()		{ CalculateDistances(distancesFromResource, x => x.meResource != ResourceType.NONE); }
+
+        /// <summary>
+        /// The closest city site of any kind, in steps; int.MaxValue when the map has none.
+        /// </summary>
+        protected virtual int GetClosestCityDistance(TileData tile)
+        {
+            int iBest = int.MaxValue;
+            foreach (TileData site in Tiles)
+            {
+                if (site.meCitySite != CitySiteType.NONE)
+                {
+                    iBest = Math.Min(iBest, TileDistance(site.ID, tile.ID));
+                }
+            }
+            return iBest;
+        }
+
+        //
+        // RIVERS
+        //
+
+        /// <summary>
+        /// An edge's height is the mean of the height field on its two tiles.
+        /// </summary>
+        protected virtual float GetEdgeElevation(TileData tile, DirectionType dir)
+        {
+            float value = heightGen.GetValue(TileX(tile), TileY(tile));
+            TileData adjTile = TileAdjacent(tile, dir);
+            if (adjTile != null)
+            {
+                value = (value + heightGen.GetValue(TileX(adjTile), TileY(adjTile))) / 2.0f;
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// The third tile at the corner an edge flows toward: clockwise flow ends at the corner
+        /// shared with the next edge clockwise, counter-clockwise flow at the previous one.
+        /// </summary>
+        protected virtual TileData GetFlowInTile(TileEdge edge)
+        {
+            int iStep = (edge.rot == RotationType.COUNTER_CLOCKWISE) ? -1 : 1;
+            return TileAdjacent(edge.tile, infos.utils().wrapDirection(edge.edge, iStep));
+        }
+
+        //
+        // RAIN
+        //
+
+        /// <summary>
+        /// Moves a tile one step drier, at most once unless told to ignore earlier shadow; the
+        /// strong form moves it two steps. Rain shadow never makes desert by itself.
+        /// </summary>
+        protected virtual void ApplyRainShadowToTile(TileData tile, bool bStrong, bool ignore_existing_shadow = false)
+        {
+            if (!ignore_existing_shadow && rainShadowTiles.Contains(tile.ID))
+            {
+                return;
+            }
+            if (!IsFlatOrHills(tile) || IsWater(tile))
+            {
+                return;
+            }
+
+            for (int iStep = (bStrong ? 2 : 1); iStep > 0; iStep--)
+            {
+                if (tile.meTerrain == WET_TERRAIN)
+                {
+                    tile.meTerrain = LUSH_TERRAIN;
+                }
+                else if (tile.meTerrain == LUSH_TERRAIN)
+                {
+                    tile.meTerrain = TEMPERATE_TERRAIN;
+                }
+                else if (tile.meTerrain == TEMPERATE_TERRAIN)
+                {
+                    tile.meTerrain = TROPICAL_TERRAIN;
+                }
+            }
+            rainShadowTiles.Add(tile.ID);
+        }
+
+        //
+        // MOUNTAINS
+        //
+
+        /// <summary>
+        /// Draws one straight stretch of a mountain chain from (iOriginX, iOriginY), raising a
+        /// row across the chain at each step. It stops early at the map edge or on meeting
+        /// mountains that belong to another chain.
+        /// </summary>
+        protected virtual LineSegmentDestinationTile DrawMountainLineSegment(int iOriginX, int iOriginY, int iAngleInDegrees, int iLength, int iGapPercentChance, int iExtraWidePercent, int iMinPlateauLength, int iMaxPlateauLength, int iMinHillLength, int iMaxHillLength, List<int> mainLineTilesInThisMountainRange)
+        {
+            LineSegmentDestinationTile lineSegmentDestination = new LineSegmentDestinationTile() { dest_x = iOriginX, dest_y = iOriginY };
+
+            double radians = Math.PI / 180.0 * iAngleInDegrees;
+            double realX = iOriginX, realY = iOriginY;
+            TileData previousTile = GetTile(iOriginX, iOriginY);
+
+            for (int loopStep = 0; loopStep < iLength; loopStep++)
+            {
+                int numLowPercentilePicksOnMountainRow = GetRowWidth(iMountainVariationSampleCounter);
+                iMountainVariationSampleCounter++;
+
+                realX += Math.Cos(radians);
+                realY += Math.Sin(radians);
+                int iLoop_y = (int)Math.Round(realY);
+                int dest = (int)Math.Round(YIsEven(iLoop_y) ? realX : realX + 0.5);
+
+                TileData tile = GetTile(dest, iLoop_y);
+                if (tile == null)
+                {
+                    lineSegmentDestination.bSegmentWentOffMapEdge = true;
+                    break;
+                }
+                if (tile == previousTile)
+                {
+                    continue;
+                }
+                if (IsMountainAny(tile) && !mainLineTilesInThisMountainRange.Contains(tile.ID))
+                {
+                    lineSegmentDestination.bSegmentCollidedWithExistingMountains = true;
+                    break;
+                }
+
+                iMountainChainTileCounter++;
+                previousTile = tile;
+
+                if (tile.meTerrain != WATER_TERRAIN)
+                {
+                    HeightType eHeight = (numLowPercentilePicksOnMountainRow == 0) ? infos.Globals.HILL_HEIGHT : infos.Globals.MOUNTAIN_HEIGHT;
+                    lineSegmentDestination.dest_x = dest;
+                    lineSegmentDestination.dest_y = iLoop_y;
+                    tile.meHeight = eHeight;
+                    tile.miTerrainFormationID.Set(iNextTerrainFormationID);
+                    if (eHeight == infos.Globals.MOUNTAIN_HEIGHT)
+                    {
+                        mainLineTilesInThisMountainRange.Add(tile.ID);
+                    }
+                }
+
+                int iPlateauLengthToUse = Math.Max(0, iMinPlateauLength);
+                if (iMaxPlateauLength - iMinPlateauLength > 0)
+                {
+                    iPlateauLengthToUse += 1 + (int)(mountain_side_strip_plateau_variance.GetValue(iMountainChainTileCounter, 1) * (iMaxPlateauLength - iMinPlateauLength));
+                }
+                int iHillLengthToUse = Math.Max(0, iMinHillLength);
+                if (iMaxHillLength - iMinHillLength > 0)
+                {
+                    iHillLengthToUse += 1 + (int)(mountain_side_strip_hill_variance.GetValue(iMountainChainTileCounter, 1) * (iMaxHillLength - iMinHillLength));
+                }
+
+                PopulateMountainRow(tile, iAngleInDegrees, 0, numLowPercentilePicksOnMountainRow, iGapPercentChance, iPlateauLengthToUse, iHillLengthToUse);
+            }
+
+            return lineSegmentDestination;
+        }
+
+        /// <summary>
+        /// The width of the row at one sample of the variation noise: 0 leaves a gap in the
+        /// chain, then 2, 3 and 4 as the sample falls in the wider percentile bands, and 5 for
+        /// the widest band a terrain line may use.
+        /// </summary>
+        protected virtual int GetRowWidth(int iSample)
+        {
+            int iWidth = 0;
+            if (mountain_normal_width.Any(x => x.x == iSample)) iWidth = 2;
+            if (mountain_extra_width.Any(x => x.x == iSample)) iWidth = 3;
+            if (mountain_width_four.Any(x => x.x == iSample) || terrain_width_four.Any(x => x.x == iSample)) iWidth = 4;
+            if (terrain_width_five.Any(x => x.x == iSample)) iWidth = 5;
+            return iWidth;
+        }
+
+        /// <summary>
+        /// Raises the row across the chain at tile: mountains on both sides make up iWidth tiles
+        /// with the main-line tile (an odd extra tile goes to a random side), then a plateau of
+        /// hills, then scattered hills, stopping at water. The first iGap side tiles are skipped.
+        /// </summary>
+        protected virtual void PopulateMountainRow(TileData tile, int iAngleInDegrees, int iGap, int iWidth, int iGapAmount, int iPlateauLength, int iHillLength)
+        {
+            int iExtra = Math.Max(0, iWidth - 1);
+            int iLeft = iExtra / 2 + ((iExtra % 2 == 1 && random.Next(2) == 0) ? 1 : 0);
+            int iRight = iExtra - iLeft;
+
+            PopulateMountainSide(tile, AngleToDirection(iAngleInDegrees + 90), iGap, iLeft, iPlateauLength, iHillLength);
+            PopulateMountainSide(tile, AngleToDirection(iAngleInDegrees - 90), iGap, iRight, iPlateauLength, iHillLength);
+        }
+
+        protected virtual void PopulateMountainSide(TileData tile, DirectionType dir, int iGap, int iMountains, int iPlateauLength, int iHillLength)
+        {
+            TileData loopTile = tile;
+            for (int i = 0; i < iGap + iMountains + iPlateauLength + iHillLength; i++)
+            {
+                loopTile = TileAdjacent(loopTile, dir);
+                if (loopTile == null || IsWater(loopTile))
+                {
+                    return;
+                }
+                if (i < iGap)
+                {
+                    continue;
+                }
+
+                if (i < iGap + iMountains)
+                {
+                    loopTile.meHeight = infos.Globals.MOUNTAIN_HEIGHT;
+                    loopTile.miTerrainFormationID.Set(iNextTerrainFormationID);
+                }
+                else if (!IsMountainAny(loopTile) && (i < iGap + iMountains + iPlateauLength || random.Next(2) == 0))
+                {
+                    loopTile.meHeight = infos.Globals.HILL_HEIGHT;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws a line of raised terrain from (iOriginX, iOriginY), one row across it per step
+        /// with the width the variation noise gives, at most iMaxWidth; bSkipOrigin leaves the
+        /// first tile to a line already drawn from the same point.
+        /// </summary>
+        protected virtual void DrawTerrainLineSegment(int iOriginX, int iOriginY, int iAngleInDegrees, int iLength, int iMaxWidth, int iTerrainFormationID, HeightType eHeight, TerrainType eTerrain = TerrainType.NONE, bool bSkipOrigin = false)
+        {
+            double radians = Math.PI / 180.0 * iAngleInDegrees;
+            double realX = iOriginX, realY = iOriginY;
+
+            for (int loopStep = 0; loopStep < iLength; loopStep++)
+            {
+                if (loopStep > 0 || bSkipOrigin)
+                {
+                    realX += Math.Cos(radians);
+                    realY += Math.Sin(radians);
+                }
+                int iLoop_y = (int)Math.Round(realY);
+                TileData tile = GetTile((int)Math.Round(YIsEven(iLoop_y) ? realX : realX + 0.5), iLoop_y);
+                if (tile == null)
+                {
+                    return;
+                }
+
+                PopulateTerrainRow(tile, iAngleInDegrees, Math.Max(1, Math.Min(iMaxWidth, GetRowWidth(loopStep + 1))), iTerrainFormationID, eHeight, eTerrain);
+            }
+        }
+
+        /// <summary>
+        /// Raises iWidth tiles across the line at tile, tile itself first, the rest split over
+        /// both sides; water and mountains are left as they are.
+        /// </summary>
+        protected virtual void PopulateTerrainRow(TileData tile, int iAngleInDegrees, int iWidth, int iTerrainFormationID, HeightType eHeight, TerrainType eTerrain = TerrainType.NONE)
+        {
+            SetTerrainRowTile(tile, iTerrainFormationID, eHeight, eTerrain);
+
+            DirectionType[] aeSides = { AngleToDirection(iAngleInDegrees + 90), AngleToDirection(iAngleInDegrees - 90) };
+            TileData[] aSideTiles = { tile, tile };
+            for (int i = 1; i < iWidth; i++)
+            {
+                int iSide = i % 2;
+                aSideTiles[iSide] = TileAdjacent(aSideTiles[iSide], aeSides[iSide]);
+                if (aSideTiles[iSide] != null)
+                {
+                    SetTerrainRowTile(aSideTiles[iSide], iTerrainFormationID, eHeight, eTerrain);
+                }
+            }
+        }
+
+        protected virtual void SetTerrainRowTile(TileData tile, int iTerrainFormationID, HeightType eHeight, TerrainType eTerrain)
+        {
+            if (tile == null || IsWater(tile) || IsMountainAny(tile))
+            {
+                return;
+            }
+
+            tile.meHeight = eHeight;
+            if (eTerrain != TerrainType.NONE)
+            {
+                tile.meTerrain = eTerrain;
+            }
+            tile.miTerrainFormationID.Set(iTerrainFormationID);
+        }
+
+        /// <summary>
+        /// The width bands and side-strip noise of a chain live only while it is drawn.
+        /// </summary>
+        protected virtual void SideStripCleanup()
+        {
+            mountain_normal_width = new List<NoiseGenerator.TileValue>();
+            mountain_extra_width = new List<NoiseGenerator.TileValue>();
+            mountain_width_four = new List<NoiseGenerator.TileValue>();
+            terrain_width_four = new List<NoiseGenerator.TileValue>();
+            terrain_width_five = new List<NoiseGenerator.TileValue>();
+            mountain_side_strip_plateau_variance = null;
+            mountain_side_strip_hill_variance = null;
+        }
+
+        //
+        // RESOURCES
+        //
+
+        /// <summary>
+        /// The improvement a resource is worked with: the first of the script's improvements that
+        /// the game data says is valid on it.
+        /// </summary>
+        protected virtual ResourceImprovement GetResourceImprovement(ResourceType resource)
+        {
+            foreach (KeyValuePair<ResourceImprovement, ImprovementType> kvp in resourceImprovements)
+            {
+                if (kvp.Value != ImprovementType.NONE && infos.Helpers.isImprovementResourceValid(kvp.Value, resource))
+                {
+                    return kvp.Key;
+                }
+            }
+            return ResourceImprovement.NONE;
+        }
+
+        protected virtual ResourceCategory GetResourceCategory(ResourceType resource)
+        {
+            InfoResource info = infos.resource(resource);
+            ResourceCategory category = ResourceCategory.NONE;
+            if (info.mbFood) category |= ResourceCategory.FOOD;
+            if (info.mbProduction) category |= ResourceCategory.PRODUCTION;
+            if (info.mbLuxury) category |= ResourceCategory.LUXURY;
+            if (info.mbLateGathered) category |= ResourceCategory.LATE_GATHERED;
+            return category;
+        }
+
+        /// <summary>
+        /// NONE matches every resource; combined categories match a resource in any of them.
+        /// </summary>
+        protected virtual bool IsResourceCategory(ResourceType resource, ResourceCategory category)
+        {
+            return category == ResourceCategory.NONE || (GetResourceCategory(resource) & category) != 0;
+        }
+
+        /// <summary>
+        /// A resource goes on an empty, non-boundary tile that is not a city site or a mountain,
+        /// on a terrain its data allows; net resources need salt water and all others land.
+        /// </summary>
+        protected virtual bool CanPlaceResource(TileData tile, ResourceType resource)
+        {
+            if (tile == null || resource == ResourceType.NONE || tile.mbBoundary || tile.meResource != ResourceType.NONE || tile.meCitySite != CitySiteType.NONE || IsMountainAny(tile))
+            {
+                return false;
+            }
+            if (infos.resource(resource).miProbThousand <= 0 && infos.resource(resource).miMinPerPlayer <= 0)
+            {
+                return false;
+            }
+            if ((GetResourceImprovement(resource) == ResourceImprovement.NETS) != tile.isSaltWater(infos))
+            {
+                return false;
+            }
+            if (IsWater(tile) && !tile.isSaltWater(infos))
+            {
+                return false;
+            }
+
+            bool[] abTerrainValid = infos.resource(resource).mabTerrainValid;
+            return abTerrainValid == null || (tile.meTerrain != TerrainType.NONE && abTerrainValid[(int)tile.meTerrain]);
+        }
+
+        /// <summary>
+        /// The tiles in rings iMinRing to iMaxRing around the site, nearer rings first and in
+        /// random order within a ring.
+        /// </summary>
+        protected virtual List<TileData> GetRingTiles(TileData siteTile, int iMinRing, int iMaxRing)
+        {
+            List<TileData> ringTiles = new List<TileData>();
+            for (int iRing = iMinRing; iRing <= iMaxRing; iRing++)
+            {
+                List<TileData> ring = infos.utils().calculateTileRingIds(siteTile.ID, iRing, MapWidth, MapHeight).Where(x => x >= 0).Select(x => GetTile(x)).Where(x => x != null).ToList();
+                ring.Shuffle(random.NextSeed());
+                ringTiles.AddRange(ring);
+            }
+            return ringTiles;
+        }
+
+        /// <summary>
+        /// Picks tiles for up to iMax resources, each drawn from the candidates for its tile in
+        /// random order. Nothing is placed and the result is empty when fewer than iMin are
+        /// found; otherwise the picks are placed unless bPlace is false.
+        /// </summary>
+        protected virtual Dictionary<int, ResourceType> PlaceRingResources(TileData siteTile, int iMinRing, int iMaxRing, int iMin, int iMax, List<ResourceType> candidates, bool bPlace = true)
+        {
+            Dictionary<int, ResourceType> picked = new Dictionary<int, ResourceType>();
+            if (iMax <= 0 || candidates.Count == 0)
+            {
+                return picked;
+            }
+
+            foreach (TileData tile in GetRingTiles(siteTile, iMinRing, iMaxRing))
+            {
+                if (picked.Count >= iMax)
+                {
+                    break;
+                }
+
+                List<ResourceType> valid = candidates.Where(x => CanPlaceResource(tile, x)).ToList();
+                if (valid.Count > 0)
+                {
+                    picked[tile.ID] = valid[random.Next(valid.Count)];
+                }
+            }
+
+            if (picked.Count < iMin)
+            {
+                picked.Clear();
+            }
+            else if (bPlace)
+            {
+                PlaceResources(picked);
+            }
+            return picked;
+        }
+
+        protected virtual List<ResourceType> GetResourceCandidates(ResourceCategory category, ResourceImprovement improvement)
+        {
+            List<ResourceType> candidates = new List<ResourceType>();
+            for (ResourceType resource = 0; resource < infos.resourcesNum(); resource++)
+            {
+                if (IsResourceCategory(resource, category) && (improvement == ResourceImprovement.NONE || GetResourceImprovement(resource) == improvement))
+                {
+                    candidates.Add(resource);
+                }
+            }
+            return candidates;
+        }
+
+        protected virtual Dictionary<int, ResourceType> PlaceRingResourcesVarious(TileData siteTile, ResourceCategory category, int iMinRing, int iMaxRing, int iMin, int iMax)
+        {
+            return PlaceRingResources(siteTile, iMinRing, iMaxRing, iMin, iMax, GetResourceCandidates(category, ResourceImprovement.NONE));
+        }
+
+        protected virtual Dictionary<int, ResourceType> PlaceRingResourcesByImprovementType(ResourceImprovement improvement, ResourceCategory category, TileData siteTile, int iMinRing, int iMaxRing, int iMin, int iMax)
+        {
+            return PlaceRingResources(siteTile, iMinRing, iMaxRing, iMin, iMax, GetResourceCandidates(category, improvement));
+        }
+
+        /// <summary>
+        /// Places copies of one resource type; tileResources, when given, are picks made
+        /// earlier for the same group and are placed together with these.
+        /// </summary>
+        protected virtual Dictionary<int, ResourceType> PlaceRingResourcesSpecific(TileData siteTile, ResourceType resource, int iMinRing, int iMaxRing, int iMin, int iMax, IDictionary<int, ResourceType> tileResources = null, int exitAfter = int.MaxValue)
+        {
+            Dictionary<int, ResourceType> picked = PlaceRingResources(siteTile, iMinRing, iMaxRing, iMin, Math.Min(iMax, exitAfter), new List<ResourceType> { resource });
+            if (tileResources != null && picked.Count >= iMin)
+            {
+                PlaceResources(tileResources.Where(x => GetTile(x.Key).meResource == ResourceType.NONE).ToDictionary(x => x.Key, x => x.Value));
+            }
+            return picked;
+        }
+
+        /// <summary>
+        /// Finds iMin to iMax tiles for a single resource type of the category, trying the types
+        /// in random order and at most exitAfter of them. The picks are returned, not placed.
+        /// </summary>
+        protected virtual Dictionary<int, ResourceType> PlaceRingResourcesSingleType(ResourceCategory category, TileData siteTile, int iMinRing, int iMaxRing, int iMin, int iMax, int exitAfter = int.MaxValue)
+        {
+            List<ResourceType> candidates = GetResourceCandidates(category, ResourceImprovement.NONE);
+            candidates.Shuffle(random.NextSeed());
+
+            foreach (ResourceType resource in candidates.Take(exitAfter))
+            {
+                Dictionary<int, ResourceType> picked = PlaceRingResources(siteTile, iMinRing, iMaxRing, Math.Max(1, iMin), iMax, new List<ResourceType> { resource }, false);
+                if (picked.Count > 0)
+                {
+                    return picked;
+                }
+            }
+            return new Dictionary<int, ResourceType>();
+        }
+
+        //
+        // FIELDS
+        //
+
+        protected MapParameters mapParameters;
+        protected Infos infos;
+        protected Ixretec.SystemCore.Random random;
+        protected MapData mapData = null;
+        protected List<TileData> Tiles = new List<TileData>();
+        protected List<PlayerParameters> players;
+        protected Dictionary<PlayerType, int> playerStarts = new Dictionary<PlayerType, int>();
+        protected List<TerrainArea> terrainAreas = new List<TerrainArea>();
+
+        protected bool DebugLog = false;
+        protected bool DebugLogVerbose = false;
+        protected bool MirrorMap = false;
+
+        protected int WaterPercent = 40;
+        protected int HillPercent = 8;
+        protected double MountainPercent = 8.0;
+        protected int ForestPercent = 30;
+        protected int ScrubPercent = 25;
+        protected int TundraLatitude = 75;
+        protected int CoolLatitude = 50;
+        protected DirectionType PrimaryWindDirection = DirectionType.E;
+        protected int RainStrength = 6;
+        protected int RainShadowAdjustment = 2;
+        protected int MaxRainShadowLength = 6;
+        protected int MaxRainDumpLength = 3;
+        protected int CitySiteMaxResourceDistance = 5;
+        protected ResourceDensityType ResourceDensity = ResourceDensityType.NORMAL;
+
+        protected TerrainType WATER_TERRAIN;
+        protected TerrainType LUSH_TERRAIN;
+        protected TerrainType TEMPERATE_TERRAIN;
+        protected TerrainType TROPICAL_TERRAIN;
+        protected TerrainType DESERT_TERRAIN;
+        protected TerrainType TUNDRA_TERRAIN;
+        protected TerrainType WET_TERRAIN;
+        protected VegetationType FOREST_VEGETATION;
+        protected VegetationType SCRUB_VEGETATION;
+        protected ResourceType IRON_RESOURCE;
+        protected ResourceType HORSE_RESOURCE;
+        protected ResourceType STONE_RESOURCE;
+        protected ResourceType GOLD_RESOURCE;
+        protected ResourceType SILVER_RESOURCE;
+        protected ResourceType GEM_RESOURCE;
+        protected Dictionary<ResourceImprovement, ImprovementType> resourceImprovements = new Dictionary<ResourceImprovement, ImprovementType>();
+
+        protected NoiseGenerator heightGen;
+        protected NoiseGenerator mountainVariationGen;
+        protected NoiseGenerator mountain_side_strip_plateau_variance;
+        protected NoiseGenerator mountain_side_strip_hill_variance;
+        protected List<NoiseGenerator.TileValue> mountain_normal_width = new List<NoiseGenerator.TileValue>();
+        protected List<NoiseGenerator.TileValue> mountain_extra_width = new List<NoiseGenerator.TileValue>();
+        protected List<NoiseGenerator.TileValue> mountain_width_four = new List<NoiseGenerator.TileValue>();
+        protected List<NoiseGenerator.TileValue> terrain_width_four = new List<NoiseGenerator.TileValue>();
+        protected List<NoiseGenerator.TileValue> terrain_width_five = new List<NoiseGenerator.TileValue>();
+        protected int iMountainVariationWidth = 256;
+        protected int iMountainVariationSampleCounter = 1;
+        protected int iMountainChainTileCounter = 0;
+        protected int iNextTerrainFormationID = 0;
+        protected int iMinSegments = 2;
+        protected int iRandomSegments = 3;
+        protected int iMaxMountainChains = 12;
+        protected int iMinPlateauLengthForObedientMountainChains = 0;
+        protected int iMaxPlateauLengthForObedientMountainChains = 1;
+        protected int iMaxHillLengthForObedientMountainChains = 1;
+        protected int iMinPlateauLengthForDisobedientMountainChains = 0;
+        protected int iMaxPlateauLengthForDisobedientMountainChains = 1;
+        protected int iMaxHillLengthForDisobedientMountainChains = 2;
+        protected float fPlateauVarianceWavelength = 8.0f;
+        protected float fHillVarianceWavelength = 6.0f;
+
+        protected Dictionary<int, int> rainImpactsFromElevationData = new Dictionary<int, int>();
+        protected HashSet<int> rainShadowTiles = new HashSet<int>();
+        protected HashSet<int> precipitationTiles = new HashSet<int>();
+        protected Dictionary<TileEdge, RiverSegment> riverConnections = new Dictionary<TileEdge, RiverSegment>();
+
+        protected Dictionary<int, int> distancesFromLand = new Dictionary<int, int>();
+        protected Dictionary<int, int> distancesFromWater = new Dictionary<int, int>();
+        protected Dictionary<int, int> distancesFromOcean = new Dictionary<int, int>();
+        protected Dictionary<int, int> distancesFromRiver = new Dictionary<int, int>();
+        protected Dictionary<int, int> distancesFromBoundary = new Dictionary<int, int>();
+        protected Dictionary<int, int> distancesFromUrban = new Dictionary<int, int>();
+        protected Dictionary<int, int> distancesFromResource = new Dictionary<int, int>();
+        protected Dictionary<int, bool> freshWaterAccess = new Dictionary<int, bool>();
+        protected Dictionary<int, int> adjacentMountains = new Dictionary<int, int>();
+        protected Dictionary<int, int> citySiteValues = new Dictionary<int, int>();
+        protected Dictionary<int, int> reachablePercent = new Dictionary<int, int>();
+
+        protected Dictionary<int, ResourceType> placedResources = new Dictionary<int, ResourceType>();
+        protected Dictionary<ResourceType, int> resourceCounts = new Dictionary<ResourceType, int>();
+        protected List<Action<TileData>> richResourceDistributions;
+        protected List<Action<TileData>> richResourceDistributionsCoastal;
+        protected List<Action<TileData>> normalResourceDistributions;
+        protected List<Action<TileData>> normalResourceDistributionsCoastal;
+        protected List<Action<TileData>> poorResourceDistributions;
+        protected List<Action<TileData>> poorResourceDistributionsCoastal;
 	}
 }

@@ -856,7 +856,7 @@ namespace WelmeZa.GameCore
 		
 		protected virtual bool IsValidNationForIndex(NationType eNation, int iIndex, List<int> aiNations)
 		{
-			IxretecAssert.Assert(eNation >= 0 && (int)eNation < infos().nationsNum(), "invalid nation");
+			IxretecAssert.Assert(eNation >= 0 && (int)eNation < (int)infos().nationsNum(), "invalid nation");
 
 			if (infos().nation(eNation).mbDisabled)
 			{

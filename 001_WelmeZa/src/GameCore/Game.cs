@@ -539,7 +539,7 @@ namespace WelmeZa.GameCore
                             player(eLoadPlayer).loadNation((NationType)nationsUsed[(sbyte)eLoadPlayer]);
                             if (getGameParameters().lPlayerParameters[(sbyte)eLoadPlayer].sePlayerOptions != null)
                             {
-                                for (PlayerOptionType ePlayerOption = 0; (int)ePlayerOption < infos().playerOptionsNum(); ePlayerOption++)
+                                for (PlayerOptionType ePlayerOption = 0; (int)ePlayerOption < (int)infos().playerOptionsNum(); ePlayerOption++)
                                 {
                                     if (infos().playerOption(ePlayerOption).mbGameplay)
                                     {

@@ -834,7 +834,7 @@ namespace WelmeZa.GameCore
 			}
 			else
 			{
-				pCitySite.makeUrban(PlayerType.NULL);
+				pCitySite.makeUrban(PlayerType.NONE);
 			}
 
 			if (eImprovement != ImprovementType.NONE)

@@ -5,6 +5,7 @@ namespace WelmeZa.GameCore
 	/// </summary>
 	public enum ResourceType : sbyte
 	{
-		NONE = -1
+		NONE = -1,
+		FIRST = 0
 	}
 }

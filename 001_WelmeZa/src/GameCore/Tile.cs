@@ -1015,5 +1015,1521 @@ namespace WelmeZa.GameCore
                 mpCurrentData.mabRevealed[(int)eTeam] = bRevealed;
             }
         }
+
+        protected virtual Text.TextManager TextManager
+        {
+            get
+            {
+                return game().textManager();
+            }
+        }
+
+        //
+        // POSITION
+        //
+
+        public virtual int getID()
+        {
+            return miID;
+        }
+
+        public virtual int getX()
+        {
+            return miX;
+        }
+
+        public virtual int getY()
+        {
+            return miY;
+        }
+
+        public virtual bool isBoundary()
+        {
+            return mpCurrentData.mbBoundary;
+        }
+
+        /// <summary>
+        /// Null past the map edge, and on a boundary tile unless bIncludeBoundary is set.
+        /// </summary>
+        public virtual Tile tileAdjacent(DirectionType eDirection, bool bIncludeBoundary = false)
+        {
+            Utils pUtils = infos().utils();
+            return game().tileGrid(miX + pUtils.directionOffsetX(eDirection, miY), miY + pUtils.directionOffsetY(eDirection), bIncludeBoundary);
+        }
+
+        public virtual DirectionType getDirection(Tile pToTile)
+        {
+            for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+            {
+                if (pToTile != null && tileAdjacent(eDirection, true) == pToTile)
+                {
+                    return eDirection;
+                }
+            }
+
+            return DirectionType.NONE;
+        }
+
+        public virtual bool isTileAdjacent(Tile pTile)
+        {
+            return getDirection(pTile) != DirectionType.NONE;
+        }
+
+        public virtual int distanceTile(Tile pTile)
+        {
+            return infos().utils().distance(miX, miY, pTile.miX, pTile.miY);
+        }
+
+        /// <summary>
+        /// Orders two tiles by their distance from this one, nearer first.
+        /// </summary>
+        public virtual int distanceCompareTo(int iTileA, int iTileB)
+        {
+            return distanceTile(game().tile(iTileA)).CompareTo(distanceTile(game().tile(iTileB)));
+        }
+
+        /// <summary>
+        /// The tile centre on the ground plane, one unit per column; rows sit 0.866 apart and
+        /// even rows are shifted half a tile east, as the grid's direction offsets assume.
+        /// </summary>
+        public virtual UnityEngine.Vector3 getWorldPosition()
+        {
+            float fX = miX + (((miY & 1) == 0) ? 0.5f : 0.0f);
+            return new UnityEngine.Vector3(fX, 0.0f, miY * 0.866f);
+        }
+
+        public virtual int getArea()
+        {
+            return miArea;
+        }
+
+        public virtual int getLandSection()
+        {
+            return miLandSection;
+        }
+
+        public virtual void resetArea()
+        {
+            miArea = -1;
+            miLandSection = -1;
+        }
+
+        /// <summary>
+        /// Each tile added to an area raises that area's tile count, so the first tile of a new
+        /// area also raises the number of areas.
+        /// </summary>
+        public virtual void makeArea(int iArea)
+        {
+            miArea = (short)iArea;
+
+            if (isWater())
+            {
+                game().changeWaterAreaCount(iArea, 1);
+            }
+            else
+            {
+                game().changeLandAreaCount(iArea, 1);
+            }
+        }
+
+        public virtual void makeLandSection(int iLandSection)
+        {
+            miLandSection = (short)iLandSection;
+        }
+
+        //
+        // MAP DATA
+        //
+
+        /// <summary>
+        /// Copies what a map script or map file made for this tile. The improvement is placed
+        /// finished, and no city or team side effect runs, since the map has no players yet.
+        /// </summary>
+        public virtual void loadTileData(TileData pData)
+        {
+            loadTerrain(pData.meTerrain);
+            loadHeight(pData.meHeight);
+            loadVegetation(pData.meVegetation);
+            loadResource(pData.meResource);
+            loadTerrainStamp(pData.meTerrainStamp, pData.miTerrainStampTileID);
+            setCitySite(pData.meCitySite);
+            setTribeSite(pData.meTribeSite);
+            setNationSite(pData.meNationSite);
+            setImprovementFinished(pData.meImprovement);
+
+            updateLastData(DirtyType.meRiverW, mpCurrentData.meRiverW, ref mpLastUpdateData.meRiverW);
+            mpCurrentData.meRiverW = pData.meRiverW;
+            updateLastData(DirtyType.meRiverSW, mpCurrentData.meRiverSW, ref mpLastUpdateData.meRiverSW);
+            mpCurrentData.meRiverSW = pData.meRiverSW;
+            updateLastData(DirtyType.meRiverSE, mpCurrentData.meRiverSE, ref mpLastUpdateData.meRiverSE);
+            mpCurrentData.meRiverSE = pData.meRiverSE;
+            updateLastData(DirtyType.mbRoad, mpCurrentData.mbRoad, ref mpLastUpdateData.mbRoad);
+            mpCurrentData.mbRoad = pData.mbRoad;
+            updateLastData(DirtyType.mbBoundary, mpCurrentData.mbBoundary, ref mpLastUpdateData.mbBoundary);
+            mpCurrentData.mbBoundary = pData.mbBoundary;
+            updateLastData(DirtyType.mzMetadata, mpCurrentData.mzMetadata, ref mpLastUpdateData.mzMetadata);
+            mpCurrentData.mzMetadata = pData.mzMetadata ?? "";
+
+            setMapElementName(pData.mzElementName ?? "");
+        }
+
+        public virtual string getMapElementName()
+        {
+            return mpCurrentData.mzElementName;
+        }
+
+        public virtual void setMapElementName(string zName)
+        {
+            if (getMapElementName() != zName)
+            {
+                updateLastData(DirtyType.mzElementName, mpCurrentData.mzElementName, ref mpLastUpdateData.mzElementName);
+                mpCurrentData.mzElementName = zName;
+            }
+        }
+
+        //
+        // TERRAIN
+        //
+
+        public virtual TerrainType getTerrain()
+        {
+            return mpCurrentData.meTerrain;
+        }
+
+        public virtual InfoTerrain terrain()
+        {
+            return infos().terrain(getTerrain());
+        }
+
+        /// <summary>
+        /// Teams that see the tile take in the new state at once; the others keep what they last
+        /// saw.
+        /// </summary>
+        public virtual void loadTerrain(TerrainType eTerrain)
+        {
+            if (getTerrain() != eTerrain)
+            {
+                updateLastData(DirtyType.meTerrain, mpCurrentData.meTerrain, ref mpLastUpdateData.meTerrain);
+                mpCurrentData.meTerrain = eTerrain;
+                updateRevealedVisible();
+            }
+        }
+
+        public virtual HeightType getHeight()
+        {
+            return mpCurrentData.meHeight;
+        }
+
+        public virtual InfoHeight height()
+        {
+            return infos().height(getHeight());
+        }
+
+        public virtual void loadHeight(HeightType eHeight)
+        {
+            if (getHeight() != eHeight)
+            {
+                updateLastData(DirtyType.meHeight, mpCurrentData.meHeight, ref mpLastUpdateData.meHeight);
+                mpCurrentData.meHeight = eHeight;
+            }
+        }
+
+        public virtual VegetationType getVegetation()
+        {
+            return mpCurrentData.meVegetation;
+        }
+
+        public virtual bool hasVegetation()
+        {
+            return getVegetation() != VegetationType.NONE;
+        }
+
+        public virtual InfoVegetation vegetation()
+        {
+            return infos().vegetation(getVegetation());
+        }
+
+        public virtual void setVegetation(VegetationType eVegetation)
+        {
+            loadVegetation(eVegetation);
+        }
+
+        public virtual void loadVegetation(VegetationType eVegetation)
+        {
+            if (getVegetation() != eVegetation)
+            {
+                updateLastData(DirtyType.meVegetation, mpCurrentData.meVegetation, ref mpLastUpdateData.meVegetation);
+                mpCurrentData.meVegetation = eVegetation;
+                updateRevealedVisible();
+            }
+        }
+
+        public virtual ResourceType getResource()
+        {
+            return mpCurrentData.meResource;
+        }
+
+        public virtual bool hasResource()
+        {
+            return getResource() != ResourceType.NONE;
+        }
+
+        public virtual void loadResource(ResourceType eResource)
+        {
+            if (getResource() != eResource)
+            {
+                updateLastData(DirtyType.meResource, mpCurrentData.meResource, ref mpLastUpdateData.meResource);
+                mpCurrentData.meResource = eResource;
+            }
+        }
+
+        public virtual TerrainStampType getTerrainStamp()
+        {
+            return mpCurrentData.meTerrainStamp;
+        }
+
+        public virtual int getTerrainStampTileID()
+        {
+            return mpCurrentData.miTerrainStampTileID;
+        }
+
+        public virtual void loadTerrainStamp(TerrainStampType eTerrainStamp, int iTileID)
+        {
+            if (getTerrainStamp() != eTerrainStamp)
+            {
+                updateLastData(DirtyType.meTerrainStamp, mpCurrentData.meTerrainStamp, ref mpLastUpdateData.meTerrainStamp);
+                mpCurrentData.meTerrainStamp = eTerrainStamp;
+            }
+            if (getTerrainStampTileID() != iTileID)
+            {
+                updateLastData(DirtyType.miTerrainStampTileID, mpCurrentData.miTerrainStampTileID, ref mpLastUpdateData.miTerrainStampTileID);
+                mpCurrentData.miTerrainStampTileID = iTileID;
+            }
+        }
+
+        public virtual bool isWater()
+        {
+            return terrain().mbWater;
+        }
+
+        public virtual bool isLand()
+        {
+            return !isWater();
+        }
+
+        public virtual bool isFreshWater()
+        {
+            return isWater() && height().mbFreshWater;
+        }
+
+        public virtual bool isSaltWater()
+        {
+            return isWater() && !isFreshWater();
+        }
+
+        public virtual bool impassable()
+        {
+            return height().mbImpassable;
+        }
+
+        public virtual bool isRoad()
+        {
+            return mpCurrentData.mbRoad;
+        }
+
+        /// <summary>
+        /// Only W, SW and SE are stored on a tile; the other three edges are the neighbour's
+        /// opposite edge seen from this side, so their rotation is reversed.
+        /// </summary>
+        public virtual RotationType getRiver(DirectionType eDirection)
+        {
+            switch (eDirection)
+            {
+                case DirectionType.W:
+                    return mpCurrentData.meRiverW;
+                case DirectionType.SW:
+                    return mpCurrentData.meRiverSW;
+                case DirectionType.SE:
+                    return mpCurrentData.meRiverSE;
+                case DirectionType.NW:
+                case DirectionType.NE:
+                case DirectionType.E:
+                    Tile pAdjacentTile = tileAdjacent(eDirection, true);
+                    if (pAdjacentTile != null)
+                    {
+                        return infos().utils().reverseRotation(pAdjacentTile.getRiver(infos().utils().directionOpposite(eDirection)));
+                    }
+                    break;
+            }
+
+            return RotationType.NONE;
+        }
+
+        public virtual bool isRiver(DirectionType eDirection)
+        {
+            return getRiver(eDirection) != RotationType.NONE;
+        }
+
+        public virtual bool isRiverNW() { return isRiver(DirectionType.NW); }
+        public virtual bool isRiverNE() { return isRiver(DirectionType.NE); }
+        public virtual bool isRiverE() { return isRiver(DirectionType.E); }
+        public virtual bool isRiverSE() { return isRiver(DirectionType.SE); }
+        public virtual bool isRiverSW() { return isRiver(DirectionType.SW); }
+        public virtual bool isRiverW() { return isRiver(DirectionType.W); }
+
+        /// <summary>
+        /// A move or attack into an adjacent tile crosses a river when their shared edge has one.
+        /// </summary>
+        public virtual bool isRiverCrossing(Tile pToTile)
+        {
+            DirectionType eDirection = getDirection(pToTile);
+            return (eDirection != DirectionType.NONE) && isRiver(eDirection);
+        }
+
+        //
+        // URBAN AND CITY SITES
+        //
+
+        public virtual bool isUrban()
+        {
+            return getTerrain() == infos().Globals.URBAN_TERRAIN;
+        }
+
+        public virtual int countAdjacentUrban()
+        {
+            int iCount = 0;
+            for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+            {
+                Tile pAdjacentTile = tileAdjacent(eDirection, false);
+                if (pAdjacentTile != null && pAdjacentTile.isUrban())
+                {
+                    iCount++;
+                }
+            }
+            return iCount;
+        }
+
+        /// <summary>
+        /// Turns the tile into urban ground, clearing its vegetation. A real player passed in
+        /// becomes the tile's original urban owner; any other value leaves it unclaimed.
+        /// </summary>
+        public virtual void makeUrban(PlayerType ePlayer)
+        {
+            loadVegetation(VegetationType.NONE);
+            loadTerrain(infos().Globals.URBAN_TERRAIN);
+
+            if (ePlayer >= 0 && ePlayer < game().getNumPlayers())
+            {
+                setOrigUrbanOwner(ePlayer);
+            }
+        }
+
+        /// <summary>
+        /// Makes this tile urban, then iMin to iMax of its eligible neighbours, picked at random
+        /// with the game's random, so a bare site becomes a small urban area a city can grow in.
+        /// </summary>
+        public virtual void generateUrbanCitySite(int iMin, int iMax)
+        {
+            makeUrban(PlayerType.NONE);
+
+            using (var pCandidatesScope = CollectionCache.GetListScoped<int>())
+            using (var pVisitedScope = CollectionCache.GetHashSetScoped<int>())
+            {
+                List<int> aiCandidates = pCandidatesScope.Value;
+                pVisitedScope.Value.Add(getID());
+
+                for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+                {
+                    Tile pAdjacentTile = tileAdjacent(eDirection, false);
+                    if (pAdjacentTile != null && !pAdjacentTile.isUrban() && pAdjacentTile.isLand() && !pAdjacentTile.hasImprovement() && pAdjacentTile.urbanEligible(pVisitedScope.Value))
+                    {
+                        aiCandidates.Add(pAdjacentTile.getID());
+                    }
+                }
+
+                int iCount = iMin + ((iMax > iMin) ? game().randomNext(iMax - iMin + 1) : 0);
+
+                while (iCount > 0 && aiCandidates.Count > 0)
+                {
+                    int iIndex = game().randomNext(aiCandidates.Count);
+                    game().tile(aiCandidates[iIndex]).makeUrban(PlayerType.NONE);
+                    aiCandidates.RemoveAt(iIndex);
+                    iCount--;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether urban ground may spread onto this tile: passable land inside the map, not a
+        /// city, that borders may grow into, and not already reached by the caller.
+        /// </summary>
+        public virtual bool urbanEligible(HashSet<int> siTilesReached)
+        {
+            if (siTilesReached != null && siTilesReached.Contains(getID()))
+            {
+                return false;
+            }
+            if (isBoundary() || isWater() || impassable() || hasCity())
+            {
+                return false;
+            }
+
+            return isValidGrowth(TeamType.NONE);
+        }
+
+        public virtual bool onOrAdjacentUrbanTile(TeamType ePreviewTeam)
+        {
+            if (isRevealedUrban(ePreviewTeam))
+            {
+                return true;
+            }
+
+            for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+            {
+                Tile pAdjacentTile = tileAdjacent(eDirection, false);
+                if (pAdjacentTile != null && pAdjacentTile.isRevealedUrban(ePreviewTeam))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public virtual CitySiteType getCitySite()
+        {
+            return mpCurrentData.meCitySite;
+        }
+
+        public virtual void setCitySite(CitySiteType eCitySite)
+        {
+            if (getCitySite() != eCitySite)
+            {
+                updateLastData(DirtyType.meCitySite, mpCurrentData.meCitySite, ref mpLastUpdateData.meCitySite);
+                mpCurrentData.meCitySite = eCitySite;
+            }
+        }
+
+        public virtual bool isCitySiteAny()
+        {
+            return getCitySite() != CitySiteType.NONE;
+        }
+
+        /// <summary>
+        /// A site is active until a city is founded on it; every team sees the same state.
+        /// </summary>
+        public virtual bool isCitySiteActive(TeamType eTeam)
+        {
+            return isCitySiteAny() && getCitySite() != CitySiteType.USED;
+        }
+
+        public virtual bool isRevealedCitySiteActive(TeamType eTeam)
+        {
+            return isRevealed(eTeam) && isCitySiteActive(eTeam);
+        }
+
+        /// <summary>
+        /// Called when a city is founded on the site: it is marked used and loses the site
+        /// marker improvement.
+        /// </summary>
+        public virtual void makeCitySiteUsed()
+        {
+            setCitySite(CitySiteType.USED);
+
+            if (getImprovement() == infos().Globals.CITY_SITE_IMPROVEMENT)
+            {
+                clearImprovement();
+            }
+        }
+
+        public virtual NationType getNationSite()
+        {
+            return mpCurrentData.meNationSite;
+        }
+
+        public virtual void setNationSite(NationType eNation)
+        {
+            if (getNationSite() != eNation)
+            {
+                updateLastData(DirtyType.meNationSite, mpCurrentData.meNationSite, ref mpLastUpdateData.meNationSite);
+                mpCurrentData.meNationSite = eNation;
+            }
+        }
+
+        public virtual TribeType getTribeSite()
+        {
+            return mpCurrentData.meTribeSite;
+        }
+
+        public virtual bool isTribeSite()
+        {
+            return getTribeSite() != TribeType.NONE;
+        }
+
+        public virtual void setTribeSite(TribeType eTribe)
+        {
+            if (getTribeSite() != eTribe)
+            {
+                updateLastData(DirtyType.meTribeSite, mpCurrentData.meTribeSite, ref mpLastUpdateData.meTribeSite);
+                mpCurrentData.meTribeSite = eTribe;
+            }
+        }
+
+        public virtual bool hasTribeImprovement()
+        {
+            return hasImprovement() && getImprovement() == infos().Globals.TRIBE_IMPROVEMENT;
+        }
+
+        public virtual bool hasRevealedTribeImprovement(TeamType eTeam)
+        {
+            return isTribeSite() && getRevealedImprovement(eTeam) == infos().Globals.TRIBE_IMPROVEMENT;
+        }
+
+        /// <summary>
+        /// A tribe settlement is a tribe site that still has its tribe improvement.
+        /// </summary>
+        public virtual bool isSettlement()
+        {
+            return isTribeSite() && hasTribeImprovement();
+        }
+
+        //
+        // FOUNDING
+        //
+
+        /// <summary>
+        /// The tribe of a settlement on this tile or on revealed urban ground connected to it
+        /// that eTeam is not allied with; founding next to it is not allowed.
+        /// </summary>
+        protected virtual TribeType connectedNoFoundTribe(TeamType eTeam)
+        {
+            using (var pTilesScope = CollectionCache.GetListScoped<int>())
+            {
+                getConnectedUrbanTiles(eTeam, pTilesScope.Value);
+                foreach (int iTileID in pTilesScope.Value)
+                {
+                    Tile pTile = game().tile(iTileID);
+                    if (pTile.isSettlement() && (eTeam == TeamType.NONE || game().getTribeAllyTeam(pTile.getTribeSite()) != eTeam))
+                    {
+                        return pTile.getTribeSite();
+                    }
+                }
+            }
+
+            return TribeType.NONE;
+        }
+
+        /// <summary>
+        /// A unit that eVisibilityTeam can see standing on this tile or on the revealed urban
+        /// ground connected to it; null when there is none.
+        /// </summary>
+        protected virtual Unit connectedNoFoundUnit(TeamType eVisibilityTeam)
+        {
+            using (var pTilesScope = CollectionCache.GetListScoped<int>())
+            using (var pUnitsScope = CollectionCache.GetListScoped<int>())
+            {
+                getConnectedUrbanTiles(eVisibilityTeam, pTilesScope.Value);
+                foreach (int iTileID in pTilesScope.Value)
+                {
+                    Tile pTile = game().tile(iTileID);
+                    if (!pTile.isVisible(eVisibilityTeam))
+                    {
+                        continue;
+                    }
+
+                    pUnitsScope.Value.Clear();
+                    pTile.getAliveUnits(pUnitsScope.Value);
+                    foreach (int iUnitID in pUnitsScope.Value)
+                    {
+                        Unit pUnit = game().unit(iUnitID);
+                        if (!pUnit.isHiddenFrom(eVisibilityTeam))
+                        {
+                            return pUnit;
+                        }
+                    }
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// This tile and every revealed urban tile reached from it through revealed urban
+        /// neighbours, in the order they are found.
+        /// </summary>
+        protected virtual void getConnectedUrbanTiles(TeamType eVisibilityTeam, List<int> aiTiles)
+        {
+            using (var pVisitedScope = CollectionCache.GetHashSetScoped<int>())
+            using (var pQueueScope = CollectionCache.GetArrayDequeScoped<int>())
+            {
+                HashSet<int> siVisited = pVisitedScope.Value;
+                ArrayDeque<int> pQueue = pQueueScope.Value;
+
+                siVisited.Add(getID());
+                pQueue.AddBack(getID());
+
+                while (!pQueue.IsEmpty())
+                {
+                    Tile pTile = game().tile(pQueue.RemoveFront());
+                    aiTiles.Add(pTile.getID());
+
+                    for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+                    {
+                        Tile pAdjacentTile = pTile.tileAdjacent(eDirection, false);
+                        if (pAdjacentTile != null && pAdjacentTile.isRevealedUrban(eVisibilityTeam) && siVisited.Add(pAdjacentTile.getID()))
+                        {
+                            pQueue.AddBack(pAdjacentTile.getID());
+                        }
+                    }
+                }
+            }
+        }
+
+        //
+        // CITY AND TERRITORY
+        //
+
+        public virtual int getCityTerritory()
+        {
+            return mpCurrentData.miCityTerritory;
+        }
+
+        public virtual bool hasCityTerritory()
+        {
+            return getCityTerritory() != -1;
+        }
+
+        public virtual City cityTerritory()
+        {
+            return hasCityTerritory() ? game().city(getCityTerritory()) : null;
+        }
+
+        public virtual int getCityID()
+        {
+            return mpCurrentData.miCityID;
+        }
+
+        public virtual void setCityID(int iCityID)
+        {
+            if (getCityID() != iCityID)
+            {
+                updateLastData(DirtyType.miCityID, mpCurrentData.miCityID, ref mpLastUpdateData.miCityID);
+                mpCurrentData.miCityID = iCityID;
+                updateRevealedVisible();
+            }
+        }
+
+        public virtual City city()
+        {
+            return (getCityID() != -1) ? game().city(getCityID()) : null;
+        }
+
+        public virtual bool hasCity()
+        {
+            return city() != null;
+        }
+
+        public virtual bool isHostileCity(TeamType eTeam, TribeType eTribe)
+        {
+            City pCity = city();
+            return pCity != null && game().isHostile(eTeam, eTribe, pCity.getTeam(), pCity.getTribe());
+        }
+
+        public virtual bool isRevealedCity(TeamType eTeam)
+        {
+            if (eTeam == TeamType.NONE)
+            {
+                return hasCity();
+            }
+
+            return mpCurrentData.maiRevealedCityID[(int)eTeam] != -1 && hasCity();
+        }
+
+        public virtual bool isRevealedHostileCity(TeamType eTeam, TribeType eTribe, TeamType eVisibilityTeam)
+        {
+            return isRevealedCity(eVisibilityTeam) && isHostileCity(eTeam, eTribe);
+        }
+
+        /// <summary>
+        /// A team that can see a city's capture player here treats the territory as that
+        /// player's.
+        /// </summary>
+        protected virtual PlayerType getVisibleCapturePlayer(TeamType eTeam)
+        {
+            City pCity = cityTerritory();
+            if (pCity != null && isVisible(eTeam))
+            {
+                return pCity.getCapturePlayer();
+            }
+
+            return PlayerType.NONE;
+        }
+
+        /// <summary>
+        /// Yields and other tile details are shown to a team that sees the tile, or that sees
+        /// into its territory city.
+        /// </summary>
+        public virtual bool isInfoVisible(TeamType eTeam, ClientCore.ClientManager pManager)
+        {
+            if (isVisible(eTeam))
+            {
+                return true;
+            }
+
+            City pCityTerritory = cityTerritory();
+            return pCityTerritory != null && pCityTerritory.isInfoVisible(eTeam, pManager);
+        }
+
+        //
+        // REVEALED STATE
+        //
+
+        public virtual TerrainType getRevealedTerrain(TeamType eTeam)
+        {
+            return (eTeam == TeamType.NONE) ? getTerrain() : mpCurrentData.maeRevealedTerrain[(int)eTeam];
+        }
+
+        public virtual bool isRevealedUrban(TeamType eTeam)
+        {
+            return getRevealedTerrain(eTeam) == infos().Globals.URBAN_TERRAIN;
+        }
+
+        public virtual VegetationType getRevealedVegetation(TeamType eTeam)
+        {
+            return (eTeam == TeamType.NONE) ? getVegetation() : mpCurrentData.maeRevealedVegetation[(int)eTeam];
+        }
+
+        public virtual bool hasRevealedVegetation(TeamType eTeam)
+        {
+            return getRevealedVegetation(eTeam) != VegetationType.NONE;
+        }
+
+        public virtual InfoVegetation revealedVegetation(TeamType eTeam)
+        {
+            return infos().vegetation(getRevealedVegetation(eTeam));
+        }
+
+        public virtual ImprovementType getRevealedImprovement(TeamType eTeam)
+        {
+            return (eTeam == TeamType.NONE) ? getImprovement() : mpCurrentData.maeRevealedImprovement[(int)eTeam];
+        }
+
+        public virtual bool hasRevealedImprovement(TeamType eTeam)
+        {
+            return getRevealedImprovement(eTeam) != ImprovementType.NONE;
+        }
+
+        public virtual InfoImprovement revealedImprovement(TeamType eTeam)
+        {
+            return infos().improvement(getRevealedImprovement(eTeam));
+        }
+
+        public virtual PlayerType getRevealedOwner(TeamType eTeam)
+        {
+            return (eTeam == TeamType.NONE) ? getOwner() : mpCurrentData.maeRevealedOwner[(int)eTeam];
+        }
+
+        public virtual TribeType getRevealedOwnerTribe(TeamType eTeam)
+        {
+            return (eTeam == TeamType.NONE) ? getOwnerTribe() : mpCurrentData.maeRevealedOwnerTribe[(int)eTeam];
+        }
+
+        public virtual TeamType getRevealedTeam(TeamType eTeam)
+        {
+            PlayerType eOwner = getRevealedOwner(eTeam);
+            return (eOwner != PlayerType.NONE) ? game().player(eOwner).getTeam() : TeamType.NONE;
+        }
+
+        /// <summary>
+        /// A team takes in the tile's current state only while it sees it, unless forced, as on
+        /// first reveal; under fog it keeps what it last saw.
+        /// </summary>
+        protected virtual void updateRevealed(TeamType eTeam, bool bForce)
+        {
+            if (eTeam == TeamType.NONE || (!bForce && !isVisible(eTeam)) || !isRevealed(eTeam))
+            {
+                return;
+            }
+
+            int iTeam = (int)eTeam;
+
+            if (mpCurrentData.maeRevealedTerrain[iTeam] != getTerrain())
+            {
+                updateLastData(DirtyType.maeRevealedTerrain, mpCurrentData.maeRevealedTerrain, ref mpLastUpdateData.maeRevealedTerrain);
+                mpCurrentData.maeRevealedTerrain[iTeam] = getTerrain();
+            }
+            if (mpCurrentData.maeRevealedVegetation[iTeam] != getVegetation())
+            {
+                updateLastData(DirtyType.maeRevealedVegetation, mpCurrentData.maeRevealedVegetation, ref mpLastUpdateData.maeRevealedVegetation);
+                mpCurrentData.maeRevealedVegetation[iTeam] = getVegetation();
+            }
+            if (mpCurrentData.maeRevealedImprovement[iTeam] != getImprovement())
+            {
+                updateLastData(DirtyType.maeRevealedImprovement, mpCurrentData.maeRevealedImprovement, ref mpLastUpdateData.maeRevealedImprovement);
+                mpCurrentData.maeRevealedImprovement[iTeam] = getImprovement();
+            }
+            if (mpCurrentData.maiRevealedCityID[iTeam] != getCityID())
+            {
+                updateLastData(DirtyType.maiRevealedCityID, mpCurrentData.maiRevealedCityID, ref mpLastUpdateData.maiRevealedCityID);
+                mpCurrentData.maiRevealedCityID[iTeam] = (short)getCityID();
+            }
+
+            updateRevealedOwner(eTeam, bForce);
+            updateRevealedOwnerTribe(eTeam, bForce);
+            updateRevealedCityTerritory(eTeam, bForce);
+        }
+
+        protected virtual void updateRevealedVisible()
+        {
+            if (game() == null || mpCurrentData.mabRevealed == null)
+            {
+                return;
+            }
+
+            for (TeamType eLoopTeam = 0; eLoopTeam < game().getNumTeams(); eLoopTeam++)
+            {
+                updateRevealed(eLoopTeam, false);
+            }
+        }
+
+        protected virtual void updateRevealedOwner(TeamType eTeam, bool bForce)
+        {
+            if ((isVisible(eTeam) || bForce) && getRevealedOwner(eTeam) != getOwner())
+            {
+                updateLastData(DirtyType.maeRevealedOwner, mpCurrentData.maeRevealedOwner, ref mpLastUpdateData.maeRevealedOwner);
+                mpCurrentData.maeRevealedOwner[(int)eTeam] = getOwner();
+            }
+        }
+
+        protected virtual void updateRevealedOwnerTribe(TeamType eTeam, bool bForce)
+        {
+            if ((isVisible(eTeam) || bForce) && getRevealedOwnerTribe(eTeam) != getOwnerTribe())
+            {
+                updateLastData(DirtyType.maeRevealedOwnerTribe, mpCurrentData.maeRevealedOwnerTribe, ref mpLastUpdateData.maeRevealedOwnerTribe);
+                mpCurrentData.maeRevealedOwnerTribe[(int)eTeam] = getOwnerTribe();
+            }
+        }
+
+        public virtual void updateRevealedOwners()
+        {
+            for (TeamType eLoopTeam = 0; eLoopTeam < game().getNumTeams(); eLoopTeam++)
+            {
+                updateRevealedOwner(eLoopTeam, false);
+            }
+        }
+
+        public virtual void updateRevealedOwnerTribes()
+        {
+            for (TeamType eLoopTeam = 0; eLoopTeam < game().getNumTeams(); eLoopTeam++)
+            {
+                updateRevealedOwnerTribe(eLoopTeam, false);
+            }
+        }
+
+        /// <summary>
+        /// Reveals the tile to a team, which then remembers it as it is now, and meets the
+        /// owner's team if it sees the tile.
+        /// </summary>
+        public virtual void makeRevealed(TeamType eTeam, PlayerType ePlayer)
+        {
+            if (eTeam == TeamType.NONE)
+            {
+                return;
+            }
+
+            loadRevealed(eTeam, true);
+            updateRevealed(eTeam, true);
+            updateContacts(eTeam, ePlayer);
+        }
+
+        /// <summary>
+        /// Reveals to eTeam every tile this one can view within iRange.
+        /// </summary>
+        public virtual void doTileReveal(TeamType eTeam, PlayerType ePlayer, int iRange, bool bForReveal)
+        {
+            using (var pViewTilesScope = CollectionCache.GetListScoped<int>())
+            {
+                getViewTiles(iRange, bForReveal, pViewTilesScope.Value);
+                foreach (int iTileID in pViewTilesScope.Value)
+                {
+                    game().tile(iTileID).makeRevealed(eTeam, ePlayer);
+                }
+            }
+        }
+
+        protected virtual void updateContacts(TeamType eTeam, PlayerType ePlayer)
+        {
+            if (hasOwner() && getTeam() != eTeam && isVisible(eTeam))
+            {
+                game().doTeamContact(eTeam, getTeam(), this, ePlayer, true);
+            }
+        }
+
+        //
+        // IMPROVEMENT
+        //
+
+        public virtual ImprovementType getImprovement()
+        {
+            return mpCurrentData.meImprovement;
+        }
+
+        public virtual bool hasImprovement()
+        {
+            return getImprovement() != ImprovementType.NONE;
+        }
+
+        public virtual InfoImprovement improvement()
+        {
+            return infos().improvement(getImprovement());
+        }
+
+        public virtual int getImprovementBuildTurnsLeft()
+        {
+            return mpCurrentData.miImprovementBuildTurnsLeft;
+        }
+
+        public virtual int getImprovementBuildTurnsOriginal()
+        {
+            return mpCurrentData.miImprovementBuildTurnsOriginal;
+        }
+
+        public virtual int getImprovementDevelopTurns()
+        {
+            return mpCurrentData.miImprovementDevelopTurns;
+        }
+
+        public virtual int getImprovementUnitTurns()
+        {
+            return mpCurrentData.miImprovementUnitTurns;
+        }
+
+        public virtual bool hasImprovementFinished()
+        {
+            return hasImprovement() && getImprovementBuildTurnsLeft() == 0;
+        }
+
+        public virtual bool hasImprovementUnfinished()
+        {
+            return hasImprovement() && getImprovementBuildTurnsLeft() > 0;
+        }
+
+        public virtual ImprovementType getImprovementFinished()
+        {
+            return hasImprovementFinished() ? getImprovement() : ImprovementType.NONE;
+        }
+
+        public virtual bool hasImprovementRural()
+        {
+            return hasImprovementFinished() && !improvement().mbUrban;
+        }
+
+        public virtual bool isBonusImprovement(TeamType eTeam)
+        {
+            return hasRevealedImprovement(eTeam) && revealedImprovement(eTeam).meBonus != BonusType.NONE;
+        }
+
+        /// <summary>
+        /// Only the owner's team is told how many turns remain before the improvement's next
+        /// unit.
+        /// </summary>
+        public virtual bool skipImprovementUnitTurns(TeamType eTeam)
+        {
+            return !hasImprovementFinished() || getTeam() != eTeam;
+        }
+
+        /// <summary>
+        /// Adds (+1) or removes (-1) the finished improvement from its territory city's and
+        /// owner's counts. It is paired around every change of improvement, owner or city.
+        /// </summary>
+        protected virtual void changeImprovement(int iChange)
+        {
+            ImprovementType eImprovement = getImprovementFinished();
+            if (eImprovement == ImprovementType.NONE || isPillaged())
+            {
+                return;
+            }
+
+            City pCityTerritory = cityTerritory();
+            if (pCityTerritory != null)
+            {
+                pCityTerritory.changeImprovementCount(eImprovement, iChange);
+            }
+            if (hasOwner())
+            {
+                owner().changeImprovementCount(eImprovement, iChange);
+            }
+        }
+
+        public virtual void setImprovementFinished(ImprovementType eImprovement)
+        {
+            if (getImprovement() == eImprovement && getImprovementBuildTurnsLeft() == 0)
+            {
+                return;
+            }
+
+            changeImprovement(-1);
+
+            updateLastData(DirtyType.meImprovement, mpCurrentData.meImprovement, ref mpLastUpdateData.meImprovement);
+            mpCurrentData.meImprovement = eImprovement;
+            updateLastData(DirtyType.miImprovementBuildTurnsLeft, mpCurrentData.miImprovementBuildTurnsLeft, ref mpLastUpdateData.miImprovementBuildTurnsLeft);
+            mpCurrentData.miImprovementBuildTurnsLeft = 0;
+            updateLastData(DirtyType.miImprovementBuildTurnsOriginal, mpCurrentData.miImprovementBuildTurnsOriginal, ref mpLastUpdateData.miImprovementBuildTurnsOriginal);
+            mpCurrentData.miImprovementBuildTurnsOriginal = 0;
+            updateLastData(DirtyType.miImprovementDevelopTurns, mpCurrentData.miImprovementDevelopTurns, ref mpLastUpdateData.miImprovementDevelopTurns);
+            mpCurrentData.miImprovementDevelopTurns = 0;
+            updateLastData(DirtyType.miImprovementUnitTurns, mpCurrentData.miImprovementUnitTurns, ref mpLastUpdateData.miImprovementUnitTurns);
+            mpCurrentData.miImprovementUnitTurns = 0;
+            updateLastData(DirtyType.mbPillaged, mpCurrentData.mbPillaged, ref mpLastUpdateData.mbPillaged);
+            mpCurrentData.mbPillaged = false;
+
+            changeImprovement(1);
+
+            updateRevealedVisible();
+        }
+
+        public virtual void clearImprovement()
+        {
+            setImprovementFinished(ImprovementType.NONE);
+        }
+
+        /// <summary>
+        /// Starts an improvement that needs iBuildTurns more turns; 0 places it finished and NONE
+        /// removes it.
+        /// </summary>
+        public virtual void setImprovement(ImprovementType eImprovement, int iBuildTurns = 0)
+        {
+            setImprovementFinished(eImprovement);
+
+            if (eImprovement != ImprovementType.NONE && iBuildTurns > 0)
+            {
+                changeImprovement(-1);
+                updateLastData(DirtyType.miImprovementBuildTurnsLeft, mpCurrentData.miImprovementBuildTurnsLeft, ref mpLastUpdateData.miImprovementBuildTurnsLeft);
+                mpCurrentData.miImprovementBuildTurnsLeft = iBuildTurns;
+                updateLastData(DirtyType.miImprovementBuildTurnsOriginal, mpCurrentData.miImprovementBuildTurnsOriginal, ref mpLastUpdateData.miImprovementBuildTurnsOriginal);
+                mpCurrentData.miImprovementBuildTurnsOriginal = iBuildTurns;
+            }
+        }
+
+        /// <summary>
+        /// A pillaged improvement stops counting for its city and owner until it is repaired.
+        /// </summary>
+        public virtual void setPillaged(bool bPillaged)
+        {
+            if (isPillaged() != bPillaged)
+            {
+                changeImprovement(-1);
+                updateLastData(DirtyType.mbPillaged, mpCurrentData.mbPillaged, ref mpLastUpdateData.mbPillaged);
+                mpCurrentData.mbPillaged = bPillaged;
+                changeImprovement(1);
+            }
+        }
+
+        public virtual void doImprovementBonus(TextBuilder pText, Unit pUnit, PlayerType ePlayer)
+        {
+            if (hasImprovement() && ePlayer != PlayerType.NONE && improvement().meBonus != BonusType.NONE)
+            {
+                game().player(ePlayer).doBonus(improvement().meBonus, pText, data3: this);
+            }
+        }
+
+        /// <summary>
+        /// An improvement can develop when its info gives development turns and it stands in a
+        /// city's territory, unpillaged.
+        /// </summary>
+        public virtual bool canDevelopImprovement(ImprovementType eImprovement)
+        {
+            if (eImprovement == ImprovementType.NONE || isPillaged() || !hasCityTerritory())
+            {
+                return false;
+            }
+
+            return infos().improvement(eImprovement).miDevelopTurns > 0;
+        }
+
+        public virtual int countUnitsImproving(Unit pIgnoreUnit)
+        {
+            int iCount = 0;
+
+            using (var pUnitsScope = CollectionCache.GetListScoped<int>())
+            {
+                getAliveUnits(pUnitsScope.Value);
+                foreach (int iUnitID in pUnitsScope.Value)
+                {
+                    Unit pUnit = game().unit(iUnitID);
+                    if (pUnit != pIgnoreUnit && pUnit.isWorker())
+                    {
+                        iCount++;
+                    }
+                }
+            }
+
+            return iCount;
+        }
+
+        /// <summary>
+        /// Turns left on the unfinished improvement with every worker on the tile building: 5
+        /// turns left and 2 workers give 3.
+        /// </summary>
+        public virtual int calculateUnitImprovementBuildTurns()
+        {
+            int iWorkers = System.Math.Max(1, countUnitsImproving(null));
+            return (getImprovementBuildTurnsLeft() + iWorkers - 1) / iWorkers;
+        }
+
+        public virtual bool isPillaged()
+        {
+            return mpCurrentData.mbPillaged;
+        }
+
+        //
+        // HARVEST, SPECIALIST, RELIGION
+        //
+
+        public virtual bool isHarvested()
+        {
+            return mpCurrentData.miHarvestTurn == game().getTurn();
+        }
+
+        protected virtual void clearHarvestTurn()
+        {
+            if (mpCurrentData.miHarvestTurn != -1)
+            {
+                updateLastData(DirtyType.miHarvestTurn, mpCurrentData.miHarvestTurn, ref mpLastUpdateData.miHarvestTurn);
+                mpCurrentData.miHarvestTurn = -1;
+            }
+        }
+
+        /// <summary>
+        /// A resource can be harvested once a turn; bTestTurn false skips that limit.
+        /// </summary>
+        public virtual bool canHarvestTile(bool bTestTurn)
+        {
+            if (!hasResource() || isPillaged())
+            {
+                return false;
+            }
+
+            return !bTestTurn || !isHarvested();
+        }
+
+        public virtual SpecialistType getSpecialist()
+        {
+            return mpCurrentData.meSpecialist;
+        }
+
+        public virtual bool hasSpecialist()
+        {
+            return getSpecialist() != SpecialistType.NONE;
+        }
+
+        public virtual SpecialistClassType getSpecialistClass()
+        {
+            return hasSpecialist() ? infos().specialist(getSpecialist()).meClass : SpecialistClassType.NONE;
+        }
+
+        public virtual bool isReligion(ReligionType eReligion)
+        {
+            return mpCurrentData.mabReligion[(int)eReligion];
+        }
+
+        public virtual bool hasReligion()
+        {
+            for (ReligionType eLoopReligion = 0; eLoopReligion < infos().religionsNum(); eLoopReligion++)
+            {
+                if (isReligion(eLoopReligion))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        //
+        // UNITS
+        //
+
+        /// <summary>
+        /// An attack into pTargetTile is flanked when another unit of the attacker's team that
+        /// can do damage stands next to the target on a different tile.
+        /// </summary>
+        public virtual bool flankingAttack(Unit pUnit, Tile pTargetTile)
+        {
+            using (var pUnitsScope = CollectionCache.GetListScoped<int>())
+            {
+                for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+                {
+                    Tile pAdjacentTile = pTargetTile.tileAdjacent(eDirection, false);
+                    if (pAdjacentTile == null || pAdjacentTile == this)
+                    {
+                        continue;
+                    }
+
+                    pUnitsScope.Value.Clear();
+                    pAdjacentTile.getAliveUnits(pUnitsScope.Value);
+                    foreach (int iUnitID in pUnitsScope.Value)
+                    {
+                        Unit pOtherUnit = game().unit(iUnitID);
+                        if (pOtherUnit != pUnit && pOtherUnit.getTeam() == pUnit.getTeam() && pOtherUnit.canDamage())
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// True when a neighbouring tile holds another unit of the same type and team.
+        /// </summary>
+        public virtual bool adjacentTileFriendUnitSame(Unit pUnit)
+        {
+            using (var pUnitsScope = CollectionCache.GetListScoped<int>())
+            {
+                for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+                {
+                    Tile pAdjacentTile = tileAdjacent(eDirection, false);
+                    if (pAdjacentTile == null)
+                    {
+                        continue;
+                    }
+
+                    pUnitsScope.Value.Clear();
+                    pAdjacentTile.getAliveUnits(pUnitsScope.Value);
+                    foreach (int iUnitID in pUnitsScope.Value)
+                    {
+                        Unit pOtherUnit = game().unit(iUnitID);
+                        if (pOtherUnit != pUnit && pOtherUnit.getTeam() == pUnit.getTeam() && pOtherUnit.getType() == pUnit.getType())
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// The tile gives XP to eUnit when a player of that team has revealed it and it is a
+        /// city, or has an improvement granting XP to one of the unit's traits.
+        /// </summary>
+        public virtual bool isRevealedXP(UnitType eUnit, PlayerType ePlayer, Tile pOriginalTile)
+        {
+            if (!isRevealed(ePlayer))
+            {
+                return false;
+            }
+
+            cn data = new cn { eUnit = eUnit, pOriginalTile = pOriginalTile ?? this };
+            return isUnitXPTile(ref data);
+        }
+
+        //
+        // TRADE
+        //
+
+        /// <summary>
+        /// Trade passes a passable tile that is unowned or held by someone at peace with eTeam.
+        /// </summary>
+        protected virtual bool isTradeConnectionPossible(TeamType eTeam)
+        {
+            if (impassable())
+            {
+                return false;
+            }
+            if (!hasOwner() && !hasOwnerTribe())
+            {
+                return true;
+            }
+
+            return game().isPeace(getTeam(), getOwnerTribe(), eTeam, TribeType.NONE);
+        }
+
+        /// <summary>
+        /// The id of the trade network this tile is on for eTeam, as the game's solver last
+        /// built it; -1 when it is on none.
+        /// </summary>
+        public virtual int getTradeNetwork(TeamType eTeam)
+        {
+            return game().tradeNetworkSolver().getTradeNetwork(eTeam, getID());
+        }
+
+        public virtual bool onTradeNetwork(TeamType eTeam, int iTradeNetwork)
+        {
+            return iTradeNetwork != -1 && getTradeNetwork(eTeam) == iTradeNetwork;
+        }
+
+        /// <summary>
+        /// Whether this tile is on the same trade network as ePlayer's capital.
+        /// </summary>
+        public virtual bool tradeNetworkTest(PlayerType ePlayer)
+        {
+            Player pPlayer = game().player(ePlayer);
+            City pCapital = game().city(pPlayer.getCapitalCityID());
+            if (pCapital == null)
+            {
+                return false;
+            }
+
+            return onTradeNetwork(pPlayer.getTeam(), pCapital.getTradeNetwork());
+        }
+
+        //
+        // YIELDS
+        //
+
+        /// <summary>
+        /// What the tile yields of eYield with eImprovement and eSpecialist on it: their own
+        /// output, the resource's when the improvement works it, and the adjacency bonus inside
+        /// a territory.
+        /// </summary>
+        public virtual int yieldOutputModified(ImprovementType eImprovement, SpecialistType eSpecialist, YieldType eYield)
+        {
+            int iOutput = 0;
+
+            if (eImprovement != ImprovementType.NONE)
+            {
+                iOutput += infos().improvement(eImprovement).maiYieldOutput[(int)eYield];
+
+                if (hasResource() && infos().Helpers.isImprovementResourceValid(eImprovement, getResource()))
+                {
+                    iOutput += infos().resource(getResource()).maiYieldOutput[(int)eYield];
+                }
+
+                if (hasCityTerritory())
+                {
+                    iOutput += yieldModifiedAdjacent(eImprovement, eYield, cityTerritory().getTeam());
+                }
+            }
+
+            if (eSpecialist != SpecialistType.NONE)
+            {
+                iOutput += infos().specialist(eSpecialist).maiYieldOutput[(int)eYield];
+            }
+
+            return iOutput;
+        }
+
+        /// <summary>
+        /// The bonus eImprovement gets from each neighbouring finished, unpillaged improvement of
+        /// the same class on eTeam's tiles; two such neighbours give twice the class bonus.
+        /// </summary>
+        public virtual int yieldModifiedAdjacent(ImprovementType eImprovement, YieldType eYield, TeamType eTeam)
+        {
+            ImprovementClassType eClass = infos().improvement(eImprovement).meClass;
+            if (eClass == ImprovementClassType.NONE)
+            {
+                return 0;
+            }
+
+            int iCount = 0;
+            for (DirectionType eDirection = DirectionType.NW; eDirection < DirectionType.NUM_TYPES; eDirection++)
+            {
+                Tile pAdjacentTile = tileAdjacent(eDirection, false);
+                if (pAdjacentTile != null && pAdjacentTile.getTeam() == eTeam && !pAdjacentTile.isPillaged())
+                {
+                    ImprovementType eAdjacentImprovement = pAdjacentTile.getImprovementFinished();
+                    if (eAdjacentImprovement != ImprovementType.NONE && infos().improvement(eAdjacentImprovement).meClass == eClass)
+                    {
+                        iCount++;
+                    }
+                }
+            }
+
+            return iCount * infos().improvement(eImprovement).maiAdjacentClassYield[(int)eYield];
+        }
+
+        /// <summary>
+        /// An improvement may stand on passable ground whose terrain its data allows.
+        /// </summary>
+        public virtual bool isImprovementValid(ImprovementType eImprovement)
+        {
+            if (impassable())
+            {
+                return false;
+            }
+
+            bool[] abTerrainValid = infos().improvement(eImprovement).mabTerrainValid;
+            return abTerrainValid == null || abTerrainValid[(int)getTerrain()];
+        }
+
+        //
+        // XML
+        //
+
+        /// <summary>
+        /// Writes the tile as a map file "Tile" element, in the form TileData.readXml reads.
+        /// </summary>
+        public virtual void writeXML(System.Xml.XmlWriter pWriter)
+        {
+            pWriter.WriteStartElement("Tile");
+            pWriter.WriteAttributeString("ID", getID().ToString());
+
+            void writeType(string zName, int iIndex, InfoBase pInfo)
+            {
+                if (iIndex != -1)
+                {
+                    pWriter.WriteAttributeString(zName, pInfo.mzType);
+                }
+            }
+
+            writeType("Terrain", (int)getTerrain(), (getTerrain() != TerrainType.NONE) ? terrain() : null);
+            writeType("Height", (int)getHeight(), (getHeight() != HeightType.NONE) ? height() : null);
+            writeType("Vegetation", (int)getVegetation(), hasVegetation() ? vegetation() : null);
+            writeType("Resource", (int)getResource(), hasResource() ? infos().resource(getResource()) : null);
+            writeType("Improvement", (int)getImprovement(), hasImprovement() ? improvement() : null);
+            writeType("TribeSite", (int)getTribeSite(), isTribeSite() ? infos().tribe(getTribeSite()) : null);
+            writeType("NationSite", (int)getNationSite(), (getNationSite() != NationType.NONE) ? infos().nation(getNationSite()) : null);
+            writeType("TerrainStamp", (int)getTerrainStamp(), (getTerrainStamp() != TerrainStampType.NONE) ? infos().terrainStamp(getTerrainStamp()) : null);
+
+            if (getTerrainStampTileID() != -1)
+            {
+                pWriter.WriteAttributeString("TerrainStampTileID", getTerrainStampTileID().ToString());
+            }
+            if (isCitySiteAny())
+            {
+                pWriter.WriteAttributeString("CitySite", getCitySite().ToString());
+            }
+            if (mpCurrentData.meRiverW != RotationType.NONE)
+            {
+                pWriter.WriteAttributeString("RiverW", mpCurrentData.meRiverW.ToString());
+            }
+            if (mpCurrentData.meRiverSW != RotationType.NONE)
+            {
+                pWriter.WriteAttributeString("RiverSW", mpCurrentData.meRiverSW.ToString());
+            }
+            if (mpCurrentData.meRiverSE != RotationType.NONE)
+            {
+                pWriter.WriteAttributeString("RiverSE", mpCurrentData.meRiverSE.ToString());
+            }
+            if (isRoad())
+            {
+                pWriter.WriteAttributeString("Road", "true");
+            }
+            if (isBoundary())
+            {
+                pWriter.WriteAttributeString("Boundary", "true");
+            }
+            if (!string.IsNullOrEmpty(mpCurrentData.mzMetadata))
+            {
+                pWriter.WriteAttributeString("Metadata", mpCurrentData.mzMetadata);
+            }
+            if (!string.IsNullOrEmpty(getMapElementName()))
+            {
+                pWriter.WriteAttributeString("ElementNameText", getMapElementName());
+            }
+
+            pWriter.WriteEndElement();
+        }
+
+        public virtual void readXML(System.Xml.XmlNode pNode)
+        {
+            TileData pData = new TileData(getID());
+            pData.readXml(infos(), pNode);
+            loadTileData(pData);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixretec.UIInterfaces;
 
 namespace Ixretec.SystemCore.Audio
 {
@@ -36,14 +37,14 @@ namespace Ixretec.SystemCore.Audio
         /// </summary>
         public static void UpdateSwitchIfInitialized(this ISoundInstance @this, string switchName, string switchValue)
         {
-            if (@this?.Initialized ?? false)
-                @this.UpdateSwitch(switchName, switchValue);
+            if (@this?.IsInitialized() ?? false)
+                @this.SetSwitch(switchName, switchValue);
         }
 
         public static void UpdateRtpcIfInitialized(this ISoundInstance @this, string rtpcName, float rtpcValue)
         {
-            if (@this?.Initialized ?? false)
-                @this.UpdateRtpc(rtpcName, rtpcValue);
+            if (@this?.IsInitialized() ?? false)
+                @this.SetRTPC(rtpcName, rtpcValue);
         }
     }
 

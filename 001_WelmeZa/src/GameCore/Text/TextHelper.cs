@@ -197,6 +197,17 @@ namespace WelmeZa.GameCore.Text
 
 		public TextVariable TEXTVAR_TYPE(TextType type, List<TextVariable> arguments)
 		=> TextExtensions.TEXTVAR(type, TextManager, arguments);
+
+		public static TextVariable TEXTVAR(int value) => TextExtensions.TEXTVAR(value);
+		public static TextVariable TEXTVAR(int value, NumberFormatOptions options) => TextExtensions.TEXTVAR(value, options);
+		public static TextVariable TEXTVAR(long value, NumberFormatOptions options) => TextExtensions.TEXTVAR(value, options);
+		public static TextVariable TEXTVAR(float value, int minDecimals, int maxDecimals, NumberFormatOptions options) => TextExtensions.TEXTVAR(value, minDecimals, maxDecimals, options);
+		public static TextVariable TEXTVAR(string value) => TextExtensions.TEXTVAR(value);
+		public static TextVariable TEXTVAR(string value, PluralType plural) => TextExtensions.TEXTVAR(value, plural);
+		public static TextVariable TEXTVAR(string value, TextGenderType gender) => TextExtensions.TEXTVAR(value, gender);
+		public static TextVariable TEXTVAR(string value, string metaData) => TextExtensions.TEXTVAR(value, metaData);
+		public static TextVariable TEXTVAR(TextGenderType gender) => TextExtensions.TEXTVAR(gender);
+		public static TextVariable TEXTVAR(bool value) => TextExtensions.TEXTVAR(value);
 		#endregion
 	}
 }

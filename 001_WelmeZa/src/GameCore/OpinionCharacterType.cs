@@ -1,0 +1,10 @@
+namespace WelmeZa.GameCore
+{
+    /// <summary>
+    /// Only NONE is declared. Real values are loaded from game data.
+    /// </summary>
+    public enum OpinionCharacterType
+    {
+        NONE = -1,
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelmeZa.GameCore
+{
+	/// <summary>
+	/// Only the NONE sentinel, -1, is named in this enum.
+	/// </summary>
+	public enum SubRoleType
+	{
+		NONE = -1
+	}
+}

@@ -1,0 +1,20 @@
+namespace WelmeZa.GameCore
+{
+	/// <summary>
+	/// One queued order of a unit: the order type, its target tile and its data (for example the
+	/// improvement type to build).
+	/// </summary>
+	public class UnitQueueData
+	{
+		public UnitQueueType meType;
+		public int miTileID;
+		public int miData;
+
+		public UnitQueueData(UnitQueueType eType, int iTileID, int iData = -1)
+		{
+			meType = eType;
+			miTileID = iTileID;
+			miData = iData;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for the Unity engine type Rect: only passed through by the sources, so it holds nothing.
+namespace UnityEngine
+{
+    public struct Rect
+    {
+    }
+}
