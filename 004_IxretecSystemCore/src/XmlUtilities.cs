@@ -32,6 +32,7 @@ namespace Ixretec.SystemCore
         /// <summary>
         /// The attribute's integer value, or defaultValue when it is missing or not an integer.
         /// </summary>
+        public static int GetIntAttribute(XmlNode node, string zName, int defaultValue)
         {
             XmlAttribute attribute = node?.Attributes?[zName];
             return (attribute != null && int.TryParse(attribute.Value, out int value)) ? value : defaultValue;
