@@ -41,7 +41,7 @@ namespace WelmeZa.ClientCore
 		protected int cachedRecommendationCityID = -1;
 		protected int cachedRecommendationWorkerID = -1;
 
-		protected List<int> tribeIDs = new List<int>();
+		protected HashSet<int> tribeIDs = new HashSet<int>();
 		protected HashSet<int> unfinishedImprovementIDs = new HashSet<int>();
 		protected Dictionary<int, string> improvementWidgetIDs = new Dictionary<int, string>();
 		protected Dictionary<int, int> tileWidgetOverlayMaxYields = new Dictionary<int, int>();

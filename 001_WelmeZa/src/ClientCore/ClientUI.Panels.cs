@@ -427,9 +427,9 @@ namespace WelmeZa.ClientCore
 
 		protected virtual void updateAllTribeWidgets()
 		{
-			for (int i = 0; i < tribeIDs.Count; i++)
+			foreach (int iTileID in tribeIDs)
 			{
-				updateTribeWidget(Game.tile(tribeIDs[i]));
+				updateTribeWidget(Game.tile(iTileID));
 			}
 		}
 

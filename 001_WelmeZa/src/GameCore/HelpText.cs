@@ -180,7 +180,7 @@ namespace WelmeZa.GameCore
 
 		public virtual TextVariable concatenate(TextVariable first, TextVariable second)
 		{
-			return TEXTVAR_TYPE("TEXT_HELPTEXT_CONCAT_TWO", first, second);
+			return (first == null || second == null) ? (first ?? second) : TEXTVAR_TYPE("TEXT_HELPTEXT_CONCAT_TWO", first, second);
 		}
 
 		public virtual TextVariable buildColonSpaceOne(TextVariable label, TextVariable value)

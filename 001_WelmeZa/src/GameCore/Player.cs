@@ -400,8 +400,10 @@ namespace WelmeZa.GameCore
         {
             if (getCapitalCityID() != iNewValue)
             {
+                capitalCity()?.changeEffectCityCount(infos().Globals.CAPITAL_EFFECTCITY, -1);
                 updateLastData(DirtyType.miCapitalCityID, mpCurrentData.miCapitalCityID, ref mpLastUpdateData.miCapitalCityID);
                 mpCurrentData.miCapitalCityID = iNewValue;
+                capitalCity()?.changeEffectCityCount(infos().Globals.CAPITAL_EFFECTCITY, 1);
             }
         }
         public virtual int countFamilyCities(FamilyType eFamily)
@@ -486,7 +488,9 @@ namespace WelmeZa.GameCore
                 updateLastData(DirtyType.maeFamilies, mpCurrentData.maeFamilies, ref mpLastUpdateData.maeFamilies);
                 mpCurrentData.maeFamilies.Add(eFamily);
             }
+            pTile.setCityID(pCity.getID());
             pTile.makeCitySiteUsed();
+            pTile.setOwner(getPlayer(), TribeType.NONE, pCity.getID());
             markDirtyGoals();
             return pCity;
         }
@@ -1008,7 +1012,7 @@ namespace WelmeZa.GameCore
                 return null;
             }
             Character pLeader = leaderAtIndex(getNumLeaders() - 1);
-            return (pLeader != null && pLeader.isAlive() && !pLeader.isAbdicated()) ? pLeader : null;
+            return (pLeader != null && !pLeader.isAbdicated()) ? pLeader : null;
         }
         public virtual bool hasLeader()
         {
@@ -1019,6 +1023,7 @@ namespace WelmeZa.GameCore
             updateLastData(DirtyType.maiLeaders, mpCurrentData.maiLeaders, ref mpLastUpdateData.maiLeaders);
             mpCurrentData.maiLeaders.Add(pCharacter.getID());
             pCharacter.setLeaderTurn(game().getTurn());
+            pCharacter.updateRoyal();
             if (getChosenHeirID() == pCharacter.getID())
             {
                 clearChosenHeir();

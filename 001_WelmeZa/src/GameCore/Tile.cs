@@ -1620,8 +1620,8 @@ namespace WelmeZa.GameCore
         }
 
         /// <summary>
-        /// A unit that eVisibilityTeam can see standing on this tile or on the revealed urban
-        /// ground connected to it; null when there is none.
+        /// A unit not of eVisibilityTeam that this team can see standing on this tile or on the
+        /// revealed urban ground connected to it; null when there is none.
         /// </summary>
         protected virtual Unit connectedNoFoundUnit(TeamType eVisibilityTeam)
         {
@@ -1642,7 +1642,7 @@ namespace WelmeZa.GameCore
                     foreach (int iUnitID in pUnitsScope.Value)
                     {
                         Unit pUnit = game().unit(iUnitID);
-                        if (!pUnit.isHiddenFrom(eVisibilityTeam))
+                        if (!pUnit.isHiddenFrom(eVisibilityTeam) && !pUnit.isAlliedWith(eVisibilityTeam))
                         {
                             return pUnit;
                         }

@@ -1113,13 +1113,13 @@ namespace WelmeZa.GameCore
 		}
 
 		/// <summary>
-		/// A unit is seen by eTeam when its tile is visible to that team, unless it is hidden
-		/// there (see isHiddenTileFrom).
+		/// A unit is seen by its own team, and by another team when its tile is visible to that
+		/// team, unless it is hidden there (see isHiddenTileFrom).
 		/// </summary>
 		public virtual bool isVisibleTo(TeamType eTeam)
 		{
 			Tile pTile = tile();
-			return (pTile != null) && pTile.isVisible(eTeam) && !isHiddenTileFrom(eTeam, pTile);
+			return (pTile != null) && (isAlliedWith(eTeam) || (pTile.isVisible(eTeam) && !isHiddenTileFrom(eTeam, pTile)));
 		}
 
 		public virtual bool isHiddenFrom(TeamType eTeam)

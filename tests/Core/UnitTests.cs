@@ -1,0 +1,116 @@
+using System.Linq;
+using System.Reflection;
+using WelmeZa.GameCore;
+using Xunit;
+
+namespace Tests.Core
+{
+    public class UnitTests : CoreGame
+    {
+        const UnitType Settler = 0;
+
+        static bool Call(Unit unit, string method, params object[] args) =>
+            (bool)typeof(Unit.UnitAI).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unit.AI, args);
+
+        Unit Barbarian(Tile tile) => game.createUnit(Settler, tile, PlayerType.NONE, Globals.BARBARIANS_TRIBE);
+
+        [Fact]
+        public void TheStartingSettlerFoundsACityOnItsSiteAndIsUsedUp()
+        {
+            Unit settler = P0.unitAt(0);
+            Tile site = settler.tile();
+            Assert.False(settler.canFoundCity(site, game.player(P1), FamilyType.NONE, NationType.NONE));
+            Assert.False(settler.canFoundCity(site, P0, FamilyType.NONE, (NationType)1));
+            Assert.True(settler.canFoundCity(site, P0, FamilyType.NONE, P0.getNation()));
+
+            City city = settler.foundCity(FamilyType.NONE, P0.getNation(), P0);
+            Assert.True(site.city() == city && site.getCitySite() == CitySiteType.USED);
+            Assert.False(settler.isAlive() || site.hasPlayerUnit(0));
+            Assert.False(game.createUnit(Settler, site, 0, TribeType.NONE).canFoundCity(site, P0, FamilyType.NONE, P0.getNation()));
+        }
+
+        [Fact]
+        public void AnAISettlerStepsToItsSiteAndFoundsThere()
+        {
+            Unit settler = game.player(P1).unitAt(0);
+            Tile site = settler.tile();
+            settler.move(Find(t => t.isTileAdjacent(site) && t.isLand() && !t.impassable()));
+            settler.AI.Role = RoleType.SETTLE;
+            settler.AI.Target = site.getID();
+            Assert.True(settler.AI.doMoveRole() && settler.at(site));
+            Assert.False(settler.AI.doMoveRole() || settler.isAlive());
+            Assert.Equal(P1, site.city().getPlayer());
+            Assert.Same(site.city(), settler.AI.getTargetCity());
+        }
+
+        [Fact]
+        public void AMoveSpendsAStepAndIsRefusedOntoImpassableGroundOrWater()
+        {
+            Unit settler = P0.unitAt(0);
+            Tile start = settler.tile(), next = Find(t => t.isTileAdjacent(start) && Open(t));
+            Assert.False(settler.canOccupyTile(Find(t => t.impassable()), T0) || settler.canOccupyTile(Find(t => t.isWater()), T0));
+            Assert.False(settler.canPathTo(Find(t => t.impassable()), -1, false, false, false, T0, new PathFinder()));
+            Assert.True(settler.canPathTo(next, 1, false, false, false, T0, new PathFinder()));
+
+            settler.move(next);
+            Assert.True(settler.at(next) && next.hasPlayerUnit(0) && !start.hasPlayerUnit(0));
+            Assert.Equal(1, settler.getMovesLeft());
+            settler.move(start);
+            Assert.True(settler.isFatigued());
+        }
+
+        [Fact]
+        public void RolesNameTheirTargetsAndClearingARoleClearsThem()
+        {
+            City city = FoundCapital();
+            Unit.UnitAI ai = game.createUnit(Settler, Start, 0, TribeType.NONE).AI;
+            Tile territory = game.tile(city.getTerritoryTiles().First(id => id != city.getTileID()));
+            ai.Role = RoleType.ATTACK_TARGET;
+            ai.Target = territory.getID();
+            Assert.Same(territory, ai.getAttackTargetTile());
+
+            ai.Role = RoleType.IMPROVE;
+            ai.TargetData = (int)Globals.CITY_SITE_IMPROVEMENT;
+            Assert.False(ai.isRepairing() || ai.getAttackTargetTile() != null);
+            territory.setImprovementFinished(Globals.CITY_SITE_IMPROVEMENT);
+            Assert.True(ai.isRepairing());
+
+            ai.setMoveTile(territory.getID());
+            ai.clearRole();
+            Assert.True(ai.isIdleRole() && ai.getTargetTile() == null && ai.getMoveTile() == null);
+        }
+
+        [Fact]
+        public void AFatiguedUnitPassesWhenItMayMarchAndATribeUnitGoesIdle()
+        {
+            Unit settler = P0.unitAt(0), raider = Barbarian(Find(t => Open(t) && !t.hasUnit()));
+            settler.AI.Role = raider.AI.Role = RoleType.EXPLORE;
+            Assert.False(Call(settler, "doSkipFatigued", null, false));
+            settler.changeTurnSteps(2);
+            raider.changeTurnSteps(2);
+            Assert.True(Call(settler, "doSkipFatigued", null, false) && settler.isPass());
+            Assert.Equal(RoleType.EXPLORE, settler.AI.Role);
+            Assert.True(Call(raider, "doSkipFatigued", null, false));
+            Assert.Equal(RoleType.IDLE, raider.AI.Role);
+        }
+
+        [Fact]
+        public void AWoundedUnitInGraveDangerStepsAwayFromTheThreat()
+        {
+            InfoUnit info = game.infos().unit(Settler);
+            info.miStrength = 2;
+            info.miHPMax = 10;
+            Globals.BASE_DAMAGE = 10;
+            Tile tile = E(Find(t => Inland(t) && Enumerable.Range(0, 5).All(i => Open(E(t, i)) && !E(t, i).hasUnit())), 2);
+            Tile enemy = tile.tileAdjacent(DirectionType.W).tileAdjacent(DirectionType.W);
+            enemy.changeVisibleCount(0, 1);
+            Barbarian(enemy);
+            Unit unit = game.createUnit(Settler, tile, 0, TribeType.NONE);
+
+            Assert.False(Call(unit, "doSurvival", new PathFinder()));
+            unit.changeDamage(1);
+            Assert.True(Call(unit, "doSurvival", new PathFinder()));
+            Assert.Equal(3, unit.tile().distanceTile(enemy));
+        }
+    }
+}
