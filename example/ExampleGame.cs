@@ -165,6 +165,12 @@ namespace Example
 				add(pInfos.maTexts, "TEXT_" + pNation.mzType);
 			}
 
+			// What the client UI shows: one color, and the team and player colors that point at it.
+			add(pInfos.maColors, "COLOR_WHITE").mzHexValue = "#FFFFFF";
+			add(pInfos.maPlayerColors, "PLAYERCOLOR_EXAMPLE");
+			add(pInfos.maTeamColors, "TEAMCOLOR_EXAMPLE").maePlayerColors.Add((PlayerColorType)0);
+			pSettler.meSpreadReligion = ReligionType.NONE;
+
 			pGlobals.GAMEOPTION_LOCKED_SAVE = GameOptionType.NONE;
 			pGlobals.GAMEOPTION_NO_FOG_OF_WAR = GameOptionType.NONE;
 			pGlobals.GAMEOPTION_RANDOMIZE_FAMILIES = GameOptionType.NONE;

@@ -123,15 +123,15 @@ namespace WelmeZa.ClientCore
 		}
 
 		/// <summary>
-		/// The host enters text into the top input popup and closes it.
+		/// The host enters text into the top input popup; its callback sees the popup still open, as the callers that close it expect.
 		/// </summary>
 		public virtual void SubmitInputPopup(string zText)
 		{
 			Popup pPopup = maPopups.FindLast(p => p.mpOnInputClosed != null);
 			if (pPopup != null)
 			{
-				maPopups.Remove(pPopup);
 				pPopup.mpOnInputClosed(zText);
+				maPopups.Remove(pPopup);
 			}
 		}
 

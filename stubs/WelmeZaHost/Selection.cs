@@ -63,12 +63,16 @@ namespace WelmeZa.ClientCore
 		}
 
 		/// <summary>
-		/// The host previews the selected unit's attack on a tile and its defender.
+		/// The host previews the selected unit's attack on a tile and its defender; the UI fills its attack preview.
 		/// </summary>
 		public virtual void setAttackPreview(Tile pTile, Unit pDefender)
 		{
 			mpAttackPreviewTile = pTile;
 			mpAttackPreviewUnit = pDefender;
+			if (pTile != null && mpSelectedUnit != null)
+			{
+				mpManager.UI.updateUnitAttackPreviewSelection();
+			}
 		}
 
 		public virtual void setMouseoverUnit(Unit pUnit)

@@ -674,6 +674,7 @@ namespace WelmeZa.ClientCore
                 {
                     lastSelectedCityQueue.Add(city.getBuildQueueNode(i));
                 }
+                lastSelectedCityID = city.getID();
 
                 // The panel only opens when something is waiting behind the current build; a
                 // single build is shown without it.
