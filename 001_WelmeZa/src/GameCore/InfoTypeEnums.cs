@@ -1,4 +1,4 @@
-// Stand-in for the game host's data type lists that the core names but does not declare: as with the core's own UnitType, only NONE is named and the game data defines the rest.
+// Data-driven type lists of the core: as with UnitType, only NONE is named and the game data defines the rest.
 namespace WelmeZa.GameCore
 {
 	public enum GlobalsFloatType
