@@ -86,6 +86,22 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void ANewTurnRecordsOwnersAndFirstRevealsAndEndsSightLostTheTurnBefore()
+        {
+            Tile tile = Find(t => !t.isRevealed(T0) && Open(t));
+            FoundCapital();
+            tile.makeRevealed(T0, 0);
+            tile.changeVisibleCount(0, 1);
+            tile.changeVisibleCount(0, -1);
+            Assert.True(tile.isVisible(T0));
+            CoreB.CoreGame.EndTurn(game);
+            Assert.Equal(1, game.getTurn());
+            Assert.Equal((PlayerType.NONE, (PlayerType)0), (Start.getTurnOwner(0), Start.getTurnOwner(1)));
+            Assert.Equal((0, 1), (Start.getTurnRevealed(T0), tile.getTurnRevealed(T0)));
+            Assert.Equal(VisibilityType.REVEALED, tile.getVisibility(T0));
+        }
+
+        [Fact]
         public void OwnershipMovesACitysCountsAndBordersSpreadToOpenNeighbours()
         {
             City city = FoundCapital();

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using WelmeZa.GameCore;
 using Xunit;
 
@@ -8,9 +7,6 @@ namespace Tests.Core
     public class UnitTests : CoreGame
     {
         const UnitType Settler = 0;
-
-        static bool Call(Unit unit, string method, params object[] args) =>
-            (bool)typeof(Unit.UnitAI).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unit.AI, args);
 
         Unit Barbarian(Tile tile) => game.createUnit(Settler, tile, PlayerType.NONE, Globals.BARBARIANS_TRIBE);
 
@@ -81,17 +77,25 @@ namespace Tests.Core
         }
 
         [Fact]
-        public void AFatiguedUnitPassesWhenItMayMarchAndATribeUnitGoesIdle()
+        public void AFatiguedUnitPassesOnSafeGroundMarchesWhenItMustAndATribeUnitGoesIdle()
         {
             Unit settler = P0.unitAt(0), raider = Barbarian(Find(t => Open(t) && !t.hasUnit()));
-            settler.AI.Role = raider.AI.Role = RoleType.EXPLORE;
-            Assert.False(Call(settler, "doSkipFatigued", null, false));
+            Tile start = settler.tile(), far = Find(t => Open(t) && t.distanceTile(start) == 3);
+            settler.AI.Role = raider.AI.Role = RoleType.DEFEND_TILE;
+            settler.AI.Target = raider.AI.Target = far.getID();
             settler.changeTurnSteps(2);
             raider.changeTurnSteps(2);
-            Assert.True(Call(settler, "doSkipFatigued", null, false) && settler.isPass());
-            Assert.Equal(RoleType.EXPLORE, settler.AI.Role);
-            Assert.True(Call(raider, "doSkipFatigued", null, false));
+            Assert.False(settler.AI.doMoveRole());
+            Assert.True(settler.isPass() && settler.at(start) && settler.AI.Role == RoleType.DEFEND_TILE);
+            Assert.True(raider.AI.doMoveRole());
             Assert.Equal(RoleType.IDLE, raider.AI.Role);
+
+            // A settler moves at all costs: it marches on for the bonus step.
+            Globals.MARCH_BONUS = 1;
+            settler.setPass(false);
+            settler.AI.Role = RoleType.SETTLE;
+            Assert.True(settler.AI.doMoveRole());
+            Assert.True(settler.isMarch() && settler.isFatigued() && settler.tile().distanceTile(far) == 2);
         }
 
         [Fact]
@@ -107,9 +111,12 @@ namespace Tests.Core
             Barbarian(enemy);
             Unit unit = game.createUnit(Settler, tile, 0, TribeType.NONE);
 
-            Assert.False(Call(unit, "doSurvival", new PathFinder()));
+            unit.AI.Role = RoleType.SENTRY;
+            Assert.False(unit.AI.doMoveRole());
+            Assert.True(unit.at(tile) && unit.isPass());
+            unit.setPass(false);
             unit.changeDamage(1);
-            Assert.True(Call(unit, "doSurvival", new PathFinder()));
+            Assert.True(unit.AI.doMoveRole());
             Assert.Equal(3, unit.tile().distanceTile(enemy));
         }
     }

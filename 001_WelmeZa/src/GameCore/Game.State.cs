@@ -1111,6 +1111,7 @@ namespace WelmeZa.GameCore
 
                 updateLastData(DirtyType.miTurn, mpCurrentData.miTurn, ref mpLastUpdateData.miTurn);
                 mpCurrentData.miTurn++;
+                updateTilesTurn();
 
                 loadTeamTurn(0);
                 if (turnStyle().mbTeamSplit)
@@ -1130,6 +1131,22 @@ namespace WelmeZa.GameCore
             for (PlayerType ePlayer = 0; ePlayer < getNumPlayers(); ePlayer++)
             {
                 player(ePlayer).loadTurnEnded(!isCurrentPlayerTurn(ePlayer));
+            }
+        }
+
+        /// <summary>
+        /// Each tile records the turn's owner and first reveals; what a team saw only earlier in
+        /// the last turn is no longer visible to it.
+        /// </summary>
+        protected virtual void updateTilesTurn()
+        {
+            for (int i = 0; i < getNumTiles(); i++)
+            {
+                tile(i).updateHistory();
+                for (TeamType eTeam = 0; eTeam < getNumTeams(); eTeam++)
+                {
+                    tile(i).setWasVisibleThisTurn(eTeam, false);
+                }
             }
         }
 

@@ -689,6 +689,7 @@ namespace WelmeZa.GameCore
             {
                 player(i).start();
             }
+            updateTilesTurn();
 
             // The start autosave is queued, not written here, and is saved on the next
             // updateServer.

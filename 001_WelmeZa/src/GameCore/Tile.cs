@@ -587,7 +587,7 @@ namespace WelmeZa.GameCore
             return mpCurrentData.mabWasVisibleThisTurn[(int)eTeam];
         }
 
-        protected virtual void setWasVisibleThisTurn(TeamType eTeam, bool bVisible)
+        public virtual void setWasVisibleThisTurn(TeamType eTeam, bool bVisible)
         {
             if (bVisible != wasVisibleThisTurn(eTeam))
             {

@@ -802,6 +802,16 @@ namespace WelmeZa.GameCore
 			return true;
 		}
 
+		/// <summary>
+		/// The player pays the march cost and the unit gains the march bonus steps.
+		/// </summary>
+		public virtual void march(Player pPlayer)
+		{
+			pPlayer.act(infos().Globals.MARCH_COST);
+			updateLastData(DirtyType.mbMarch, mpCurrentData.mbMarch, ref mpLastUpdateData.mbMarch);
+			mpCurrentData.mbMarch = true;
+		}
+
 		public virtual bool isPass()
 		{
 			return mpCurrentData.mbPass;
@@ -2541,7 +2551,7 @@ namespace WelmeZa.GameCore
 			}
 
 			/// <summary>
-			/// Tries the role action, then an attack from the current tile, then self-improvement.
+			/// Tries survival, then the role action, then an attack from the current tile, then self-improvement.
 			/// A skipped unit reports no move so the caller stops looping it.
 			/// </summary>
 			public virtual bool doMoveRole()
@@ -2554,7 +2564,7 @@ namespace WelmeZa.GameCore
 						miMoveIterations++;
 
 						// do role move
-						bool bMoved = doRoleAction(pPathfinder);
+						bool bMoved = (unit.hasPlayer() && doSurvival(pPathfinder)) || doRoleAction(pPathfinder);
 
 						if (!bMoved)
 						{
@@ -2998,11 +3008,27 @@ namespace WelmeZa.GameCore
 
 			/// <summary>
 			/// One step towards pTarget: the adjacent tile nearest to it that the unit can move to.
-			/// Returns false when the unit stands on the target, is fatigued or finds no step.
+			/// A fatigued unit that is not skipped marches on when its player can pay for it.
+			/// Returns false when the unit stands on the target, stays fatigued or finds no step.
 			/// </summary>
 			protected virtual bool doMoveTowards(PathFinder pPathfinder, Tile pTarget, bool bSafe)
 			{
-				if (pTarget == null || unit.at(pTarget) || unit.isFatigued())
+				if (pTarget == null || unit.at(pTarget))
+				{
+					return false;
+				}
+
+				if (doSkipFatigued(pPathfinder, bSafe))
+				{
+					return true;
+				}
+
+				if (unit.isFatigued() && unit.canMarch(player, true))
+				{
+					unit.march(player);
+				}
+
+				if (unit.isFatigued())
 				{
 					return false;
 				}
