@@ -32,6 +32,26 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void EachTurnTheBuildGainsTheCitysRateAndACompletedBuildLeavesTheQueue()
+        {
+            game.infos().effectCity(Globals.CAPITAL_EFFECTCITY).maiYieldRate[(int)Globals.CIVICS_YIELD] = 200;
+            City city = FoundCapital();
+            city.pushBuildProjectFirst(Project);
+            city.pushBuildProjectFirst(Project);
+            ExampleGame.EndTurns(game, 2);
+            Assert.Equal(400, city.getCurrentBuild().miProgress);
+            Assert.Equal(2, city.getBuildCount());
+
+            ExampleGame.EndTurns(game, 1);
+            Assert.Equal(1, city.getBuildCount());
+            Assert.Equal(0, city.getCurrentBuild().miProgress);
+            Assert.Equal(1, city.getProjectCount(Project));
+            Assert.True(city.hasCompletedBuild());
+            ExampleGame.EndTurns(game, 1);
+            Assert.False(city.hasCompletedBuild());
+        }
+
+        [Fact]
         public void AHurryIsRefusedWithoutOrdersOrForANoHurryBuildAndCostsMoreEachTime()
         {
             City city = FoundCapital();

@@ -56,6 +56,24 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void ANewTurnGivesAUnitThatMovedMarchedAndPassedItsStepsBack()
+        {
+            Unit settler = P0.unitAt(0);
+            Tile start = settler.tile(), next = Find(t => t.isTileAdjacent(start) && Open(t));
+            Globals.MARCH_BONUS = 1;
+            settler.move(next);
+            settler.move(start);
+            settler.march(P0);
+            settler.move(next);
+            settler.setPass(true);
+            Assert.True(settler.isFatigued());
+
+            Example.ExampleGame.EndTurns(game, 1);
+            Assert.False(settler.isFatigued() || settler.isMarch() || settler.isPass());
+            Assert.Equal(2, settler.getMovesLeft());
+        }
+
+        [Fact]
         public void RolesNameTheirTargetsAndClearingARoleClearsThem()
         {
             City city = FoundCapital();

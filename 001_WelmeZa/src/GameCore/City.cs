@@ -1839,6 +1839,40 @@ namespace WelmeZa.GameCore
         {
             return (getBuildQueueNode(iIndex) == pQueueInfo) && !pQueueInfo.mbHurried;
         }
+
+        /// <summary>
+        /// A new turn: the current build gains one turn's build rate; once its progress reaches
+        /// the threshold it leaves the queue as the completed build and its unit or project is made.
+        /// </summary>
+        public virtual void doTurn()
+        {
+            if (hasCompletedBuild())
+            {
+                clearCompletedBuild();
+            }
+            if (!hasBuild())
+            {
+                return;
+            }
+
+            CityQueueData pBuild = getCurrentBuild();
+            changeCurrentBuildProgress(getBuildRate(pBuild.meBuild, pBuild.miType));
+            if (getBuildProgress(pBuild) >= getBuildThreshold(pBuild))
+            {
+                popBuildQueue();
+                setCompletedBuild(pBuild);
+
+                if (pBuild.meBuild == infos().Globals.UNIT_BUILD)
+                {
+                    game().createUnitNext((UnitType)pBuild.miType, tile(), getPlayer());
+                }
+                else if (pBuild.meBuild == infos().Globals.PROJECT_BUILD)
+                {
+                    updateLastData(DirtyType.maiProjectCount, mpCurrentData.maiProjectCount, ref mpLastUpdateData.maiProjectCount);
+                    mpCurrentData.maiProjectCount[pBuild.miType]++;
+                }
+            }
+        }
         #endregion
 
         #region Hurry

@@ -1112,6 +1112,10 @@ namespace WelmeZa.GameCore
                 updateLastData(DirtyType.miTurn, mpCurrentData.miTurn, ref mpLastUpdateData.miTurn);
                 mpCurrentData.miTurn++;
                 updateTilesTurn();
+                foreach (Unit pUnit in getUnits())
+                {
+                    pUnit.doTurn();
+                }
 
                 loadTeamTurn(0);
                 if (turnStyle().mbTeamSplit)

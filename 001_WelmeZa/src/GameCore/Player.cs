@@ -274,6 +274,10 @@ namespace WelmeZa.GameCore
             mbProcessingTurn = true;
             try
             {
+                for (int i = 0; i < getNumCities(); i++)
+                {
+                    cityAt(i).doTurn();
+                }
                 for (YieldType eYield = 0; eYield < infos().yieldsNum(); eYield++)
                 {
                     changeYieldStockpileWhole(eYield, calculateNetYieldAfterUnits(eYield), false);

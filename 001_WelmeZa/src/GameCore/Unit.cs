@@ -826,6 +826,20 @@ namespace WelmeZa.GameCore
 			}
 		}
 
+		/// <summary>
+		/// A new turn: the steps taken, the march and the pass of the last turn are over.
+		/// </summary>
+		public virtual void doTurn()
+		{
+			changeTurnSteps(-getTurnSteps());
+			if (isMarch())
+			{
+				updateLastData(DirtyType.mbMarch, mpCurrentData.mbMarch, ref mpLastUpdateData.mbMarch);
+				mpCurrentData.mbMarch = false;
+			}
+			setPass(false);
+		}
+
 		public virtual bool isSleep()
 		{
 			return mpCurrentData.mbSleep;
