@@ -27,7 +27,6 @@ namespace WelmeZa.ClientCore
 		public virtual void makeDirty(DirtyType eDirty) { mseDirty.Add(eDirty); }
 		public virtual bool isDirty(DirtyType eDirty) { return mseDirty.Contains(eDirty); }
 
-		public virtual void setShowAllMap(bool bShow) { mbShowAllMap = bShow; }
 		public virtual bool isShowAllMap(bool bIncludeObserver = false) { return mbShowAllMap || (bIncludeObserver && mbObserverMap); }
 		public virtual void setObserverMap(bool bObserver) { mbObserverMap = bObserver; }
 

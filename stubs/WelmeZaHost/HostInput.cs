@@ -15,24 +15,6 @@ namespace WelmeZa.ClientCore
 		public bool mbAltDown;
 		public bool mbControlDown;
 
-		public virtual void setKey(KeyCode eKey, bool bDown)
-		{
-			if (bDown ? mseKeysDown.Add(eKey) : mseKeysDown.Remove(eKey))
-			{
-				foreach (IInputListener pListener in maListeners.ToArray())
-				{
-					if (bDown)
-					{
-						pListener.onKeyDown(eKey);
-					}
-					else
-					{
-						pListener.onKeyUp(eKey);
-					}
-				}
-			}
-		}
-
 		public virtual bool isKeyDown(KeyCode eKey) { return mseKeysDown.Contains(eKey); }
 		public virtual bool isShiftDown() { return mbShiftDown; }
 		public virtual bool isAltDown() { return mbAltDown; }

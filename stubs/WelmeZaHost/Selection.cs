@@ -85,11 +85,6 @@ namespace WelmeZa.ClientCore
 			mbPreviewOffensive = bPreview;
 		}
 
-		public virtual void setFoundPreview(bool bPreview)
-		{
-			mbFoundPreview = bPreview;
-		}
-
 		public virtual bool isFoundPreview(Tile pTile)
 		{
 			return mbFoundPreview && pTile != null && pTile == mpMouseoverTile;

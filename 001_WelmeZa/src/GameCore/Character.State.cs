@@ -407,10 +407,6 @@ namespace WelmeZa.GameCore
                 mpCurrentData.maiChildren.Add(iCharacterID);
             }
         }
-        public virtual List<RelationshipData> getRelationships()
-        {
-            return mpCurrentData.mlRelationships;
-        }
         public virtual void loadRelationshipData(RelationshipData pRelationship)
         {
             updateLastData(DirtyType.mlRelationships, mpCurrentData.mlRelationships, ref mpLastUpdateData.mlRelationships);

@@ -94,10 +94,6 @@ namespace WelmeZa.GameCore
         {
             return mzTitle;
         }
-        public virtual string getText()
-        {
-            return mzText;
-        }
         public virtual int getTileID()
         {
             return miTileID;
@@ -113,10 +109,6 @@ namespace WelmeZa.GameCore
         public virtual int getItemData()
         {
             return miItemData;
-        }
-        public virtual int getItemData2()
-        {
-            return miItemData2;
         }
     }
 

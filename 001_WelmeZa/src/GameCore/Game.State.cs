@@ -684,30 +684,14 @@ namespace WelmeZa.GameCore
         {
             return mpCurrentData.mabReligionTheology[(int)eReligion, (int)eTheology];
         }
-        public virtual void makeReligionTheology(ReligionType eReligion, TheologyType eTheology)
-        {
-            if (!isReligionTheology(eReligion, eTheology))
-            {
-                updateLastData(DirtyType.mabReligionTheology, mpCurrentData.mabReligionTheology, ref mpLastUpdateData.mabReligionTheology);
-                mpCurrentData.mabReligionTheology[(int)eReligion, (int)eTheology] = true;
-            }
-        }
 
         //
         // YIELDS AND IMPROVEMENTS
         //
-        public virtual int getYieldPrice(YieldType eYield)
-        {
-            return mpCurrentData.maiYieldPrice[(int)eYield];
-        }
         protected virtual void setYieldPrice(YieldType eYield, int iValue)
         {
             updateLastData(DirtyType.maiYieldPrice, mpCurrentData.maiYieldPrice, ref mpLastUpdateData.maiYieldPrice);
             mpCurrentData.maiYieldPrice[(int)eYield] = iValue;
-        }
-        public virtual int getYieldPriceTurn(YieldType eYield)
-        {
-            return mpCurrentData.maiYieldPriceTurn[(int)eYield];
         }
         protected virtual void setYieldPriceTurn(YieldType eYield, int iValue)
         {
@@ -857,10 +841,6 @@ namespace WelmeZa.GameCore
             pCity.init(this, iID, pTile, ePlayer, eTribe, eFamily, eName);
             mdCities.Add(iID, pCity);
             return pCity;
-        }
-        public virtual void removeCity(City pCity)
-        {
-            mdCities.Remove(pCity.getID());
         }
 
         public virtual Character createCharacter(CharacterType eCharacter, PlayerType ePlayer, TribeType eTribe, NationType eNation, FamilyType eFamily, GenderType eGender, int iAge)

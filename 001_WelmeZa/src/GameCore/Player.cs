@@ -380,18 +380,6 @@ namespace WelmeZa.GameCore
                 mpCurrentData.maiCities.Add(pCity.getID());
             }
         }
-        public virtual void removeCity(City pCity)
-        {
-            if (mpCurrentData.maiCities.Contains(pCity.getID()))
-            {
-                updateLastData(DirtyType.maiCities, mpCurrentData.maiCities, ref mpLastUpdateData.maiCities);
-                mpCurrentData.maiCities.Remove(pCity.getID());
-            }
-            if (getCapitalCityID() == pCity.getID())
-            {
-                setCapitalCityID(getNumCities() > 0 ? mpCurrentData.maiCities[0] : -1);
-            }
-        }
         public virtual int getCapitalCityID()
         {
             return mpCurrentData.miCapitalCityID;
@@ -728,10 +716,6 @@ namespace WelmeZa.GameCore
                 return false;
             }
             return !bTestEnabled || getLuxuryCount(eResource) > 0;
-        }
-        public virtual int getImprovementCount(ImprovementType eImprovement)
-        {
-            return mpCurrentData.maiImprovementCount[(int)eImprovement];
         }
         public virtual void changeImprovementCount(ImprovementType eImprovement, int iChange)
         {

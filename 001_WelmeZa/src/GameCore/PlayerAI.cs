@@ -100,10 +100,6 @@ namespace WelmeZa.GameCore
                 }
             }
         }
-        public virtual int countMoveTargets(int iTileID)
-        {
-            return mdsiMoveTargets.TryGetValue(iTileID, out HashSet<int> siUnits) ? siUnits.Count : 0;
-        }
         /// <summary>
         /// A tile is reachable when the unit's path finder finds a way to it.
         /// </summary>
@@ -314,10 +310,6 @@ namespace WelmeZa.GameCore
                 mdiCityDanger[pCity.getID()] = iDanger;
             }
         }
-        public virtual int getCityDanger(City pCity)
-        {
-            return mdiCityDanger.TryGetValue(pCity.getID(), out int iDanger) ? iDanger : 0;
-        }
         /// <summary>
         /// The tiles hostile units could strike this turn, for units choosing where to stand.
         /// </summary>
@@ -338,10 +330,6 @@ namespace WelmeZa.GameCore
                     }
                 }
             }
-        }
-        public virtual bool isUnitDangerTile(int iTileID)
-        {
-            return msiUnitDangerTiles.Contains(iTileID);
         }
         public virtual void refreshCachedValues()
         {

@@ -1033,16 +1033,6 @@ namespace WelmeZa.GameCore
             return miID;
         }
 
-        public virtual int getX()
-        {
-            return miX;
-        }
-
-        public virtual int getY()
-        {
-            return miY;
-        }
-
         public virtual bool isBoundary()
         {
             return mpCurrentData.mbBoundary;

@@ -161,14 +161,6 @@ namespace WelmeZa.GameCore
         {
             return mpCurrentData.mseReligions.Contains(eReligion);
         }
-        public virtual void addReligion(ReligionType eReligion)
-        {
-            if (!isReligion(eReligion))
-            {
-                updateLastData(DirtyType.mseReligions, mpCurrentData.mseReligions, ref mpLastUpdateData.mseReligions);
-                mpCurrentData.mseReligions.Add(eReligion);
-            }
-        }
 
         /// <summary>
         /// After the map is placed the tribe checks it still has a settlement.
