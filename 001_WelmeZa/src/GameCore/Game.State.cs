@@ -853,15 +853,11 @@ namespace WelmeZa.GameCore
         }
 
         /// <summary>
-        /// Every player re-rates its characters, then the leaders' views of each other are
-        /// refreshed.
+        /// A leader change re-rates every player's characters.
         /// </summary>
         public virtual void updateLeaderOpinionAll()
         {
-            for (PlayerType ePlayer = 0; ePlayer < getNumPlayers(); ePlayer++)
-            {
-                player(ePlayer).updateCharacterOpinionAll();
-            }
+            updateCharacterOpinionAll();
         }
         protected virtual void updateCharacterOpinionAll()
         {
