@@ -141,7 +141,7 @@ namespace Ixretec.SystemCore
 
         /// <summary>
         /// Order-insensitive comparison; children are matched by name, so with repeated names each
-        /// child is compared to the first same-named one. The debug flag is unused and null
+        /// child is compared to the next unmatched same-named one. The debug flag is unused and null
         /// arguments throw.
         /// </summary>
         public static bool AreEqual(this XmlNode node, XmlNode other, bool debug = false)
@@ -202,6 +202,7 @@ namespace Ixretec.SystemCore
                         var ch = otherNodes.Find(x => x.Name == child.Name);
                         if (ch == null)
                             return false;
+                        otherNodes.Remove(ch);
                         
                         // Compare
                         if (!child.AreEqual(ch))

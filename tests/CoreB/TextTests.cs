@@ -1,5 +1,6 @@
 // Jobs 10 and 11: text built from entries (TextManager, TextBuilder, the text nodes) and help links.
 using System.Collections.Generic;
+using System.Linq;
 using WelmeZa.GameCore;
 using WelmeZa.GameCore.Text;
 using Xunit;
@@ -86,6 +87,8 @@ namespace Tests.CoreB
 			string zRandom = Eval("<random_0>a<or>b<or>c<end>", 42);
 			Assert.Contains(zRandom, new[] { "a", "b", "c" });
 			Assert.Equal(zRandom, Eval("<random_0>a<or>b<or>c<end>", 42));
+			// Text arguments pick the same options on every run
+			Assert.Equal("acbcc", string.Concat(new[] { "Ada", "Bo", "Cy", "Di", "Ed" }.Select(zName => Eval("<random_0>a<or>b<or>c<end>", zName))));
 			// Capitalization leaves markup and text outside the tag alone
 			Assert.Equal("aB Cd ef <B>x", Eval("a<uppercase>{0}<end> <sentencecase>{1}<end> <lowercase><B>X<end>", "b", "cd ef"));
 		}

@@ -85,6 +85,12 @@ namespace SystemCoreTests
             b.LoadXml("<Root><Entry zType=\"A\"><Value>2</Value></Entry></Root>");
             Assert.True(a.AreEqual(a.CloneNode(true)));
             Assert.False(a.AreEqual(b));
+            // Repeated names: each child is matched with the next unmatched one of its name
+            var c = new XmlDocument();
+            c.LoadXml("<Root><Item a=\"1\" b=\"2\"/><Item a=\"3\"/></Root>");
+            var d = new XmlDocument();
+            d.LoadXml("<Root><Item b=\"2\" a=\"1\"/><Item a=\"3\"/></Root>");
+            Assert.True(c.AreEqual(d));
             Assert.Equal("Value", a.DocumentElement.FindChild("Entry").FindChild("Value").Name);
             var differences = new List<(string path, string localValue, string newValue)>();
             a.GetDifferences(b, differences);

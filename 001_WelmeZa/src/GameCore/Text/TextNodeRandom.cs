@@ -73,10 +73,13 @@ namespace WelmeZa.GameCore.Text
 			{
 				string rawResult = argumentValue.Evaluate(scope.Value, 0, languageInfo).ProfiledToString();
 				// Numeric text is used as the seed itself, so "42" seeds 42. Any other text seeds
-				// with its hash code.
+				// with a hash of its characters that is the same on every run.
 				if (!ulong.TryParse(rawResult, out ulong value))
 				{
-					value = (ulong)rawResult.GetHashCode();
+					HashCombiner hash = HashCombiner.Default;
+					foreach (char c in rawResult)
+						hash = hash.Add(c);
+					value = (ulong)hash.GetHashCode();
 				}
 				// Reseeding from the argument before every pick ties the choice to the argument
 				// value rather than to call order.
