@@ -108,11 +108,11 @@ namespace WelmeZa.GameCore
 		}
 
 		/// <summary>
-		/// Turns until progress reaches the threshold at the given rate per turn; -1 when the rate never gets there.
+		/// Turns until progress reaches the threshold (whole) at the given rate per turn (progress and rate in tenths); -1 when the rate never gets there.
 		/// </summary>
 		public virtual int turnsLeft(int iThreshold, int iProgress, int iRate)
 		{
-			int iLeft = iThreshold - iProgress;
+			int iLeft = iThreshold * 10 - iProgress;
 			if (iLeft <= 0)
 			{
 				return 0;

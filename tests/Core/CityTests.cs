@@ -14,6 +14,8 @@ namespace Tests.Core
 
         Character Adult(PlayerType player) => game.createCharacter(0, player, TribeType.NONE, game.player(player).getNation(), FamilyType.NONE, Globals.MALE_GENDER, 30);
 
+        City FoundSecond() => P0.foundCity(Find(t => ExampleGame.IsBare(t, T0) && t.distanceTile(Start) > 3), FamilyType.NONE, NationType.NONE);
+
         [Fact]
         public void AQueuedBuildProgressesAndAHurryWithOrdersFinishesIt()
         {
@@ -29,6 +31,16 @@ namespace Tests.Core
             city.hurryOrdersBuild();
             Assert.Equal(54, Orders);
             Assert.Equal(0, city.getBuildTurnsLeft(build));
+            Assert.False(city.canCancelBuildQueue(build, 0));
+        }
+
+        [Fact]
+        public void OrdersComeInEachTurnAtTheCitysRateInTenths()
+        {
+            game.infos().effectCity(Globals.CAPITAL_EFFECTCITY).maiYieldRate[(int)Globals.ORDERS_YIELD] = 30;
+            FoundCapital();
+            ExampleGame.EndTurns(game, 4);
+            Assert.Equal(12, Orders);
         }
 
         [Fact]
@@ -38,6 +50,8 @@ namespace Tests.Core
             City city = FoundCapital();
             city.pushBuildProjectFirst(Project);
             city.pushBuildProjectFirst(Project);
+            // 50 civics at 20 a turn.
+            Assert.Equal(3, city.getBuildTurnsLeft(city.getCurrentBuild()));
             ExampleGame.EndTurns(game, 2);
             Assert.Equal(400, city.getCurrentBuild().miProgress);
             Assert.Equal(2, city.getBuildCount());
@@ -91,6 +105,10 @@ namespace Tests.Core
             city.releaseGovernor();
             Assert.False(city.hasGovernor() || adult.isJob());
             Assert.Equal(0, Orders);
+
+            City other = FoundSecond();
+            Assert.Equal(CityStatusType.GOVERNOR_DISABLED, other.getStatus());
+            Assert.False(adult.canMakeGovernor(other));
         }
 
         [Fact]
@@ -143,6 +161,23 @@ namespace Tests.Core
             Assert.Equal(2, game.getReligionCount(religion));
             second.removeReligion(religion);
             Assert.Equal(1, game.getReligionCount(religion));
+        }
+
+        [Fact]
+        public void TheStateReligionsEffectHoldsInItsCitiesWhileItIsTheStateReligion()
+        {
+            const ReligionType religion = 0;
+            EffectCityType state = Globals.LUXURY_EFFECTCITY;
+            game.infos().religion(religion).meStateEffectCity = state;
+            game.infos().maOpinionReligions.Add(new InfoOpinionReligion { meEffectCity = EffectCityType.NONE });
+            City city = FoundCapital();
+            City second = FoundSecond();
+            city.spreadReligion(religion);
+            P0.setStateReligion(religion);
+            Assert.Equal(new[] { 1, 0 }, new[] { city.getEffectCityCount(state), second.getEffectCityCount(state) });
+            second.spreadReligion(religion);
+            P0.setStateReligion(ReligionType.NONE);
+            Assert.Equal(new[] { 0, 0 }, new[] { city.getEffectCityCount(state), second.getEffectCityCount(state) });
         }
 
         [Fact]

@@ -85,10 +85,13 @@ namespace Tests.CoreB
 			Assert.False(pFounder.isLeaderEligible(0));
 			Assert.Contains(pPlayer.getTurnSummary(), z => z.Contains("TEXT_CHARACTER_HAS_DIED"));
 
-			// A second death does nothing; the new leader's death passes on again.
+			// A second death does nothing; the new leader's death passes on again, and the new
+			// leader's son becomes royal.
+			Character pElderSon = CoreGame.Born(pGame, 5, pElder);
 			pFounder.makeDead();
 			pDaughter.makeDead(false, true);
 			Assert.Same(pElder, pPlayer.leader());
+			Assert.True(pElderSon.isRoyal());
 		}
 
 		[Fact]
@@ -125,6 +128,7 @@ namespace Tests.CoreB
 				pInfos.Globals.LEVEL_XP = new[] { 0, 0, 10, 30, 60 };
 				pInfos.Globals.ADULT_AGE = 16;
 				pInfos.maGenders[1].miMaxFertile = 45;
+				pInfos.maTurnScales[0].miYearsPerTurn = 2;
 			});
 			Character pFounder = pGame.player(0).leader();
 
@@ -139,6 +143,7 @@ namespace Tests.CoreB
 			Character pChild = CoreGame.Born(pGame, 10, pFounder);
 			Character pMother = CoreGame.Born(pGame, 40, null, null, (GenderType)1);
 			Character pOld = CoreGame.Born(pGame, 50, null, null, (GenderType)1);
+			Assert.Equal(pGame.infos().Globals.FOUNDER_AGE, pFounder.getAge());
 			Assert.Equal(10, pChild.getAge());
 			Assert.True(!pChild.isAdult() && !pChild.canHaveChildren() && !pChild.isFertileAge());
 			Assert.True(pMother.isFertileAge() && !pOld.isFertileAge());
@@ -149,7 +154,7 @@ namespace Tests.CoreB
 			pMother.makeDead(false, true);
 			CoreGame.EndTurn(pGame);
 			Assert.Equal(1, pGame.getTurn());
-			Assert.Equal(11, pChild.getAge());
+			Assert.Equal(12, pChild.getAge());
 			Assert.Equal(40, pMother.getAge());
 		}
 

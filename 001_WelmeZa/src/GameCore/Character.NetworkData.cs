@@ -190,7 +190,7 @@ namespace WelmeZa.GameCore
         }
 
         /// <summary>
-        /// Server side setup: a character of eCharacter born iAge years ago (in turns) into
+        /// Server side setup: a character of eCharacter born iAge years ago into
         /// ePlayer's court or eTribe, with nation, family and gender.
         /// </summary>
         public virtual void init(Game pGame, int iID, CharacterType eCharacter, PlayerType ePlayer, TribeType eTribe, NationType eNation, FamilyType eFamily, GenderType eGender, int iAge)
@@ -203,7 +203,7 @@ namespace WelmeZa.GameCore
             mpLastUpdateData = createNetworkData();
             makeDirty(DirtyType.FIRST);
 
-            mpCurrentData.miBirthTurn = game().getTurn() - iAge;
+            mpCurrentData.miBirthTurn = game().getTurn() - iAge / game().turnsToYears(1);
             mpCurrentData.meTribe = eTribe;
             mpCurrentData.meNation = eNation;
             mpCurrentData.meFamily = eFamily;

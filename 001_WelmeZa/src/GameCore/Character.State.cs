@@ -511,11 +511,11 @@ namespace WelmeZa.GameCore
             leaveCityAgent();
         }
         /// <summary>
-        /// An adult of the city's player, not its leader and free of other posts, may govern it.
+        /// An adult of the city's player, not its leader and free of other posts, may govern it if it can have a governor.
         /// </summary>
         public virtual bool canMakeGovernor(City pCity)
         {
-            return isAlive() && isAdult() && hasPlayer() && !isLeader() && !isJob() && pCity != null && pCity.getPlayer() == getPlayer();
+            return isAlive() && isAdult() && hasPlayer() && !isLeader() && !isJob() && pCity != null && pCity.getPlayer() == getPlayer() && pCity.canHaveGovenor();
         }
         /// <summary>
         /// An adult free of other posts may be an agent in another player's city.

@@ -84,6 +84,7 @@ namespace WelmeZa.GameCore
             // Setting the progress to the threshold completes the current build. The actual
             // completion is left to the code that checks progress against the threshold.
             setCurrentBuildProgress(getBuildThreshold(getCurrentBuild()));
+            getCurrentBuild().mbHurried = true;
         }
 
         public virtual bool canHaveGovenor()

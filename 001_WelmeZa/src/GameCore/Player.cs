@@ -278,9 +278,10 @@ namespace WelmeZa.GameCore
                 {
                     cityAt(i).doTurn();
                 }
+                updateLastData(DirtyType.maiYieldStockpile, mpCurrentData.maiYieldStockpile, ref mpLastUpdateData.maiYieldStockpile);
                 for (YieldType eYield = 0; eYield < infos().yieldsNum(); eYield++)
                 {
-                    changeYieldStockpileWhole(eYield, calculateNetYieldAfterUnits(eYield), false);
+                    mpCurrentData.maiYieldStockpile[(int)eYield] += calculateNetYieldAfterUnits(eYield);
                 }
                 doResearch();
                 updateCharacterOpinionAll();
@@ -741,9 +742,17 @@ namespace WelmeZa.GameCore
         {
             if (getStateReligion() != eReligion)
             {
+                for (int i = 0; i < getNumCities(); i++)
+                {
+                    cityAt(i).resetAllCityEffect(-1);
+                }
                 updateLastData(DirtyType.meStateReligion, mpCurrentData.meStateReligion, ref mpLastUpdateData.meStateReligion);
                 mpCurrentData.meStateReligion = eReligion;
                 updateReligionOpinionAll();
+                for (int i = 0; i < getNumCities(); i++)
+                {
+                    cityAt(i).resetAllCityEffect(1);
+                }
             }
         }
         public virtual int getReligionCount(ReligionType eReligion)
@@ -1011,7 +1020,10 @@ namespace WelmeZa.GameCore
             updateLastData(DirtyType.maiLeaders, mpCurrentData.maiLeaders, ref mpLastUpdateData.maiLeaders);
             mpCurrentData.maiLeaders.Add(pCharacter.getID());
             pCharacter.setLeaderTurn(game().getTurn());
-            pCharacter.updateRoyal();
+            foreach (int iCharacterID in mpCurrentData.maiCharacters)
+            {
+                game().character(iCharacterID)?.updateRoyal();
+            }
             if (getChosenHeirID() == pCharacter.getID())
             {
                 clearChosenHeir();
