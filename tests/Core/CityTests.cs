@@ -44,6 +44,24 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void ResearchCompletesWhenItsTurnsLeftRunOut()
+        {
+            Infos infos = ExampleGame.MakeInfos();
+            infos.maTechs.Add(new InfoTech { miCost = 5, meBonusDiscover = BonusType.NONE });
+            Game g = ExampleGame.Create(ExampleGame.MakeModSettings(infos));
+            infos.effectCity(infos.Globals.CAPITAL_EFFECTCITY).maiYieldRate[(int)infos.Globals.SCIENCE_YIELD] = 30;
+            Player player = g.player(0);
+            player.unitAt(0).foundCity(FamilyType.NONE, player.getNation(), player);
+            player.setTechResearching(0);
+            // 5 science at 3 a turn.
+            Assert.Equal(2, infos.Helpers.turnsLeft(player.getTechCostWhole(0), player.getTechProgressExtra(0, false), player.calculateNetYieldAfterUnits(infos.Globals.SCIENCE_YIELD)));
+            ExampleGame.EndTurns(g, 1);
+            Assert.False(player.isTechAcquired(0));
+            ExampleGame.EndTurns(g, 1);
+            Assert.True(player.isTechAcquired(0));
+        }
+
+        [Fact]
         public void EachTurnTheBuildGainsTheCitysRateAndACompletedBuildLeavesTheQueue()
         {
             game.infos().effectCity(Globals.CAPITAL_EFFECTCITY).maiYieldRate[(int)Globals.CIVICS_YIELD] = 200;

@@ -1610,7 +1610,7 @@ namespace WelmeZa.GameCore
             }
             updateLastData(DirtyType.maiTechProgress, mpCurrentData.maiTechProgress, ref mpLastUpdateData.maiTechProgress);
             mpCurrentData.maiTechProgress[(int)eTech] += Math.Max(0, calculateNetYieldAfterUnits(infos().Globals.SCIENCE_YIELD));
-            if (mpCurrentData.maiTechProgress[(int)eTech] >= getTechCostWhole(eTech))
+            if (mpCurrentData.maiTechProgress[(int)eTech] >= getTechCostWhole(eTech) * 10)
             {
                 updateLastData(DirtyType.mabTechAcquired, mpCurrentData.mabTechAcquired, ref mpLastUpdateData.mabTechAcquired);
                 mpCurrentData.mabTechAcquired[(int)eTech] = true;
