@@ -236,7 +236,7 @@ namespace Example
 			for (int i = 0; i < pFrom.game().getNumTiles(); i++)
 			{
 				Tile pTile = pFrom.game().tile(i);
-				if (fCondition(pTile) && (pBest == null || pTile.distanceTile(pFrom) < pBest.distanceTile(pFrom)))
+				if (pTile != null && fCondition(pTile) && (pBest == null || pTile.distanceTile(pFrom) < pBest.distanceTile(pFrom)))
 				{
 					pBest = pTile;
 				}
@@ -249,7 +249,7 @@ namespace Example
 			int iCount = 0;
 			for (int i = 0; i < pGame.getNumTiles(); i++)
 			{
-				iCount += fCondition(pGame.tile(i)) ? 1 : 0;
+				iCount += (pGame.tile(i) != null && fCondition(pGame.tile(i))) ? 1 : 0;
 			}
 			return iCount;
 		}

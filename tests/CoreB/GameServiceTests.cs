@@ -56,7 +56,7 @@ namespace Tests.CoreB
 			Assert.Equal(pServer.getNumTiles(), pClient.getNumTiles());
 			Assert.Equal(pServer.getWidth(), pClient.getWidth());
 			Assert.Equal(pServer.getNumPlayersInt(), pClient.getNumPlayersInt());
-			Assert.Equal(pServer.tile(5).getTerrain(), pClient.tile(5).getTerrain());
+			Assert.Equal(pServer.player(0).startingTile().getTerrain(), pClient.tile(pServer.player(0).getStartingTileID()).getTerrain());
 			Assert.Equal(7, pClient.character(pFounder.getID()).getXP());
 			Assert.Same(pClient.character(pFounder.getID()), pClient.player(0).leader());
 

@@ -45,7 +45,8 @@ namespace ModTests
 
         Tile Find(Func<Tile, bool> condition) => ExampleGame.FindTile(start, condition);
 
-        Tile Bare(int minDistance = 3) => Find(tile => ExampleGame.IsBare(tile, 0) && tile.distanceTile(start) >= minDistance && tile.countAdjacentUrban() == 0);
+        // A bare tile whose neighbours no city holds yet, so an urban site made there is all its own.
+        Tile Bare(int minDistance = 3) => Find(tile => ExampleGame.IsBare(tile, 0) && tile.distanceTile(start) >= minDistance && tile.countAdjacentUrban() == 0 && Enumerable.Range(0, 6).All(d => tile.tileAdjacent((DirectionType)d)?.hasCityTerritory() != true));
 
         City FoundCapital() => player.unitAt(0).foundCity(FamilyType.NONE, player.getNation(), player);
 
@@ -123,6 +124,16 @@ namespace ModTests
             Assert.True(ExampleGame.CountTiles(game, tile => tile.getHeight() == globals.MOUNTAIN_HEIGHT) > 0);
             Assert.True(ExampleGame.CountTiles(game, tile => tile.isRiverNW() || tile.isRiverNE() || tile.isRiverE()) > 0);
             Assert.Equal(0, ExampleGame.CountTiles(game, tile => tile.getArea() == -1));
+            Assert.True(ExampleGame.CountTiles(game, tile => tile.getTerrain() == infos().getType<TerrainType>("TERRAIN_DESERT")) > 0);
+
+            // The map's outer edge tiles are its boundary, which the game does not hand out as tiles.
+            int width = game.getWidth(), height = game.getHeight();
+            for (int i = 0; i < game.getNumTiles(); i++)
+            {
+                bool edge = i % width == 0 || i % width == width - 1 || i / width == 0 || i / width == height - 1;
+                Assert.Equal(edge, game.tileBoundary(i).isBoundary());
+                Assert.Equal(edge, game.tile(i) == null);
+            }
 
             var starts = new HashSet<int>();
             for (PlayerType p = 0; p < game.getNumPlayers(); p++)

@@ -1159,10 +1159,17 @@ namespace WelmeZa.GameCore
                 GenerateTerrain();
 
                 AddMountains(random.Next(360), MountainPercent, 30, true, 20, 60, 30, 50.0);
+                // A ridge runs north a third of the way in from the west edge, across the wind
+                // (PrimaryWindDirection blows east), shaped with AddMountains' values. Desert falls
+                // downwind of mountains; the rains after it leave those shadowed tiles alone.
+                DrawDesertDefiningRidgeline(MapWidth / 3, 0, 90, 30, MapHeight, 20, 60, 30, 30);
                 AddVolcanicMountains(-1, Math.Max(1, MapWidth * MapHeight / 1500));
 
                 ResetDistances();
                 MeasureMountainStrength();
+                ApplyDesertShadows(PrimaryWindDirection, RainStrength);
+                ExpandDesert();
+                ShrinkDesert();
                 ApplyOceanicRains();
 
                 AddRivers();
@@ -1189,7 +1196,8 @@ namespace WelmeZa.GameCore
         }
 
         /// <summary>
-        /// Latitude runs 0 at the middle row to 90 at the top and bottom rows.
+        /// Latitude runs 0 at the middle row to 90 at the top and bottom rows; the map's outer
+        /// edge tiles are its boundary.
         /// </summary>
         protected virtual void InitTiles()
         {
@@ -1198,6 +1206,7 @@ namespace WelmeZa.GameCore
             {
                 TileData tile = new TileData(i);
                 tile.miLatitude = Math.Abs(TileY(tile) * 2 - (MapHeight - 1)) * 90 / Math.Max(1, MapHeight);
+                tile.mbBoundary = infos.utils().distanceFromEdge(i, MapWidth, MapHeight) == 0;
                 Tiles.Add(tile);
             }
         }

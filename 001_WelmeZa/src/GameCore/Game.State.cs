@@ -1122,10 +1122,10 @@ namespace WelmeZa.GameCore
         {
             for (int i = 0; i < getNumTiles(); i++)
             {
-                tile(i).updateHistory();
+                tile(i)?.updateHistory();
                 for (TeamType eTeam = 0; eTeam < getNumTeams(); eTeam++)
                 {
-                    tile(i).setWasVisibleThisTurn(eTeam, false);
+                    tile(i)?.setWasVisibleThisTurn(eTeam, false);
                 }
             }
         }

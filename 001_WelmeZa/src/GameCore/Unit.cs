@@ -625,7 +625,7 @@ namespace WelmeZa.GameCore
 			{
 				Tile pLoopTile = game().tile(iTile);
 
-				if (pLoopTile == pTile)
+				if (pLoopTile == null || pLoopTile == pTile)
 				{
 					continue;
 				}
@@ -1373,7 +1373,7 @@ namespace WelmeZa.GameCore
 			for (int iTile = 0; iTile < game().getNumTiles(); iTile++)
 			{
 				Tile pLoopTile = game().tile(iTile);
-				if (pLoopTile.isWater() && pLoopTile.distanceTile(pTile) <= iRange)
+				if (pLoopTile != null && pLoopTile.isWater() && pLoopTile.distanceTile(pTile) <= iRange)
 				{
 					aTiles.Add(pLoopTile);
 				}
@@ -2920,7 +2920,7 @@ namespace WelmeZa.GameCore
 					for (int iTile = 0; iTile < game.getNumTiles(); iTile++)
 					{
 						Tile pLoopTile = game.tile(iTile);
-						if (pLoopTile.distanceTile(pTile) > 2)
+						if (pLoopTile == null || pLoopTile.distanceTile(pTile) > 2)
 						{
 							continue;
 						}
@@ -3004,7 +3004,7 @@ namespace WelmeZa.GameCore
 				for (int iTile = 0; iTile < game.getNumTiles(); iTile++)
 				{
 					Tile pLoopTile = game.tile(iTile);
-					if (pLoopTile.distanceTile(unit.tile()) > iRange || (isValid != null && !isValid(pLoopTile)))
+					if (pLoopTile == null || pLoopTile.distanceTile(unit.tile()) > iRange || (isValid != null && !isValid(pLoopTile)))
 					{
 						continue;
 					}
@@ -3105,7 +3105,7 @@ namespace WelmeZa.GameCore
 				for (int iTile = 0; iTile < game.getNumTiles(); iTile++)
 				{
 					Tile pLoopTile = game.tile(iTile);
-					int iDistance = pLoopTile.distanceTile(unit.tile());
+					int iDistance = (pLoopTile == null) ? 0 : pLoopTile.distanceTile(unit.tile());
 					if (iDistance < 1 || iDistance > Math.Max(1, unit.range()))
 					{
 						continue;
