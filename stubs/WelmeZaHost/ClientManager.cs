@@ -44,6 +44,7 @@ namespace WelmeZa.ClientCore
 		protected PathFinder mpPathfinder = new PathFinder();
 		protected bool mbGameReady;
 		protected int miTasksRunning;
+		protected int miTurnShown = -1;
 
 		public ClientManager(ModSettings pModSettings, Game pGame, PlayerType eActivePlayer, GameInterfaces pInterfaces)
 		{
@@ -86,11 +87,51 @@ namespace WelmeZa.ClientCore
 		}
 
 		/// <summary>
-		/// One pass of the client: the UI handles what changed.
+		/// One pass of the client: a new turn marks the panels a turn changes, every tile, city, unit
+		/// and character with changes the game has not sent yet (all of them on a new turn, whose
+		/// changes the server may have sent already) is handed on, and the UI handles what changed.
 		/// </summary>
 		public virtual void update()
 		{
+			bool bNewTurn = GameClient.getTurn() != miTurnShown;
+			if (bNewTurn)
+			{
+				miTurnShown = GameClient.getTurn();
+				makeDirty(ClientUI.DirtyType.NEW_TURN, ClientUI.DirtyType.CYCLE_QUEUES, ClientUI.DirtyType.YIELD_PANEL, ClientUI.DirtyType.TECH_PANEL, ClientUI.DirtyType.CHOOSE_RESEARCH, ClientUI.DirtyType.SELECTION_PANEL, ClientUI.DirtyType.NOTIFICATIONS, ClientUI.DirtyType.LOG_PANEL);
+			}
+			for (int i = 0; i < GameClient.getNumTiles(); i++)
+			{
+				handOnChanged(GameClient.tileBoundary(i), bNewTurn);
+			}
+			foreach (City pCity in GameClient.getCities())
+			{
+				handOnChanged(pCity, bNewTurn);
+			}
+			foreach (Unit pUnit in GameClient.getUnits())
+			{
+				handOnChanged(pUnit, bNewTurn);
+			}
+			foreach (Character pCharacter in GameClient.getCharacters())
+			{
+				handOnChanged(pCharacter, bNewTurn);
+			}
 			UI.update();
+		}
+
+		protected virtual void handOnChanged(GameCoreObject pObject, bool bAll)
+		{
+			if (bAll || pObject.isAnyDirty())
+			{
+				UI.makeDirty(pObject);
+			}
+		}
+
+		public virtual void makeDirty(params ClientUI.DirtyType[] aeDirty)
+		{
+			foreach (ClientUI.DirtyType eDirty in aeDirty)
+			{
+				UI.makeDirty(eDirty);
+			}
 		}
 
 		public virtual void AddTask() { miTasksRunning++; }

@@ -21,6 +21,11 @@ namespace WelmeZa.ClientCore
 		protected IdleTurnState meIdleTurnState = IdleTurnState.NONE;
 
 		/// <summary>
+		/// The panels that show the selection.
+		/// </summary>
+		protected static readonly ClientUI.DirtyType[] maeSelectionDirty = { ClientUI.DirtyType.SELECTION_PANEL, ClientUI.DirtyType.ACTION_PANEL, ClientUI.DirtyType.QUEUE_PANEL, ClientUI.DirtyType.COMPLETED_BUILDS_PANEL, ClientUI.DirtyType.WATER_CONTROL_PREVIEW };
+
+		/// <summary>
 		/// The units each idle-cycle group steps through, in order (filled by the host).
 		/// </summary>
 		public List<Unit>[] maaCycleUnits = new List<Unit>[(int)UnitCycleGroupType.NUM_TYPES];
@@ -39,6 +44,7 @@ namespace WelmeZa.ClientCore
 			mpSelectedUnit = pUnit;
 			mpSelectedCity = null;
 			mpSelectedUnitWaypoint = null;
+			mpManager.makeDirty(maeSelectionDirty);
 		}
 
 		public virtual void selectCity(City pCity)
@@ -46,6 +52,7 @@ namespace WelmeZa.ClientCore
 			mpSelectedCity = pCity;
 			mpSelectedUnit = null;
 			mpSelectedUnitWaypoint = null;
+			mpManager.makeDirty(maeSelectionDirty);
 		}
 
 		public virtual Unit getSelectedUnit() { return mpSelectedUnit; }
@@ -63,10 +70,18 @@ namespace WelmeZa.ClientCore
 		}
 
 		/// <summary>
-		/// The host previews the selected unit's attack on a tile and its defender; the UI fills its attack preview.
+		/// The host previews the selected unit's attack on a tile and its defender; the UI fills its attack preview,
+		/// and the widgets of the cities and defenders previewed before and now.
 		/// </summary>
 		public virtual void setAttackPreview(Tile pTile, Unit pDefender)
 		{
+			foreach (GameCoreObject pObject in new GameCoreObject[] { mpAttackPreviewTile?.city(), pTile?.city(), mpAttackPreviewUnit, pDefender })
+			{
+				if (pObject != null)
+				{
+					mpManager.UI.makeDirty(pObject, pObject is City);
+				}
+			}
 			mpAttackPreviewTile = pTile;
 			mpAttackPreviewUnit = pDefender;
 			if (pTile != null && mpSelectedUnit != null)
@@ -94,6 +109,10 @@ namespace WelmeZa.ClientCore
 		{
 			mbSelectResearch = bShow;
 			mbRedrawResearch = bRedraw;
+			if (bShow)
+			{
+				mpManager.UI.ShowChooseResearchPopup();
+			}
 		}
 
 		public virtual List<Unit> getOrderedCycleUnits(UnitCycleGroupType eGroup)

@@ -130,6 +130,31 @@ namespace WelmeZa.ClientCore
 			mOrdersWidget = ui.GetUIAttributeTag("OrdersWidget");
 		}
 
+		/// <summary>
+		/// The host hands on a tile, city, unit or character that changed (or a city whose attack
+		/// preview changed); the next update refreshes what shows it.
+		/// </summary>
+		public virtual void makeDirty(GameCoreObject pObject, bool bAttackPreview = false)
+		{
+			switch (pObject)
+			{
+			case Tile pTile:
+				msiDirtyTiles.Add(pTile.getID());
+				msiDirtyRenameTiles.Add(pTile.getID());
+				break;
+			case City pCity:
+				(bAttackPreview ? msiDirtyAttackPreviewCities : msiDirtyCities).Add(pCity.getID());
+				break;
+			case Unit pUnit:
+				msiDirtyUnits.Add(pUnit.getID());
+				break;
+			case Character pCharacter:
+				msiDirtyCharacters.Add(pCharacter.getID());
+				msiDirtyCharactersIgnoreReminders.Add(pCharacter.getID());
+				break;
+			}
+		}
+
 		public virtual int OrdersLeft { get { return mManager.activePlayer().getYieldStockpileWhole(Infos.Globals.ORDERS_YIELD); } }
 
 		public virtual TurnState getTurnState()
