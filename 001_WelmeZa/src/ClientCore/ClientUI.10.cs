@@ -52,8 +52,9 @@ namespace WelmeZa.ClientCore
                 switch (currentCityListSort)
                 {
                     case CityListSortType.YIELD:
-                        // Every sort except GOVERNOR compares y against x, giving descending order
-                        // with the largest value first.
+                        // The yield, discontent, culture and family sorts compare y against x,
+                        // giving descending order with the largest value first; the others follow
+                        // the ascending toggle.
                         cityIDs.Sort((x, y) =>
                             Game.city(y).calculateNetYields(YieldFlags.ALL_CITIES_SORT).calculateTotal().CompareTo(
                                 Game.city(x).calculateNetYields(YieldFlags.ALL_CITIES_SORT).calculateTotal()));
@@ -68,19 +69,16 @@ namespace WelmeZa.ClientCore
                         cityIDs.Sort((x, y) => Game.city(y).getNumFamilies().CompareTo(Game.city(x).getNumFamilies()));
                         break;
                     case CityListSortType.PRODUCTION:
-                        cityIDs.Sort((x, y) =>
-                            Game.city(y).calculateYield(Infos.Globals.PROCESSING_YIELD).CompareTo(
-                                Game.city(x).calculateYield(Infos.Globals.PROCESSING_YIELD)));
+                        cityIDs.Sort(SortCitiesByProduction);
                         break;
                     case CityListSortType.RELIGION:
-                        cityIDs.Sort((x, y) => Game.city(y).getReligionRating().CompareTo(Game.city(x).getReligionRating()));
+                        cityIDs.Sort(SortCitiesByReligion);
                         break;
                     case CityListSortType.GOVERNOR:
-                        // GOVERNOR compares x against y, so it runs ascending by statusPriority.
-                        cityIDs.Sort((x, y) => statusPriority(Game.city(x).getStatus()).CompareTo(statusPriority(Game.city(y).getStatus())));
+                        cityIDs.Sort(SortCitiesByGovernor);
                         break;
                     case CityListSortType.POPULATION:
-                        cityIDs.Sort((x, y) => Game.city(y).getPopulation().CompareTo(Game.city(x).getPopulation()));
+                        cityIDs.Sort(SortCitiesByPopulation);
                         break;
                 }
 
@@ -126,14 +124,10 @@ namespace WelmeZa.ClientCore
             switch (currentAgentListSort)
             {
                 case CityListSortType.YIELD:
-                    availableCityIDs.Sort((x, y) =>
-                        Game.city(y).calculateNetYields(YieldFlags.ALL_CITIES_SORT).calculateTotal().CompareTo(
-                            Game.city(x).calculateNetYields(YieldFlags.ALL_CITIES_SORT).calculateTotal()));
+                    availableCityIDs.Sort(SortAgentsByYield);
                     break;
                 case CityListSortType.PRODUCTION:
-                    availableCityIDs.Sort((x, y) =>
-                        Game.city(y).calculateYield(Infos.Globals.PROCESSING_YIELD).CompareTo(
-                            Game.city(x).calculateYield(Infos.Globals.PROCESSING_YIELD)));
+                    availableCityIDs.Sort(SortAgentsByProduction);
                     break;
             }
 

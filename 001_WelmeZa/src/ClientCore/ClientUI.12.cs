@@ -75,7 +75,7 @@ namespace WelmeZa.ClientCore
                     {
                         Character character = Game.character(pWidget.GetDataInt(0));
                         ui.SetTooltip(
-                            presentWidget => true,
+                            new CharacterTooltipContext { context = new TooltipContext { owner = this, pWidget = pWidget, positionFunc = positionFunc }, character = character }.PopulateCharacterTooltip,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_CHARACTER");
@@ -86,7 +86,7 @@ namespace WelmeZa.ClientCore
                     {
                         Character character = Game.character(pWidget.GetDataInt(0));
                         ui.SetTooltip(
-                            presentWidget => true,
+                            new CharacterTooltipContext { context = new TooltipContext { owner = this, pWidget = pWidget, positionFunc = positionFunc }, character = character }.PopulateCharacterTooltip,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_CHARACTER");
@@ -462,7 +462,7 @@ namespace WelmeZa.ClientCore
                                     // means false.
                                     bool bForceLeader = pWidget.DataCount > 2 ? pWidget.GetDataInt(2) == 1 : false;
                                     ui.SetTooltip(
-                                        presentWidget => true,
+                                        new LeaderTooltipContext { context = new TooltipContext { owner = this, pWidget = pWidget, positionFunc = positionFunc }, pCharacter = character, bForceLeader = bForceLeader }.PopulateCharacterTooltip,
                                         pWidget.ToString(),
                                         positionFunc,
                                         "TOOLTIP_CHARACTER");
@@ -556,7 +556,7 @@ namespace WelmeZa.ClientCore
                                     if (foundTooltip)
                                     {
                                         HelpText.buildEventOptionHelp(builder, eventStory, iOption, mManager, Game, pActivePlayer, true);
-                                        ui.SetTooltip(presentWidget => true, pWidget.ToString(), positionFunc, "TOOLTIP_CHARACTER_BONUS");
+                                        ui.SetTooltip(new MarriageBonusTooltipContext { marryBonus = marryBonus, pCharacter = character, pSuitor = suitor, builder = builder, context = new TooltipContext { owner = this, pWidget = pWidget, positionFunc = positionFunc } }.PopulateCharacterBonusTooltip, pWidget.ToString(), positionFunc, "TOOLTIP_CHARACTER_BONUS");
                                     }
                                 }
                             }

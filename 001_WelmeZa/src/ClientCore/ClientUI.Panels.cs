@@ -15,13 +15,16 @@ namespace WelmeZa.ClientCore
 		//
 
 		/// <summary>
-		/// Shows the selected unit, else the selected city, else the last decision, in the selection panel.
+		/// Shows the selected unit, else the selected city, else the decision shown last while it is
+		/// pending (else the active player's first pending one), in the selection panel; the decision
+		/// shown is remembered.
 		/// </summary>
 		protected virtual void updateSelectionPanel()
 		{
 			Unit pUnit = mManager.Selection.getSelectedUnit();
 			City pCity = mManager.Selection.getSelectedCity();
-			DecisionData pDecision = (miLastDecision != -1) ? mManager.activePlayer().getDecisionData(miLastDecision) : null;
+			Player pActivePlayer = mManager.activePlayer();
+			DecisionData pDecision = pActivePlayer.getDecisionData(miLastDecision) ?? ((pActivePlayer.getNumDecisions() > 0) ? pActivePlayer.getDecisionAt(0) : null);
 
 			if (pUnit != null)
 			{
@@ -36,6 +39,7 @@ namespace WelmeZa.ClientCore
 			}
 			else if (pDecision != null)
 			{
+				miLastDecision = pDecision.miID;
 				updateDecisionSelection(pDecision);
 			}
 
@@ -182,11 +186,18 @@ namespace WelmeZa.ClientCore
 		// Units
 		//
 
+		/// <summary>
+		/// The damage preview is the selected unit's attack on this unit while it is the previewed
+		/// defender and no damageable city on the tile takes the attack instead.
+		/// </summary>
 		protected virtual void getUnitWidgetStatus(UIAttributeTag tag, Unit pUnit)
 		{
+			Unit pAttacker = mManager.Selection.getSelectedUnit();
+			Tile pTile = mManager.Selection.getAttackPreviewTile();
+			bool bPreview = pAttacker != null && pTile != null && pUnit == mManager.Selection.getAttackPreviewUnit() && !pAttacker.canDamageCity(pTile, true);
 			tag.SetInt("HP", pUnit.getHP());
 			tag.SetInt("HPMax", pUnit.getHPMax());
-			tag.SetInt("DamagePreviewHP", 0);
+			tag.SetInt("DamagePreviewHP", bPreview ? pAttacker.attackUnitDamage(pAttacker.tile(), pUnit, 100, -1, true) : 0);
 			tag.SetBool("IsSelected", pUnit == mManager.Selection.getSelectedUnit());
 			tag.SetBool("IsPlayer", pUnit.player() == mManager.activePlayer());
 		}
@@ -341,14 +352,6 @@ namespace WelmeZa.ClientCore
 			data.SetKey("Governor-State", GetCharacterCardBG(pGovernor.getID()));
 		}
 
-		/// <summary>
-		/// Sort rank of a city's status in the governor column: lower comes first.
-		/// </summary>
-		protected virtual int statusPriority<T>(T eStatus) where T : struct, Enum
-		{
-			return Convert.ToInt32(eStatus);
-		}
-
 		protected virtual void updateCityGovernors()
 		{
 			Player pActivePlayer = mManager.activePlayer();
@@ -371,7 +374,13 @@ namespace WelmeZa.ClientCore
 		protected virtual void updateSpecialistWidgets()
 		{
 			City pCity = mManager.Selection.getSelectedCity();
-			ui.SetUIAttribute<bool>("SpecialistWidgets-IsActive", pCity != null && pCity.player() == mManager.activePlayer());
+			bool bActive = pCity != null && pCity.player() == mManager.activePlayer();
+			ui.SetUIAttribute<bool>("SpecialistWidgets-IsActive", bActive);
+			if (bActive)
+			{
+				ui.SetUIAttribute<int>("SpecialistWidgets-Count", pCity.getSpecialistCount());
+				ui.SetUIAttribute<int>("SpecialistWidgets-UrbanCount", pCity.getUrbanSpecialistCount());
+			}
 		}
 
 		/// <summary>
@@ -393,10 +402,24 @@ namespace WelmeZa.ClientCore
 			}
 		}
 
+		/// <summary>
+		/// The build the selected city completed last, while it is the active player's.
+		/// </summary>
 		protected virtual void updateCompletedBuildsPanel()
 		{
 			City pCity = mManager.Selection.getSelectedCity();
-			ui.SetUIAttribute<bool>("CompletedBuilds-IsActive", pCity != null && pCity.player() == mManager.activePlayer());
+			UIAttributeTag tag = ui.GetUIAttributeTag("CompletedBuilds");
+			tag.IsActive = pCity != null && pCity.player() == mManager.activePlayer() && pCity.hasCompletedBuild();
+			if (tag.IsActive)
+			{
+				using (var linkScope = CollectionCache.GetStringBuilderScoped())
+				{
+					HelpText.getQueueLink(linkScope.Value, pCity.getCompletedBuild(), pCity, Game, false, true);
+					tag.SetKey("Name", linkScope.Value);
+				}
+				tag.ItemType = ItemType.CITY_COMPLETED_BUILD.ToStringCached();
+				tag.Data = pCity.getID().ToStringCached();
+			}
 		}
 
 		//
@@ -513,7 +536,11 @@ namespace WelmeZa.ClientCore
 					if (bFull)
 						updateCharacterListData(pCharacter);
 					ui.GetUIAttributeTag("CharacterListCharacter", StringCache.ToStringCached(iCount)).SetInt("ID", pCharacter.getID());
-					iCount++;
+					if (iCount++ == 0)
+					{
+						SelectedCharacter.SetInt("ID", pCharacter.getID());
+						updateCharacterRelatives(pCharacter);
+					}
 				}
 				ui.SetUIAttribute<int>("CharacterList-NumCharacters", iCount);
 			}
@@ -543,6 +570,7 @@ namespace WelmeZa.ClientCore
 
 		protected virtual void updateIgnoreReminders(Character pCharacter)
 		{
+			ui.GetUIAttributeTag("Character", pCharacter.getID()).SetBool("IgnoreReminders", mManager.activePlayer().isCharacterIgnoreReminder(pCharacter.getID()));
 			makeDirty(DirtyType.REMINDERS);
 		}
 
@@ -580,6 +608,8 @@ namespace WelmeZa.ClientCore
 				iCount++;
 			}
 			ui.SetUIAttribute<int>("TribeList-NumTribes", iCount);
+			if (iCount > 0)
+				updateTribeSelection(0);
 		}
 
 		protected virtual void updatePlayerPanel()
@@ -590,7 +620,11 @@ namespace WelmeZa.ClientCore
 				if (ePlayer == mManager.getActivePlayer())
 					continue;
 				ui.GetUIAttributeTag("PlayerListPlayer", StringCache.ToStringCached(iCount)).SetInt("ID", (int)ePlayer);
-				iCount++;
+				if (iCount++ == 0)
+				{
+					SelectedPlayer.SetInt("ID", (int)ePlayer);
+					maxSelectedPlayerActionButtonsCount = updatePlayerActions(SelectedPlayer, Game.player(ePlayer), maxSelectedPlayerActionButtonsCount);
+				}
 			}
 			ui.SetUIAttribute<int>("PlayerList-NumPlayers", iCount);
 		}
@@ -797,18 +831,46 @@ namespace WelmeZa.ClientCore
 		// Logs and chat
 		//
 
+		/// <summary>
+		/// The notifications are the active player's turn summary; a full reset empties the list
+		/// shown, so the next update lists every notification anew.
+		/// </summary>
 		protected virtual void resetNotifications(bool bAll)
 		{
-			ui.SetUIAttribute<int>("NotificationLog-Count", 0);
+			if (bAll)
+				ui.SetUIAttribute<int>("NotificationLog-Count", 0);
 		}
 
+		/// <summary>
+		/// One row per notification: a full update rewrites every row, else only the rows added
+		/// since the count shown; the reminders in the same log follow.
+		/// </summary>
 		protected virtual void updateNotificationsPanel(bool bFull, bool bScroll)
 		{
+			List<string> azSummary = mManager.activePlayer().getTurnSummary();
+			int.TryParse(ui.GetUIAttribute("NotificationLog-Count"), out int iShown);
+			for (int i = bFull ? 0 : iShown; i < azSummary.Count; i++)
+			{
+				ui.GetUIAttributeTag("NotificationLog-Notification", i).SetKey("Text", azSummary[i]);
+			}
+			ui.SetUIAttribute<int>("NotificationLog-Count", azSummary.Count);
+			ui.SetUIAttribute<bool>("NotificationLog-ScrollToEnd", bScroll);
 			makeDirty(DirtyType.REMINDERS);
 		}
 
+		/// <summary>
+		/// One row per entry of the active player's game log, with its kind; the event log follows.
+		/// </summary>
 		protected virtual void updateLogPanel()
 		{
+			List<PairStruct<string, GameLogType>> aLog = mManager.activePlayer().getLogData();
+			for (int i = 0; i < aLog.Count; i++)
+			{
+				UIAttributeTag tag = ui.GetUIAttributeTag("EventLog-Log", i);
+				tag.SetKey("Text", aLog[i].First);
+				tag.SetKey("Type", aLog[i].Second.ToStringCached());
+			}
+			ui.SetUIAttribute<int>("EventLog-NumLogs", aLog.Count);
 			makeDirty(DirtyType.CHAT_LIST);
 		}
 
@@ -867,9 +929,17 @@ namespace WelmeZa.ClientCore
 			return populateHelpTooltip(tooltipId, CreateWidgetData(ItemType.HELP_LINK, LinkType.HELP_CHARACTER, pCharacter.getID(), bForceLeader ? 1 : 0));
 		}
 
+		/// <summary>
+		/// A marriage option: its help (already in the builder), the bonus, and the character and
+		/// the suitor it marries.
+		/// </summary>
 		protected virtual bool populateCharacterBonusTooltip(int tooltipId, BonusType eBonus, Character pCharacter, Character pSuitor, TextBuilder builder)
 		{
-			ui.GetUIAttributeTag("Tooltip", tooltipId).SetKey("Text", builder.StringBuilder);
+			UIAttributeTag tag = ui.GetUIAttributeTag("Tooltip", tooltipId);
+			tag.SetKey("Text", builder.StringBuilder);
+			tag.SetTEXT("Bonus", TextManager, HelpText.buildBonusLinkVariable(eBonus));
+			tag.SetInt("Character-ID", pCharacter.getID());
+			tag.SetInt("Suitor-ID", pSuitor.getID());
 			return builder.HasContent;
 		}
 

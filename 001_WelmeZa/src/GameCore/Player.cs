@@ -1431,6 +1431,10 @@ namespace WelmeZa.GameCore
             }
             return null;
         }
+        public virtual DecisionData getDecisionAt(int iIndex)
+        {
+            return mlDecisions[iIndex];
+        }
         public virtual void pushDecisionDataNext(DecisionData pDecision)
         {
             pDecision.miID = miNextDecisionID++;
@@ -1459,6 +1463,10 @@ namespace WelmeZa.GameCore
         public virtual List<string> getTurnSummary()
         {
             return mlzTurnSummary;
+        }
+        public virtual List<PairStruct<string, GameLogType>> getLogData()
+        {
+            return mlLogData;
         }
         /// <summary>
         /// Pings are shown in the player panel, which is redrawn.
