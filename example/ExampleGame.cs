@@ -170,6 +170,27 @@ namespace Example
 			add(pInfos.maPlayerColors, "PLAYERCOLOR_EXAMPLE");
 			add(pInfos.maTeamColors, "TEAMCOLOR_EXAMPLE").maePlayerColors.Add((PlayerColorType)0);
 			pSettler.meSpreadReligion = ReligionType.NONE;
+			// The opinion levels the relationships and diplomacy tabs show, the hotkeys the idle
+			// buttons' help names, and no mini tech cards (the research chooser opens as a popup).
+			TextType text(string zType)
+			{
+				add(pInfos.maTexts, "TEXT_" + zType);
+				return (TextType)(pInfos.maTexts.Count - 1);
+			}
+			foreach (string zOpinion in new[] { "OPINIONRELIGION_UPSET", "OPINIONRELIGION_PLEASED" })
+			{
+				InfoOpinionReligion pOpinion = add(pInfos.maOpinionReligions, zOpinion);
+				pOpinion.mName = text(zOpinion);
+				pOpinion.meEffectCity = EffectCityType.NONE;
+			}
+			add(pInfos.maOpinionTribes, "OPINIONTRIBE_CAUTIOUS").miThreshold = int.MinValue;
+			add(pInfos.maOpinionTribes, "OPINIONTRIBE_FRIENDLY").miThreshold = 100;
+			pInfos.maOpinionTribes.ForEach(pOpinion => pOpinion.mName = text(pOpinion.mzType));
+			for (HotkeyType eHotkey = 0; eHotkey <= HotkeyType.CYCLE_IDLE_DECISIONS; eHotkey++)
+			{
+				add(pInfos.maHotkeys, "HOTKEY_" + eHotkey).mName = text("HOTKEY_" + eHotkey);
+			}
+			pGlobals.USE_MINI_TECH_CARDS = PlayerOptionType.NONE;
 
 			pGlobals.GAMEOPTION_LOCKED_SAVE = GameOptionType.NONE;
 			pGlobals.GAMEOPTION_NO_FOG_OF_WAR = GameOptionType.NONE;
