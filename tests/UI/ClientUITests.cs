@@ -1,5 +1,6 @@
 using System.Linq;
 using Example;
+using Tests.CoreB;
 using Ixretec.UIInterfaces;
 using WelmeZa.ClientCore;
 using WelmeZa.GameCore;
@@ -26,13 +27,16 @@ namespace Tests.UI
             client = new ClientManager(settings, game, 0, new GameInterfaces { UserInterface = ui, Input = input, Renderer = new HostRenderer() });
             client.startGame();
             client.update();
+            // Nothing is researched, so the start opened the research chooser.
+            ui.SetPopupInactive("POPUP_CHOOSE_RESEARCH", true);
         }
 
         Player P0 => game.player(0);
         Unit Settler => P0.unitAt(0);
         string Attr(string tag) => ui.GetUIAttribute(tag);
         City FoundCapital() => Settler.foundCity(FamilyType.NONE, P0.getNation(), P0);
-        void Click(string type, params object[] data) => ui.ClickWidget(new WidgetData(type, data.Select(d => d.ToString()).ToList()));
+        static WidgetData W(string type, params object[] data) => new WidgetData(type, data.Select(d => d.ToString()).ToList());
+        void Click(string type, params object[] data) => ui.ClickWidget(W(type, data));
         object[] Sent(string type) => client.maSentMessages.LastOrDefault(m => m.mzType == type)?.maArgs;
 
         void Refresh()
@@ -120,16 +124,103 @@ namespace Tests.UI
         }
 
         [Fact]
+        public void UpdateAloneShowsTheSelectionAChangedCityAndANewTurn()
+        {
+            game.textManager().AddText("TEXT_UI_TURN", "Turn {0}");
+            client.Selection.selectUnit(Settler);
+            client.update();
+            Assert.Equal(Settler.getID().ToString(), Attr("SelectedPanel-UnitID"));
+
+            City city = FoundCapital();
+            client.update();
+            Assert.Equal(city.getPopulation().ToString(), Attr($"CityWidget-{city.getID()}-Population"));
+
+            ExampleGame.EndTurns(game, 3);
+            client.update();
+            Assert.Equal("Turn 3", Attr("TurnText"));
+            Assert.Contains(ui.maPopups, p => p.mzID == "POPUP_CHOOSE_RESEARCH");
+        }
+
+        [Fact]
+        public void ANewTurnShowsAPendingDecisionTheTurnSummaryAndTheGameLog()
+        {
+            P0.pushDecisionDataNext(new DecisionData(DecisionType.CHOOSE_RESEARCH));
+            P0.addTurnSummary("Contact");
+            P0.pushLogData("Flood", GameLogType.NONE);
+            ExampleGame.EndTurns(game, 1);
+            client.update();
+            Assert.Equal("True", Attr("SelectedDecisionPanel-IsActive"));
+            Assert.Contains("HELP_DECISION,", Attr("SelectedDecisionPanel-Title"));
+            Assert.Equal("1", Attr("NotificationLog-Count"));
+            Assert.Equal("Contact", Attr("NotificationLog-Notification-0-Text"));
+            Assert.Equal("Flood", Attr("EventLog-Log-0-Text"));
+        }
+
+        [Fact]
+        public void TheTabsShowTheFirstListedCharacterWithItsRelativesPlayerTribeAndStateReligion()
+        {
+            Character leader = P0.leader(), child = CoreGame.Born(game, 5, leader);
+            game.infos().maRelatives.Add(new InfoRelative { mzType = "RELATIVE_EXAMPLE", mShortText = TextType.NONE });
+            Click("TAB_PANEL_TAB", "CHARACTERS");
+            client.update();
+            string selected = Attr("SelectedCharacter-ID");
+            Assert.Equal(Attr("CharacterListCharacter-0-ID"), selected);
+            Assert.Equal((selected == leader.getID().ToString() ? child : leader).getID().ToString(), Attr("SelectedCharacterPanel-Relative-0-ID"));
+
+            Click("TAB_PANEL_TAB", "DIPLOMACY");
+            client.update();
+            Assert.Equal("1", Attr("SelectedPlayer-ID"));
+            Assert.Equal("True", Attr("SelectedPlayer-Actions-IsActive"));
+            Assert.Contains("HELP_TRIBE,0", Attr("SelectedTribe-Name"));
+
+            P0.setStateReligion(0);
+            game.textManager().AddText("TEXT_HELPTEXT_CONCAT_SPACE_TWO", "{0} {1}");
+            Click("TAB_PANEL_TAB", "RELATIONSHIPS");
+            client.update();
+            Assert.Contains("HELP_OPINION_RELIGION", Attr("SelectedPanel-Religion-Opinion"));
+        }
+
+        [Fact]
+        public void HoveringACharacterOrAnIdleButtonShowsItsHelp()
+        {
+            client.UI.OnWidgetHover(W("CHARACTER", P0.leader().getID()), null);
+            Assert.False(string.IsNullOrEmpty(Attr("Tooltip-0-Text")));
+            client.UI.OnWidgetHover(W("CYCLE_IDLE_MILITARY"), null);
+            Assert.Contains("CYCLE_IDLE_MILITARY", ui.mzTooltipText);
+        }
+
+        [Fact]
+        public void ClickingASortColumnAgainTurnsTheCityListAround()
+        {
+            City capital = FoundCapital();
+            City other = P0.foundCity(ExampleGame.FindTile(capital.tile(), t => ExampleGame.IsBare(t, P0.getTeam()) && t.distanceTile(capital.tile()) > 3), FamilyType.NONE, NationType.NONE);
+            capital.pushBuildProjectFirst(0);
+            Click("CITY_LIST_SORT", (int)ClientUI.CityListSortType.PRODUCTION);
+            client.update();
+            Assert.Equal(capital.getID().ToString(), Attr("CityListCity-0-ID"));
+            Click("CITY_LIST_SORT", (int)ClientUI.CityListSortType.PRODUCTION);
+            client.update();
+            Assert.Equal(other.getID().ToString(), Attr("CityListCity-0-ID"));
+        }
+
+        [Fact]
         public void PreviewingAnAttackOnAUnitFillsTheEnemyPart()
         {
+            InfoUnit info = game.infos().unit(Settler.getType());
+            info.miStrength = 2;
+            info.miHPMax = 10;
+            game.infos().Globals.BASE_DAMAGE = 10;
             Unit enemy = game.player((PlayerType)1).unitAt(0);
             client.Selection.selectUnit(Settler);
             client.Selection.setAttackPreview(enemy.tile(), enemy);
+            client.update();
+            Assert.NotEqual("0", Attr($"Unit-{enemy.getID()}-DamagePreviewHP"));
+            Assert.Equal(Settler.attackUnitDamage(Settler.tile(), enemy, 100, -1, true).ToString(), Attr($"Unit-{enemy.getID()}-DamagePreviewHP"));
 
             Assert.Equal(enemy.getID().ToString(), Attr("SelectedPanel-EnemyUnit-UnitID"));
             Assert.Equal("-1", Attr("SelectedPanel-EnemyUnit-CityID"));
             Assert.Equal(enemy.getHPMax().ToString(), Attr("SelectedPanel-EnemyUnit-MaxHP"));
-            Assert.Equal(Settler.attackUnitDamage(Settler.tile(), enemy, 100, -1, true).ToString(), Attr("SelectedPanel-Unit-DamagePreviewHP"));
+            Assert.Equal(Settler.attackUnitDamage(Settler.tile(), enemy, 100, -1, true).ToString(), Attr("SelectedPanel-EnemyUnit-DamagePreviewHP"));
         }
 
         [Fact]
