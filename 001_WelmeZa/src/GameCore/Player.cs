@@ -1443,6 +1443,10 @@ namespace WelmeZa.GameCore
             }
             return null;
         }
+        public virtual DecisionData getDecisionAt(int iIndex)
+        {
+            return mlDecisions[iIndex];
+        }
         public virtual void pushDecisionDataNext(DecisionData pDecision)
         {
             pDecision.miID = miNextDecisionID++;
@@ -1471,6 +1475,10 @@ namespace WelmeZa.GameCore
         public virtual List<string> getTurnSummary()
         {
             return mlzTurnSummary;
+        }
+        public virtual List<PairStruct<string, GameLogType>> getLogData()
+        {
+            return mlLogData;
         }
         /// <summary>
         /// Pings are shown in the player panel, which is redrawn.
