@@ -22,6 +22,8 @@ namespace Tests.Core
             City city = settler.foundCity(FamilyType.NONE, P0.getNation(), P0);
             Assert.True(site.city() == city && site.getCitySite() == CitySiteType.USED);
             Assert.False(settler.isAlive() || site.hasPlayerUnit(0));
+            // Killed, it leaves the game's and the player's lists.
+            Assert.True(game.unit(settler.getID()) == null && P0.getNumUnits() == 0);
             Assert.False(game.createUnit(Settler, site, 0, TribeType.NONE).canFoundCity(site, P0, FamilyType.NONE, P0.getNation()));
         }
 
@@ -37,6 +39,21 @@ namespace Tests.Core
             Assert.False(settler.AI.doMoveRole() || settler.isAlive());
             Assert.Equal(P1, site.city().getPlayer());
             Assert.Same(site.city(), settler.AI.getTargetCity());
+        }
+
+        [Fact]
+        public void AnAITurnStillMovesTheUnitAfterOneThatWasUsedUp()
+        {
+            Unit settler = game.player(P1).unitAt(0);
+            Tile guardTile = Find(t => Open(t) && !t.hasUnit()), target = Find(t => Open(t) && t.distanceTile(guardTile) == 3);
+            Unit guard = game.createUnit(Settler, guardTile, P1, TribeType.NONE);
+            settler.AI.Role = RoleType.SETTLE;
+            settler.AI.Target = settler.getTileID();
+            guard.AI.Role = RoleType.DEFEND_TILE;
+            guard.AI.Target = target.getID();
+
+            game.player(P1).AI.playTurn();
+            Assert.False(settler.isAlive() || guard.at(guardTile));
         }
 
         [Fact]

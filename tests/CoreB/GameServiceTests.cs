@@ -75,6 +75,26 @@ namespace Tests.CoreB
 			Assert.Throws<InvalidDataException>(() => pBad.MoveNext());
 		}
 
+		[Fact]
+		public void AQueuedBuildReachesTheClientWithTheSendAfterASecond()
+		{
+			Game pServer = CoreGame.Create();
+			Game pClient = pServer.modSettings().CreateGame();
+			pServer.IsDirtyOverride = true;
+			Read(pClient, pServer.writeDirty(true));
+			pServer.IsDirtyOverride = false;
+			Player pPlayer = pServer.player(0);
+			City pCity = pPlayer.unitAt(0).foundCity(FamilyType.NONE, pPlayer.getNation(), pPlayer);
+			pCity.pushBuildProjectFirst(0);
+
+			// A second on, the turn end's server update sends what changed.
+			System.Threading.Thread.Sleep(1100);
+			Example.ExampleGame.EndTurns(pServer, 1);
+			pServer.takeMessagesToClients().ForEach(aData => Read(pClient, aData));
+			Assert.Equal(1, pClient.city(pCity.getID()).getBuildCount());
+			Assert.Equal(pServer.getUnits().Count, pClient.getUnits().Count);
+		}
+
 		static void Read(Game pClient, byte[] aData)
 		{
 			IEnumerator<ICameraUpdate> pUpdates = pClient.handleMessageClient(aData, false, true, false, false);

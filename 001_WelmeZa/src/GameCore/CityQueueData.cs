@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+using Ixretec.SystemCore;
+
 namespace WelmeZa.GameCore
 {
 	/// <summary>
@@ -7,14 +9,14 @@ namespace WelmeZa.GameCore
 	/// ID for specialists, -1 otherwise), the progress in tenths and the yield cost fixed when it
 	/// was pushed.
 	/// </summary>
-	public class CityQueueData
+	public class CityQueueData : SimplifyIO.ListMember
 	{
 		public BuildType meBuild;
 		public int miType;
 		public int miData;
 		public int miProgress;
 		public bool mbHurried;
-		public Dictionary<YieldType, int> mdYieldCost = new Dictionary<YieldType, int>();
+		public DictionaryList<YieldType, int> mdYieldCost = new DictionaryList<YieldType, int>();
 
 		public CityQueueData(BuildType eBuild, int iType, int iData, int iProgress, bool bHurried = false, Dictionary<YieldType, int> dYieldCost = null)
 		{
@@ -45,6 +47,16 @@ namespace WelmeZa.GameCore
 			miProgress = 0;
 			mbHurried = false;
 			mdYieldCost.Clear();
+		}
+
+		public virtual void Data(object pStream)
+		{
+			SimplifyIO.Data(pStream, ref meBuild);
+			SimplifyIO.Data(pStream, ref miType);
+			SimplifyIO.Data(pStream, ref miData);
+			SimplifyIO.Data(pStream, ref miProgress);
+			SimplifyIO.Data(pStream, ref mbHurried);
+			SimplifyIO.Data(pStream, ref mdYieldCost);
 		}
 	}
 }

@@ -378,6 +378,11 @@ namespace WelmeZa.GameCore
                 {
                 }
                 pUnit?.AI.clearTempData();
+                if (i >= mpPlayer.getNumUnits() || mpPlayer.unitAt(i) != pUnit)
+                {
+                    // The unit died and left the list: the next one now stands at i.
+                    i--;
+                }
             }
             meMovePriority = MovePriority.None;
             mpPlayer.loadTurnEnded(true);

@@ -1645,11 +1645,17 @@ namespace WelmeZa.GameCore
 		{
 			if (isAlive())
 			{
-				resetTerritory(-1);
-				tile()?.removeUnit(getID());
+				// Clients see the unit dead, and drop it, before the game lets it go.
+				game().sendUnitFullState(this, () =>
+				{
+					resetTerritory(-1);
+					tile()?.removeUnit(getID());
 
-				updateLastData(DirtyType.mbAlive, mpCurrentData.mbAlive, ref mpLastUpdateData.mbAlive);
-				mpCurrentData.mbAlive = false;
+					updateLastData(DirtyType.mbAlive, mpCurrentData.mbAlive, ref mpLastUpdateData.mbAlive);
+					mpCurrentData.mbAlive = false;
+				});
+				player()?.removeUnit(this);
+				game().removeUnit(this);
 			}
 		}
 
