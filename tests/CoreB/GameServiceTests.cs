@@ -95,6 +95,21 @@ namespace Tests.CoreB
 			Assert.Equal(pServer.getUnits().Count, pClient.getUnits().Count);
 		}
 
+		[Fact]
+		public void ASaveReloadsAsTheSameGameAndTheCheckFindsWhatALoadChanges()
+		{
+			Game pGame = CoreGame.Create();
+			Assert.True(pGame.testSaveConsistency(true));
+			Player pPlayer = pGame.player(0);
+			pPlayer.unitAt(0).foundCity(FamilyType.NONE, pPlayer.getNation(), pPlayer).pushBuildProjectFirst(0);
+			Example.ExampleGame.EndTurns(pGame, 3);
+			Assert.True(pGame.testSaveConsistency(true));
+
+			// A load hands a human's turns back from the AI, so the reloaded game differs.
+			pPlayer.setAIControlled(true);
+			Assert.False(pGame.testSaveConsistency(false));
+		}
+
 		static void Read(Game pClient, byte[] aData)
 		{
 			IEnumerator<ICameraUpdate> pUpdates = pClient.handleMessageClient(aData, false, true, false, false);

@@ -1240,9 +1240,10 @@ namespace WelmeZa.GameCore
 
         /// <summary>
         /// Every object with changed values writes them; with the dirty override on, everything is
-        /// written, after the init message a client needs to size its arrays.
+        /// written, after the init message a client needs to size its arrays (unless bInitClient is
+        /// false, as for a save, which is read into a game already sized).
         /// </summary>
-        public virtual byte[] writeDirty(bool bCurrent)
+        public virtual byte[] writeDirty(bool bCurrent, bool bInitClient = true)
         {
             using (MemoryStream pStream = new MemoryStream())
             {
@@ -1251,7 +1252,7 @@ namespace WelmeZa.GameCore
                     writeHeader(pWriter, MessageType.FORCE_DIRTY_ALL);
                     pWriter.Write(IsDirtyOverride);
 
-                    if (IsDirtyOverride)
+                    if (IsDirtyOverride && bInitClient)
                     {
                         writeHeader(pWriter, MessageType.INIT_CLIENT);
                         pWriter.Write((int)getNumPlayers());
@@ -1596,7 +1597,8 @@ namespace WelmeZa.GameCore
         }
 
         /// <summary>
-        /// Writes the map and, unless bMapOnly, the game: parameters and turn state.
+        /// Writes the map and, unless bMapOnly, the game: parameters, turn, random seed, next IDs,
+        /// every object's state and the units' AI, all of which readGameXML restores.
         /// </summary>
         public virtual void writeXML(XmlWriter pWriter, bool bMapOnly)
         {
@@ -1617,6 +1619,22 @@ namespace WelmeZa.GameCore
                 mzGameParameters.writeGameXML(pWriter, infos());
                 pWriter.WriteElementString("Turn", getTurn().ToString());
                 pWriter.WriteElementString("FirstSeed", getFirstSeed().ToString());
+                pWriter.WriteElementString("Seed", mpRandom.GetSeed().ToString());
+                pWriter.WriteElementString("NextUnitID", miNextUnitID.ToString());
+                pWriter.WriteElementString("NextCityID", miNextCityID.ToString());
+                pWriter.WriteElementString("NextCharacterID", miNextCharacterID.ToString());
+
+                // Every object's synced state as the server streams it, then each unit's AI.
+                IsDirtyOverride = true;
+                pWriter.WriteElementString("State", Convert.ToBase64String(writeDirty(true, false)));
+                IsDirtyOverride = false;
+                foreach (Unit pUnit in getUnits())
+                {
+                    pWriter.WriteStartElement("UnitAI");
+                    pWriter.WriteAttributeString("ID", pUnit.getID().ToString());
+                    pUnit.AI.writeGameXML(pWriter);
+                    pWriter.WriteEndElement();
+                }
                 pWriter.WriteEndElement();
             }
 
@@ -1669,6 +1687,21 @@ namespace WelmeZa.GameCore
 
             initPlayers();
             setupNewPlayers();
+
+            XmlNode pState = pGameNode.SelectSingleNode("State");
+            if (pState != null)
+            {
+                handleMessageServer(Convert.FromBase64String(pState.InnerText));
+                IsDirtyOverride = false;
+            }
+            foreach (XmlNode pNode in pGameNode.SelectNodes("UnitAI"))
+            {
+                unit(XmlUtilities.GetIntAttribute(pNode, "ID", -1))?.AI.readGameXML(pNode);
+            }
+            mpRandom.SetSeed(ulong.Parse(pGameNode.SelectSingleNode("Seed")?.InnerText ?? getFirstSeed().ToString()));
+            int.TryParse(pGameNode.SelectSingleNode("NextUnitID")?.InnerText, out miNextUnitID);
+            int.TryParse(pGameNode.SelectSingleNode("NextCityID")?.InnerText, out miNextCityID);
+            int.TryParse(pGameNode.SelectSingleNode("NextCharacterID")?.InnerText, out miNextCharacterID);
         }
 
         /// <summary>

@@ -82,7 +82,10 @@ namespace WelmeZa.GameCore
                 pWriter.WriteAttributeString("Team", ((int)pPlayer.Team).ToString());
                 pWriter.WriteAttributeString("Nation", (pPlayer.Nation == NationType.NONE) ? "" : pInfos.nation(pPlayer.Nation).mzType);
                 pWriter.WriteAttributeString("Human", pPlayer.bHuman.ToString());
-                pWriter.WriteAttributeString("Name", pPlayer.zName ?? "");
+                if (pPlayer.zName != null)
+                {
+                    pWriter.WriteAttributeString("Name", pPlayer.zName);
+                }
                 pWriter.WriteEndElement();
             }
             foreach (GameOptionType eOption in seGameOptions)

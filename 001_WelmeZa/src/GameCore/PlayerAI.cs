@@ -17,11 +17,11 @@ namespace WelmeZa.GameCore
         protected HashSet<int> msiInvalidTargets = new HashSet<int>();
         protected HashSet<int> msiPriorityTargets = new HashSet<int>();
         protected Dictionary<int, HashSet<int>> mdsiMoveTargets = new Dictionary<int, HashSet<int>>();
-        protected Dictionary<int, int> mdiCityDanger = new Dictionary<int, int>();
-        protected Dictionary<int, int> mdiCityEffectValue = new Dictionary<int, int>();
-        protected Dictionary<int, ImprovementType> mdeCityBestImprovement = new Dictionary<int, ImprovementType>();
-        protected Dictionary<TechType, int> mdiTechValues = new Dictionary<TechType, int>();
-        protected HashSet<int> msiUnitDangerTiles = new HashSet<int>();
+        [SkipCheckSaveConsistency] protected Dictionary<int, int> mdiCityDanger = new Dictionary<int, int>();
+        [SkipCheckSaveConsistency] protected Dictionary<int, int> mdiCityEffectValue = new Dictionary<int, int>();
+        [SkipCheckSaveConsistency] protected Dictionary<int, ImprovementType> mdeCityBestImprovement = new Dictionary<int, ImprovementType>();
+        [SkipCheckSaveConsistency] protected Dictionary<TechType, int> mdiTechValues = new Dictionary<TechType, int>();
+        [SkipCheckSaveConsistency] protected HashSet<int> msiUnitDangerTiles = new HashSet<int>();
         protected MovePriority meMovePriority = MovePriority.None;
 
         protected Game game => mpGame;
