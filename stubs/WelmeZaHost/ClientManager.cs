@@ -87,9 +87,10 @@ namespace WelmeZa.ClientCore
 		}
 
 		/// <summary>
-		/// One pass of the client: a new turn marks the panels a turn changes, every tile, city, unit
-		/// and character with changes the game has not sent yet (all of them on a new turn, whose
-		/// changes the server may have sent already) is handed on, and the UI handles what changed.
+		/// One pass of the client: a new turn marks the panels a turn changes; every city, unit and
+		/// character is handed on (a send, such as a unit's death, may have cleared their changes
+		/// since the last pass), with every tile that has changes the game has not sent yet (all of
+		/// them on a new turn), and the UI handles what changed.
 		/// </summary>
 		public virtual void update()
 		{
@@ -105,15 +106,15 @@ namespace WelmeZa.ClientCore
 			}
 			foreach (City pCity in GameClient.getCities())
 			{
-				handOnChanged(pCity, bNewTurn);
+				handOnChanged(pCity, true);
 			}
 			foreach (Unit pUnit in GameClient.getUnits())
 			{
-				handOnChanged(pUnit, bNewTurn);
+				handOnChanged(pUnit, true);
 			}
 			foreach (Character pCharacter in GameClient.getCharacters())
 			{
-				handOnChanged(pCharacter, bNewTurn);
+				handOnChanged(pCharacter, true);
 			}
 			UI.update();
 		}
