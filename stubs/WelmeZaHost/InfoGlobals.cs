@@ -148,7 +148,6 @@ namespace WelmeZa.GameCore
 		public int PURGE_RELIGION_COST;
 		public int AGENT_NETWORK_COST;
 		public int MARCH_BONUS;
-		public int MARCH_COST;
 		public int UNIT_TRAIN_XP;
 		public int FORTIFY_MODIFIER;
 		public int TESTUDO_MODIFIER;

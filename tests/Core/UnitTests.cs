@@ -40,11 +40,36 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void AnAIPlayersSettlerFoundsACityWithinAFewTurnsOfANewGame()
+        {
+            Player ai = game.player(P1);
+            Assert.False(ai.isHuman() || ai.isFounded());
+            Example.ExampleGame.EndTurns(game, 3);
+            Assert.Equal(1, ai.getNumCities());
+        }
+
+        [Fact]
+        public void AnAIUnitStepsAroundAnObstacleOnItsWay()
+        {
+            FoundCapital();
+            game.makeFullyRevealedMap(true);
+            Tile from = Find(t => Ids(l => E(t)?.getTilesInRange(1, l)).Count(id => Open(game.tile(id)) && !game.tile(id).hasUnit()) == 7), target = E(from, 2);
+            E(from).loadHeight(Globals.MOUNTAIN_HEIGHT);
+            Unit unit = game.createUnit(Settler, from, 0, TribeType.NONE);
+            unit.AI.Role = RoleType.DEFEND_TILE;
+            unit.AI.Target = target.getID();
+            Assert.True(unit.AI.doMoveRole() && unit.AI.doMoveRole());
+            Assert.Equal(1, unit.tile().distanceTile(target));
+        }
+
+        [Fact]
         public void AMoveSpendsAStepAndIsRefusedOntoImpassableGroundOrWater()
         {
             Unit settler = P0.unitAt(0);
-            Tile start = settler.tile(), next = Find(t => t.isTileAdjacent(start) && Open(t));
+            Tile start = settler.tile(), next = Find(t => t.isTileAdjacent(start) && t.isRevealedUrban(T0));
             Assert.False(settler.canOccupyTile(Find(t => t.impassable()), T0) || settler.canOccupyTile(Find(t => t.isWater()), T0));
+            // Before its player's first city a settler stays on revealed urban ground.
+            Assert.False(settler.canOccupyTile(Find(t => Open(t) && t.isRevealed(T0)), T0));
             Assert.False(settler.canPathTo(Find(t => t.impassable()), -1, false, false, false, T0, new PathFinder()));
             Assert.True(settler.canPathTo(next, 1, false, false, false, T0, new PathFinder()));
 
@@ -59,8 +84,9 @@ namespace Tests.Core
         public void ANewTurnGivesAUnitThatMovedMarchedAndPassedItsStepsBack()
         {
             Unit settler = P0.unitAt(0);
-            Tile start = settler.tile(), next = Find(t => t.isTileAdjacent(start) && Open(t));
+            Tile start = settler.tile(), next = Find(t => t.isTileAdjacent(start) && t.isRevealedUrban(T0));
             Globals.MARCH_BONUS = 1;
+            Assert.True(settler.canMarch(P0, true));
             settler.move(next);
             settler.move(start);
             settler.march(P0);
@@ -97,6 +123,7 @@ namespace Tests.Core
         [Fact]
         public void AFatiguedUnitPassesOnSafeGroundMarchesWhenItMustAndATribeUnitGoesIdle()
         {
+            game.infos().unit(Settler).mbFound = false; // free to leave urban ground before a first city
             Unit settler = P0.unitAt(0), raider = Barbarian(Find(t => Open(t) && !t.hasUnit()));
             Tile start = settler.tile(), far = Find(t => Open(t) && t.distanceTile(start) == 3);
             settler.AI.Role = raider.AI.Role = RoleType.DEFEND_TILE;
@@ -108,12 +135,16 @@ namespace Tests.Core
             Assert.True(raider.AI.doMoveRole());
             Assert.Equal(RoleType.IDLE, raider.AI.Role);
 
-            // A settler moves at all costs: it marches on for the bonus step.
+            // A settler moves at all costs: it marches on for the bonus step, paid in training.
             Globals.MARCH_BONUS = 1;
+            Globals.UNIT_MARCH_COST = 2;
+            Assert.False(settler.canMarch(P0, true));
+            P0.changeYieldStockpileWhole(Globals.TRAINING_YIELD, 2);
             settler.setPass(false);
             settler.AI.Role = RoleType.SETTLE;
             Assert.True(settler.AI.doMoveRole());
-            Assert.True(settler.isMarch() && settler.isFatigued() && settler.tile().distanceTile(far) == 2);
+            Assert.True(settler.isMarch() && settler.isFatigued() && settler.tile().isTileAdjacent(start));
+            Assert.Equal(0, P0.getYieldStockpileWhole(Globals.TRAINING_YIELD));
         }
 
         [Fact]
@@ -123,7 +154,9 @@ namespace Tests.Core
             info.miStrength = 2;
             info.miHPMax = 10;
             Globals.BASE_DAMAGE = 10;
-            Tile tile = E(Find(t => Inland(t) && Enumerable.Range(0, 5).All(i => Open(E(t, i)) && !E(t, i).hasUnit())), 2);
+            info.mbFound = false; // free to leave urban ground before a first city
+            game.makeFullyRevealedMap(true);
+            Tile tile = E(Find(t => Enumerable.Range(0, 5).All(i => Open(E(t, i)) && !E(t, i).hasUnit()) && Ids(l => E(t, 2).getTilesInRange(1, l)).All(id => Open(game.tile(id)))), 2);
             Tile enemy = tile.tileAdjacent(DirectionType.W).tileAdjacent(DirectionType.W);
             enemy.changeVisibleCount(0, 1);
             Barbarian(enemy);
@@ -136,6 +169,17 @@ namespace Tests.Core
             unit.changeDamage(1);
             Assert.True(unit.AI.doMoveRole());
             Assert.Equal(3, unit.tile().distanceTile(enemy));
+
+            // Out of reach, on a new turn it heals by the heal rate and pays the heal cost.
+            Globals.UNIT_HEAL_RATE = 2;
+            Globals.HEAL_COST = 1;
+            P0.changeYieldStockpileWhole(Globals.ORDERS_YIELD, 1 - P0.getYieldStockpileWhole(Globals.ORDERS_YIELD));
+            unit.changeDamage(2);
+            unit.doTurn();
+            unit.AI.Role = RoleType.RETREAT;
+            Assert.False(unit.AI.doMoveRole());
+            Assert.Equal(1, unit.getDamage());
+            Assert.Equal(0, P0.getYieldStockpileWhole(Globals.ORDERS_YIELD));
         }
     }
 }

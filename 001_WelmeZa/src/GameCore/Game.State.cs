@@ -798,7 +798,7 @@ namespace WelmeZa.GameCore
             return pUnit;
         }
         /// <summary>
-        /// The unit for ePlayer on pTile, or on the nearest tile it may stand on when pTile is taken.
+        /// A new unit for ePlayer on pTile itself, as createUnit makes it (no tribe).
         /// </summary>
         public virtual Unit createUnitNext(UnitType eUnit, Tile pTile, PlayerType ePlayer)
         {

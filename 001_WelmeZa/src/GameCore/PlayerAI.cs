@@ -365,7 +365,8 @@ namespace WelmeZa.GameCore
             }
         }
         /// <summary>
-        /// Moves every unit by its AI role until it stops, then ends the turn.
+        /// Moves every unit by its AI role until it stops, then ends the turn. A founder with no
+        /// role first gets the settle role, aimed at the best tile to found on.
         /// </summary>
         public virtual void playTurn()
         {
@@ -374,6 +375,11 @@ namespace WelmeZa.GameCore
             for (int i = 0; i < mpPlayer.getNumUnits(); i++)
             {
                 Unit pUnit = mpPlayer.unitAt(i);
+                if (pUnit != null && pUnit.AI.Role == RoleType.NONE && pUnit.info().mbFound)
+                {
+                    pUnit.AI.Role = RoleType.SETTLE;
+                    pUnit.AI.Target = getBestFoundTile(pUnit.tile(), pUnit, out _)?.getID() ?? -1;
+                }
                 while (pUnit != null && pUnit.isAlive() && pUnit.AI.doMoveRole())
                 {
                 }
@@ -382,10 +388,14 @@ namespace WelmeZa.GameCore
             meMovePriority = MovePriority.None;
             mpPlayer.loadTurnEnded(true);
         }
+        /// <summary>
+        /// The AI player's turn: its nation, then its units through playTurn.
+        /// </summary>
         public virtual void doTurn()
         {
             manageNation(false);
             updateCityDanger();
+            playTurn();
         }
         public virtual void updateGoals()
         {

@@ -653,46 +653,13 @@ namespace WelmeZa.GameCore
 		}
 
 		/// <summary>
-		/// A unit may stay on a passable tile of its kind (land or water) that holds no unit of a
-		/// team at war with it. With bTestCity, a city of another team blocks; with bTestUnits,
-		/// any foreign unit visible to eVisibilityTeam blocks.
+		/// A unit may stay on pTile when Tile.canUnitOccupy lets it end a move there, as
+		/// eVisibilityTeam sees the tile. bTestCity tests hostile cities and units; bTestUnits
+		/// tests all the units on the tile, its own side's included.
 		/// </summary>
 		public virtual bool canOccupyTile(Tile pTile, TeamType eVisibilityTeam, bool bTestCity = false, bool bTestUnits = false)
 		{
-			if (pTile == null || pTile.impassable())
-			{
-				return false;
-			}
-
-			if (pTile.isWater() != info().mbWater && !(pTile.hasCity() && info().mbWater))
-			{
-				return false;
-			}
-
-			if (bTestCity && pTile.hasCity() && pTile.city().getTeam() != getTeam())
-			{
-				return false;
-			}
-
-			if (bTestUnits)
-			{
-				using (var unitListScoped = CollectionCache.GetListScoped<int>())
-				{
-					List<int> aiUnits = unitListScoped.Value;
-					pTile.getAliveUnits(aiUnits);
-
-					foreach (int iUnitID in aiUnits)
-					{
-						Unit pLoopUnit = game().unit(iUnitID);
-						if (pLoopUnit != this && pLoopUnit.isVisibleTo(eVisibilityTeam) && !game().isPeace(getTeam(), getTribe(), pLoopUnit.getTeam(), pLoopUnit.getTribe()))
-						{
-							return false;
-						}
-					}
-				}
-			}
-
-			return true;
+			return pTile != null && pTile.canUnitOccupy(this, eVisibilityTeam, bTestCity || bTestUnits, bTestUnits, true);
 		}
 
 		/// <summary>
@@ -782,7 +749,8 @@ namespace WelmeZa.GameCore
 		}
 
 		/// <summary>
-		/// A fatigued unit of a player may march on when the player can pay the march cost.
+		/// A unit of a player may march once a turn; enabled when the player can pay the march
+		/// cost in training. Whether the unit must be fatigued first is the caller's choice.
 		/// </summary>
 		public virtual bool canMarch(Player pPlayer, bool bTestEnabled = false)
 		{
@@ -793,7 +761,7 @@ namespace WelmeZa.GameCore
 
 			if (bTestEnabled)
 			{
-				if (!isFatigued() || !pPlayer.canAct(infos().Globals.MARCH_COST))
+				if (pPlayer.getYieldStockpileWhole(infos().Globals.TRAINING_YIELD) < infos().Globals.UNIT_MARCH_COST)
 				{
 					return false;
 				}
@@ -803,11 +771,11 @@ namespace WelmeZa.GameCore
 		}
 
 		/// <summary>
-		/// The player pays the march cost and the unit gains the march bonus steps.
+		/// The player pays the march cost in training and the unit gains the march bonus steps.
 		/// </summary>
 		public virtual void march(Player pPlayer)
 		{
-			pPlayer.act(infos().Globals.MARCH_COST);
+			pPlayer.changeYieldStockpileWhole(infos().Globals.TRAINING_YIELD, -infos().Globals.UNIT_MARCH_COST);
 			updateLastData(DirtyType.mbMarch, mpCurrentData.mbMarch, ref mpLastUpdateData.mbMarch);
 			mpCurrentData.mbMarch = true;
 		}
@@ -3021,7 +2989,8 @@ namespace WelmeZa.GameCore
 			}
 
 			/// <summary>
-			/// One step towards pTarget: the adjacent tile nearest to it that the unit can move to.
+			/// One step towards pTarget: the adjacent tile the unit can move to with the shortest
+			/// path to it, as pPathfinder finds paths.
 			/// A fatigued unit that is not skipped marches on when its player can pay for it.
 			/// Returns false when the unit stands on the target, stays fatigued or finds no step.
 			/// </summary>
@@ -3049,8 +3018,9 @@ namespace WelmeZa.GameCore
 
 				setMoveTile(pTarget.getID());
 
+				bool bLandPath = !unit.info().mbWater;
 				Tile pBestTile = null;
-				int iBestDistance = unit.tile().distanceTile(pTarget);
+				int iBestDistance = pPathfinder.findPath(unit.tile(), pTarget, bLandPath, out int iPathDistance) ? iPathDistance : 0;
 
 				for (DirectionType eDirection = 0; eDirection < DirectionType.NUM_TYPES; eDirection++)
 				{
@@ -3060,8 +3030,7 @@ namespace WelmeZa.GameCore
 						continue;
 					}
 
-					int iDistance = pAdjacent.distanceTile(pTarget);
-					if (iDistance < iBestDistance && canMoveTo(pPathfinder, pAdjacent, 1, bSafe && !isMoveAtAllCostsRole()))
+					if (pPathfinder.findPath(pAdjacent, pTarget, bLandPath, out int iDistance) && iDistance < iBestDistance && canMoveTo(pPathfinder, pAdjacent, 1, bSafe && !isMoveAtAllCostsRole()))
 					{
 						pBestTile = pAdjacent;
 						iBestDistance = iDistance;
@@ -3168,8 +3137,8 @@ namespace WelmeZa.GameCore
 			}
 
 			/// <summary>
-			/// A damaged unit heals where it stands when that is safe (or bSafe is off), else it
-			/// moves to the best retreat tile.
+			/// A damaged unit heals where it stands when that is safe (or bSafe is off), as far as
+			/// canHeal lets it this turn, else it moves to the best retreat tile.
 			/// </summary>
 			protected virtual bool doHeal(PathFinder pPathfinder, bool bSafe)
 			{
@@ -3180,6 +3149,11 @@ namespace WelmeZa.GameCore
 
 				if (!bSafe || isProtectedTile(unit.tile(), false))
 				{
+					if (unit.canHeal(unit.tile(), player, true))
+					{
+						player.act(infos.Globals.HEAL_COST);
+						unit.changeDamage(-unit.getActiveHealHP());
+					}
 					unit.setPass(true);
 					return true;
 				}
