@@ -798,7 +798,7 @@ namespace WelmeZa.GameCore
             return pUnit;
         }
         /// <summary>
-        /// The unit for ePlayer on pTile, or on the nearest tile it may stand on when pTile is taken.
+        /// A new unit for ePlayer on pTile itself, as createUnit makes it (no tribe).
         /// </summary>
         public virtual Unit createUnitNext(UnitType eUnit, Tile pTile, PlayerType ePlayer)
         {
@@ -1624,7 +1624,7 @@ namespace WelmeZa.GameCore
                 pWriter.WriteElementString("NextCityID", miNextCityID.ToString());
                 pWriter.WriteElementString("NextCharacterID", miNextCharacterID.ToString());
 
-                // Every object's synced state as the server streams it, then each unit's AI.
+                // Every object's synced state as the server streams it, then each unit's and player's AI.
                 IsDirtyOverride = true;
                 pWriter.WriteElementString("State", Convert.ToBase64String(writeDirty(true, false)));
                 IsDirtyOverride = false;
@@ -1633,6 +1633,13 @@ namespace WelmeZa.GameCore
                     pWriter.WriteStartElement("UnitAI");
                     pWriter.WriteAttributeString("ID", pUnit.getID().ToString());
                     pUnit.AI.writeGameXML(pWriter);
+                    pWriter.WriteEndElement();
+                }
+                for (PlayerType ePlayer = 0; ePlayer < getNumPlayers(); ePlayer++)
+                {
+                    pWriter.WriteStartElement("PlayerAI");
+                    pWriter.WriteAttributeString("ID", ((int)ePlayer).ToString());
+                    player(ePlayer).AI.writeGameXML(pWriter);
                     pWriter.WriteEndElement();
                 }
                 pWriter.WriteEndElement();
@@ -1697,6 +1704,10 @@ namespace WelmeZa.GameCore
             foreach (XmlNode pNode in pGameNode.SelectNodes("UnitAI"))
             {
                 unit(XmlUtilities.GetIntAttribute(pNode, "ID", -1))?.AI.readGameXML(pNode);
+            }
+            foreach (XmlNode pNode in pGameNode.SelectNodes("PlayerAI"))
+            {
+                player((PlayerType)XmlUtilities.GetIntAttribute(pNode, "ID", -1))?.AI.readGameXML(pNode);
             }
             mpRandom.SetSeed(ulong.Parse(pGameNode.SelectSingleNode("Seed")?.InnerText ?? getFirstSeed().ToString()));
             int.TryParse(pGameNode.SelectSingleNode("NextUnitID")?.InnerText, out miNextUnitID);

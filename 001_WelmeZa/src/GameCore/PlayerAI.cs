@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
 
 using Ixretec.SystemCore;
 
@@ -54,6 +55,34 @@ namespace WelmeZa.GameCore
             else
             {
                 msiInvalidTargets.Remove(iTileID);
+            }
+        }
+        /// <summary>
+        /// The targets the map script or play marked, which the synced state does not hold.
+        /// </summary>
+        public virtual void writeGameXML(XmlWriter pWriter)
+        {
+            foreach (int iTileID in msiInvalidTargets)
+            {
+                pWriter.WriteElementString("InvalidTarget", iTileID.ToString());
+            }
+            foreach (int iTileID in msiPriorityTargets)
+            {
+                pWriter.WriteElementString("PriorityTarget", iTileID.ToString());
+            }
+        }
+        public virtual void readGameXML(XmlNode pNode)
+        {
+            foreach (XmlNode pChild in pNode.ChildNodes)
+            {
+                if (pChild.Name == "InvalidTarget")
+                {
+                    setInvalidTarget(Int32.Parse(pChild.InnerText), true);
+                }
+                else if (pChild.Name == "PriorityTarget")
+                {
+                    setPriorityTarget(Int32.Parse(pChild.InnerText), true);
+                }
             }
         }
         public virtual bool isPriorityTarget(int iTileID)
@@ -365,7 +394,8 @@ namespace WelmeZa.GameCore
             }
         }
         /// <summary>
-        /// Moves every unit by its AI role until it stops, then ends the turn.
+        /// Moves every unit by its AI role until it stops, then ends the turn. A founder with no
+        /// role first gets the settle role, aimed at the best tile to found on.
         /// </summary>
         public virtual void playTurn()
         {
@@ -374,6 +404,11 @@ namespace WelmeZa.GameCore
             for (int i = 0; i < mpPlayer.getNumUnits(); i++)
             {
                 Unit pUnit = mpPlayer.unitAt(i);
+                if (pUnit != null && pUnit.AI.Role == RoleType.NONE && pUnit.info().mbFound)
+                {
+                    pUnit.AI.Role = RoleType.SETTLE;
+                    pUnit.AI.Target = getBestFoundTile(pUnit.tile(), pUnit, out _)?.getID() ?? -1;
+                }
                 while (pUnit != null && pUnit.isAlive() && pUnit.AI.doMoveRole())
                 {
                 }
@@ -387,10 +422,14 @@ namespace WelmeZa.GameCore
             meMovePriority = MovePriority.None;
             mpPlayer.loadTurnEnded(true);
         }
+        /// <summary>
+        /// The AI player's turn: its nation, then its units through playTurn.
+        /// </summary>
         public virtual void doTurn()
         {
             manageNation(false);
             updateCityDanger();
+            playTurn();
         }
         public virtual void updateGoals()
         {
