@@ -62,7 +62,13 @@ namespace Tests.Core
         {
             Player ai = game.player(P1);
             Assert.False(ai.isHuman() || ai.isFounded());
-            Example.ExampleGame.EndTurns(game, 3);
+            // Only the human ends its turns; the AI plays and ends its own.
+            for (int i = 0; i < 10 && game.getTurn() < 3; i++)
+            {
+                P0.loadTurnEnded(true);
+                game.updateServer();
+            }
+            Assert.Equal(3, game.getTurn());
             Assert.Equal(1, ai.getNumCities());
         }
 

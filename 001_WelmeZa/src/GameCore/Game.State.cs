@@ -1037,8 +1037,9 @@ namespace WelmeZa.GameCore
         }
 
         /// <summary>
-        /// Moves play on once every living player whose turn it is has ended it: to the next
-        /// player or team, and after the last one through the tribes to a new turn.
+        /// Moves play on once every living player whose turn it is has ended it (a player the AI
+        /// plays ends it by playing): to the next player or team, and after the last one through
+        /// the tribes to a new turn.
         /// </summary>
         protected virtual void testTurn()
         {
@@ -1052,7 +1053,12 @@ namespace WelmeZa.GameCore
                 Player pPlayer = player(ePlayer);
                 if (isCurrentPlayerTurn(ePlayer) && pPlayer.isAlive() && !pPlayer.isTurnEnded())
                 {
-                    return;
+                    if (!pPlayer.isAIPlaying())
+                    {
+                        return;
+                    }
+                    // An AI player plays its turn, through its units' AI, when the game waits for it.
+                    pPlayer.AI.playTurn();
                 }
             }
 

@@ -136,6 +136,13 @@ namespace WelmeZa.GameCore
         {
             return mpCurrentData.mbAIControlled;
         }
+        /// <summary>
+        /// An AI player, or a human whose turns the AI plays up to the turn it was given.
+        /// </summary>
+        public virtual bool isAIPlaying()
+        {
+            return isAIControlled() && (mpCurrentData.miAIControlledToTurn == -1 || game().getTurn() <= mpCurrentData.miAIControlledToTurn || !isHuman());
+        }
         public virtual void setAIControlledToTurn(int iTurn)
         {
             if (mpCurrentData.miAIControlledToTurn != iTurn)
@@ -262,7 +269,7 @@ namespace WelmeZa.GameCore
         }
         /// <summary>
         /// The player's start of turn: cities and characters act, yields come in, the AI
-        /// plays for AI players.
+        /// manages the nation of a player it plays.
         /// </summary>
         public virtual void doTurn()
         {
@@ -287,7 +294,7 @@ namespace WelmeZa.GameCore
                 updateCharacterOpinionAll();
                 updateReligionOpinionAll();
                 updateFamilyOpinionAll();
-                if (isAIControlled() && (mpCurrentData.miAIControlledToTurn == -1 || game().getTurn() <= mpCurrentData.miAIControlledToTurn || !isHuman()))
+                if (isAIPlaying())
                 {
                     AI.doTurn();
                 }

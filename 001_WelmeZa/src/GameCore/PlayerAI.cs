@@ -422,14 +422,10 @@ namespace WelmeZa.GameCore
             meMovePriority = MovePriority.None;
             mpPlayer.loadTurnEnded(true);
         }
-        /// <summary>
-        /// The AI player's turn: its nation, then its units through playTurn.
-        /// </summary>
         public virtual void doTurn()
         {
             manageNation(false);
             updateCityDanger();
-            playTurn();
         }
         public virtual void updateGoals()
         {
