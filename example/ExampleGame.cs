@@ -233,8 +233,8 @@ namespace Example
 		}
 
 		/// <summary>
-		/// Moves the game on iTurns turns the way the host does: every player ends its turn and
-		/// the server update starts the next one.
+		/// Moves the game on iTurns turns the way the host does: every human player ends its turn,
+		/// the AI players play theirs, and the server update starts the next one.
 		/// </summary>
 		public static void EndTurns(Game pGame, int iTurns)
 		{
@@ -242,7 +242,10 @@ namespace Example
 			{
 				for (PlayerType ePlayer = 0; ePlayer < pGame.getNumPlayers(); ePlayer++)
 				{
-					pGame.player(ePlayer).loadTurnEnded(true);
+					if (pGame.player(ePlayer).isHuman())
+					{
+						pGame.player(ePlayer).loadTurnEnded(true);
+					}
 				}
 				pGame.updateServer();
 			}

@@ -40,7 +40,7 @@ namespace Example
 			ask("bare tile " + pBare.getID(), pBare, eTeam);
 
 			ExampleGame.EndTurns(pGame, 2);
-			Console.WriteLine("Turn " + pGame.getTurn() + " (every player ends its turn, Game.updateServer moves the game on):");
+			Console.WriteLine("Turn " + pGame.getTurn() + " (the human ends its turns, the AI player plays its own, Game.updateServer moves the game on):");
 			ask("bare tile " + pBare.getID(), pBare, eTeam);
 
 			Tile pSite = ExampleGame.FindTile(pStart, pTile => ExampleGame.IsBare(pTile, eTeam) && pTile.countAdjacentUrban() == 0 && pTile.distanceTile(pStart) > 2 && pTile.distanceTile(pBare) > 3);
