@@ -71,15 +71,15 @@ namespace WelmeZa.ClientCore
 
 		/// <summary>
 		/// The host previews the selected unit's attack on a tile and its defender; the UI fills its attack preview,
-		/// and the widgets of the cities and defenders previewed before and now.
+		/// and the attack preview of the cities previewed before and now (the client hands on every unit each pass).
 		/// </summary>
 		public virtual void setAttackPreview(Tile pTile, Unit pDefender)
 		{
-			foreach (GameCoreObject pObject in new GameCoreObject[] { mpAttackPreviewTile?.city(), pTile?.city(), mpAttackPreviewUnit, pDefender })
+			foreach (City pCity in new City[] { mpAttackPreviewTile?.city(), pTile?.city() })
 			{
-				if (pObject != null)
+				if (pCity != null)
 				{
-					mpManager.UI.makeDirty(pObject, pObject is City);
+					mpManager.UI.makeDirty(pCity, true);
 				}
 			}
 			mpAttackPreviewTile = pTile;
