@@ -157,7 +157,7 @@ namespace Ixretec.SystemCore
             }
 
             // Early out
-            if (node.InnerXml == other.InnerXml)
+            if (node.OuterXml == other.OuterXml)
                 return true;
 
             // Compare inner values

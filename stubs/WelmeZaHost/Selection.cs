@@ -160,6 +160,11 @@ namespace WelmeZa.ClientCore
 		public virtual void cycleGroup(IdleTurnState eState, bool bReverse)
 		{
 			meIdleTurnState = eState;
+			if (eState == IdleTurnState.DECISION)
+			{
+				// The selection panel shows the pending decision when no unit or city is selected.
+				selectUnit(null);
+			}
 			UnitCycleGroupType eGroup = getCycleGroup(eState);
 			if (eGroup != UnitCycleGroupType.NONE)
 			{

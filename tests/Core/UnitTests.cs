@@ -62,6 +62,8 @@ namespace Tests.Core
         {
             Player ai = game.player(P1);
             Assert.False(ai.isHuman() || ai.isFounded());
+            // A founder whose role dropped to idle (fatigued, with no march) takes the settle role again.
+            ai.unitAt(0).AI.Role = RoleType.IDLE;
             // Only the human ends its turns; the AI plays and ends its own.
             for (int i = 0; i < 10 && game.getTurn() < 3; i++)
             {

@@ -91,6 +91,9 @@ namespace SystemCoreTests
             var d = new XmlDocument();
             d.LoadXml("<Root><Item b=\"2\" a=\"1\"/><Item a=\"3\"/></Root>");
             Assert.True(c.AreEqual(d));
+            // An element whose content matches still differs by its own attributes
+            d.LoadXml("<Root><Item a=\"1\" b=\"2\"/><Item a=\"4\"/></Root>");
+            Assert.False(c.AreEqual(d));
             Assert.Equal("Value", a.DocumentElement.FindChild("Entry").FindChild("Value").Name);
             var differences = new List<(string path, string localValue, string newValue)>();
             a.GetDifferences(b, differences);

@@ -154,6 +154,14 @@ namespace Tests.UI
             Assert.Equal("1", Attr("NotificationLog-Count"));
             Assert.Equal("Contact", Attr("NotificationLog-Notification-0-Text"));
             Assert.Equal("Flood", Attr("EventLog-Log-0-Text"));
+
+            // With a unit selected, the decisions idle button brings the decision back.
+            client.Selection.selectUnit(Settler);
+            client.update();
+            Assert.Equal("False", Attr("SelectedDecisionPanel-IsActive"));
+            Click("CYCLE_IDLE_DECISIONS");
+            client.update();
+            Assert.Equal("True", Attr("SelectedDecisionPanel-IsActive"));
         }
 
         [Fact]
@@ -209,6 +217,7 @@ namespace Tests.UI
             InfoUnit info = game.infos().unit(Settler.getType());
             info.miStrength = 2;
             info.miHPMax = 10;
+            info.mbMelee = true;
             game.infos().Globals.BASE_DAMAGE = 10;
             Unit enemy = game.player((PlayerType)1).unitAt(0);
             client.Selection.selectUnit(Settler);
@@ -221,6 +230,9 @@ namespace Tests.UI
             Assert.Equal("-1", Attr("SelectedPanel-EnemyUnit-CityID"));
             Assert.Equal(enemy.getHPMax().ToString(), Attr("SelectedPanel-EnemyUnit-MaxHP"));
             Assert.Equal(Settler.attackUnitDamage(Settler.tile(), enemy, 100, -1, true).ToString(), Attr("SelectedPanel-EnemyUnit-DamagePreviewHP"));
+            // The attacker's own widget shows the counter damage of the panel.
+            Assert.NotEqual("0", Attr("SelectedPanel-Unit-DamagePreviewHP"));
+            Assert.Equal(Attr("SelectedPanel-Unit-DamagePreviewHP"), Attr($"Unit-{Settler.getID()}-DamagePreviewHP"));
         }
 
         [Fact]

@@ -194,10 +194,18 @@ namespace WelmeZa.ClientCore
 		{
 			Unit pAttacker = mManager.Selection.getSelectedUnit();
 			Tile pTile = mManager.Selection.getAttackPreviewTile();
-			bool bPreview = pAttacker != null && pTile != null && pUnit == mManager.Selection.getAttackPreviewUnit() && !pAttacker.canDamageCity(pTile, true);
+			bool bDamageCity = pAttacker != null && pTile != null && pAttacker.canDamageCity(pTile, true);
+			bool bPreview = pAttacker != null && pTile != null && pUnit == mManager.Selection.getAttackPreviewUnit() && !bDamageCity;
 			tag.SetInt("HP", pUnit.getHP());
 			tag.SetInt("HPMax", pUnit.getHPMax());
-			tag.SetInt("DamagePreviewHP", bPreview ? pAttacker.attackUnitDamage(pAttacker.tile(), pUnit, 100, -1, true) : 0);
+			// The previewed defender shows the attack's damage and the attacker its counter damage,
+			// as the attack preview computes them.
+			if (bPreview)
+				tag.SetInt("DamagePreviewHP", pAttacker.attackUnitDamage(pAttacker.tile(), pUnit, 100, -1, true));
+			else if (pUnit == pAttacker && pTile != null)
+				tag.SetInt("DamagePreviewHP", pAttacker.getCounterAttackDamage(bDamageCity ? null : mManager.Selection.getAttackPreviewUnit(), pTile));
+			else
+				tag.SetInt("DamagePreviewHP", 0);
 			tag.SetBool("IsSelected", pUnit == mManager.Selection.getSelectedUnit());
 			tag.SetBool("IsPlayer", pUnit.player() == mManager.activePlayer());
 		}

@@ -395,7 +395,7 @@ namespace WelmeZa.GameCore
         }
         /// <summary>
         /// Moves every unit by its AI role until it stops, then ends the turn. A founder with no
-        /// role first gets the settle role, aimed at the best tile to found on.
+        /// role (or an idle one) first gets the settle role, aimed at the best tile to found on.
         /// </summary>
         public virtual void playTurn()
         {
@@ -404,7 +404,7 @@ namespace WelmeZa.GameCore
             for (int i = 0; i < mpPlayer.getNumUnits(); i++)
             {
                 Unit pUnit = mpPlayer.unitAt(i);
-                if (pUnit != null && pUnit.AI.Role == RoleType.NONE && pUnit.info().mbFound)
+                if (pUnit != null && pUnit.AI.isIdleRole() && pUnit.info().mbFound)
                 {
                     pUnit.AI.Role = RoleType.SETTLE;
                     pUnit.AI.Target = getBestFoundTile(pUnit.tile(), pUnit, out _)?.getID() ?? -1;
