@@ -188,11 +188,19 @@ namespace Tests.Core
             EffectCityType state = Globals.LUXURY_EFFECTCITY;
             game.infos().religion(religion).meStateEffectCity = state;
             game.infos().maOpinionReligions.Add(new InfoOpinionReligion { meEffectCity = EffectCityType.NONE });
+            // A fourth opinion level, reached at five cities of the state religion, has an effect.
+            const EffectCityType pleased = 0;
+            game.infos().maOpinionReligions.Add(new InfoOpinionReligion { meEffectCity = pleased });
             City city = FoundCapital();
             City second = FoundSecond();
             city.spreadReligion(religion);
             P0.setStateReligion(religion);
             Assert.Equal(new[] { 1, 0 }, new[] { city.getEffectCityCount(state), second.getEffectCityCount(state) });
+            int capital = city.getEffectCityCount(pleased);
+            P0.changeReligionCount(religion, 4); // as four more cities holding it would
+            Assert.Equal(capital + 1, city.getEffectCityCount(pleased));
+            P0.changeReligionCount(religion, -4);
+            Assert.Equal(capital, city.getEffectCityCount(pleased));
             second.spreadReligion(religion);
             P0.setStateReligion(ReligionType.NONE);
             Assert.Equal(new[] { 0, 0 }, new[] { city.getEffectCityCount(state), second.getEffectCityCount(state) });

@@ -73,7 +73,7 @@ namespace WelmeZa.ClientCore
 					UIAttributeTag actionButton = tag.GetSubTag("-Button", i);
 
 					string spriteName = GetActionIconForButton(data);
-					actionButton.SetKey("Icon", spriteName);
+					actionButton.SetKey("Icon", ui.GetGameSpriteRepository().GetSpriteNameByName(spriteName));
 					actionButton.SetKey("IconIsActive", StringCache.ToStringCached(!String.IsNullOrEmpty(spriteName)));
 					actionButton.Label = data.Label;
 					actionButton.IsInteractable = data.IsInteractable;

@@ -808,8 +808,19 @@ namespace WelmeZa.GameCore
             int iRate = getReligionCount(eReligion) * 10 + ((getStateReligion() == eReligion) ? 100 : 0);
             if (getReligionOpinionRate(eReligion) != iRate)
             {
+                // The cities hold the effect of the state religion's opinion level, so it is taken
+                // off and put back around the change.
+                bool bStateReligion = (getStateReligion() == eReligion);
+                for (int i = 0; bStateReligion && i < getNumCities(); i++)
+                {
+                    cityAt(i).resetAllCityEffect(-1);
+                }
                 updateLastData(DirtyType.maiReligionOpinionRate, mpCurrentData.maiReligionOpinionRate, ref mpLastUpdateData.maiReligionOpinionRate);
                 mpCurrentData.maiReligionOpinionRate[(int)eReligion] = iRate;
+                for (int i = 0; bStateReligion && i < getNumCities(); i++)
+                {
+                    cityAt(i).resetAllCityEffect(1);
+                }
             }
         }
         public virtual void updateReligionOpinionAll()
