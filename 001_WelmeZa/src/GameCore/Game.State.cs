@@ -1274,21 +1274,11 @@ namespace WelmeZa.GameCore
                     }
                     for (PlayerType ePlayer = 0; ePlayer < getNumPlayers(); ePlayer++)
                     {
-                        if (player(ePlayer).isAnyDirty())
-                        {
-                            writeHeader(pWriter, MessageType.PLAYER_DIRTY);
-                            pWriter.Write((int)ePlayer);
-                            player(ePlayer).dirtyValuesIO(pWriter, bCurrent);
-                        }
+                        writeDirty(pWriter, MessageType.PLAYER_DIRTY, player(ePlayer), (int)ePlayer, bCurrent);
                     }
                     foreach (KeyValuePair<TribeType, Tribe> pPair in mapTribes)
                     {
-                        if (pPair.Value.isAnyDirty())
-                        {
-                            writeHeader(pWriter, MessageType.TRIBE_DIRTY);
-                            pWriter.Write((int)pPair.Key);
-                            pPair.Value.dirtyValuesIO(pWriter, bCurrent);
-                        }
+                        writeDirty(pWriter, MessageType.TRIBE_DIRTY, pPair.Value, (int)pPair.Key, bCurrent);
                     }
                     for (int i = 0; i < getNumTiles(); i++)
                     {
@@ -1313,41 +1303,34 @@ namespace WelmeZa.GameCore
             }
         }
 
+        /// <summary>
+        /// One object's changed values after its message type and ID; nothing when it is null or
+        /// unchanged.
+        /// </summary>
+        protected virtual void writeDirty(Ixretec.SystemCore.BinaryWriter pWriter, MessageType eType, GameCoreObject pObject, int iID, bool bCurrent)
+        {
+            if (pObject != null && pObject.isAnyDirty())
+            {
+                writeHeader(pWriter, eType);
+                pWriter.Write(iID);
+                pObject.dirtyValuesIO(pWriter, bCurrent);
+            }
+        }
         protected virtual void writeTile(Ixretec.SystemCore.BinaryWriter pWriter, Tile pTile, bool bCurrent)
         {
-            if (pTile != null && pTile.isAnyDirty())
-            {
-                writeHeader(pWriter, MessageType.TILE_DIRTY);
-                pWriter.Write(pTile.getID());
-                pTile.dirtyValuesIO(pWriter, bCurrent);
-            }
+            writeDirty(pWriter, MessageType.TILE_DIRTY, pTile, pTile?.getID() ?? -1, bCurrent);
         }
         protected virtual void writeUnit(Ixretec.SystemCore.BinaryWriter pWriter, Unit pUnit, bool bCurrent)
         {
-            if (pUnit != null && pUnit.isAnyDirty())
-            {
-                writeHeader(pWriter, MessageType.UNIT_DIRTY);
-                pWriter.Write(pUnit.getID());
-                pUnit.dirtyValuesIO(pWriter, bCurrent);
-            }
+            writeDirty(pWriter, MessageType.UNIT_DIRTY, pUnit, pUnit?.getID() ?? -1, bCurrent);
         }
         protected virtual void writeCharacter(Ixretec.SystemCore.BinaryWriter pWriter, Character pCharacter, bool bCurrent)
         {
-            if (pCharacter != null && pCharacter.isAnyDirty())
-            {
-                writeHeader(pWriter, MessageType.CHARACTER_DIRTY);
-                pWriter.Write(pCharacter.getID());
-                pCharacter.dirtyValuesIO(pWriter, bCurrent);
-            }
+            writeDirty(pWriter, MessageType.CHARACTER_DIRTY, pCharacter, pCharacter?.getID() ?? -1, bCurrent);
         }
         protected virtual void writeCity(Ixretec.SystemCore.BinaryWriter pWriter, City pCity, bool bCurrent)
         {
-            if (pCity != null && pCity.isAnyDirty())
-            {
-                writeHeader(pWriter, MessageType.CITY_DIRTY);
-                pWriter.Write(pCity.getID());
-                pCity.dirtyValuesIO(pWriter, bCurrent);
-            }
+            writeDirty(pWriter, MessageType.CITY_DIRTY, pCity, pCity?.getID() ?? -1, bCurrent);
         }
 
         /// <summary>
@@ -1378,18 +1361,8 @@ namespace WelmeZa.GameCore
             return writeObjectsAll(bOverride, pWriter =>
             {
                 writeCity(pWriter, pCity, bCurrent);
-                if (pPlayer != null && pPlayer.isAnyDirty())
-                {
-                    writeHeader(pWriter, MessageType.PLAYER_DIRTY);
-                    pWriter.Write((int)pPlayer.getPlayer());
-                    pPlayer.dirtyValuesIO(pWriter, bCurrent);
-                }
-                if (pTribe != null && pTribe.isAnyDirty())
-                {
-                    writeHeader(pWriter, MessageType.TRIBE_DIRTY);
-                    pWriter.Write((int)pTribe.getTribe());
-                    pTribe.dirtyValuesIO(pWriter, bCurrent);
-                }
+                writeDirty(pWriter, MessageType.PLAYER_DIRTY, pPlayer, (int)(pPlayer?.getPlayer() ?? PlayerType.NONE), bCurrent);
+                writeDirty(pWriter, MessageType.TRIBE_DIRTY, pTribe, (int)(pTribe?.getTribe() ?? TribeType.NONE), bCurrent);
                 writeCharacter(pWriter, pGovernor, bCurrent);
                 foreach (int iAgentID in aiAgentIDs)
                 {
