@@ -195,7 +195,8 @@ namespace WelmeZa.ClientCore
 			Unit pAttacker = mManager.Selection.getSelectedUnit();
 			Tile pTile = mManager.Selection.getAttackPreviewTile();
 			bool bDamageCity = pAttacker != null && pTile != null && pAttacker.canDamageCity(pTile, true);
-			bool bPreview = pAttacker != null && pTile != null && pUnit == mManager.Selection.getAttackPreviewUnit() && !bDamageCity;
+			Unit pDefender = mManager.Selection.getAttackPreviewUnit();
+			bool bPreview = pAttacker != null && pTile != null && pUnit == pDefender && !bDamageCity;
 			tag.SetInt("HP", pUnit.getHP());
 			tag.SetInt("HPMax", pUnit.getHPMax());
 			// The previewed defender shows the attack's damage and the attacker its counter damage,
@@ -203,7 +204,7 @@ namespace WelmeZa.ClientCore
 			if (bPreview)
 				tag.SetInt("DamagePreviewHP", pAttacker.attackUnitDamage(pAttacker.tile(), pUnit, 100, -1, true));
 			else if (pUnit == pAttacker && pTile != null)
-				tag.SetInt("DamagePreviewHP", pAttacker.getCounterAttackDamage(bDamageCity ? null : mManager.Selection.getAttackPreviewUnit(), pTile));
+				tag.SetInt("DamagePreviewHP", pAttacker.getCounterAttackDamage(bDamageCity ? null : pDefender, pTile));
 			else
 				tag.SetInt("DamagePreviewHP", 0);
 			tag.SetBool("IsSelected", pUnit == mManager.Selection.getSelectedUnit());

@@ -749,17 +749,21 @@ namespace WelmeZa.GameCore
         {
             if (getStateReligion() != eReligion)
             {
-                for (int i = 0; i < getNumCities(); i++)
-                {
-                    cityAt(i).resetAllCityEffect(-1);
-                }
+                resetAllCityEffect(-1);
                 updateLastData(DirtyType.meStateReligion, mpCurrentData.meStateReligion, ref mpLastUpdateData.meStateReligion);
                 mpCurrentData.meStateReligion = eReligion;
                 updateReligionOpinionAll();
-                for (int i = 0; i < getNumCities(); i++)
-                {
-                    cityAt(i).resetAllCityEffect(1);
-                }
+                resetAllCityEffect(1);
+            }
+        }
+        /// <summary>
+        /// Takes off (-1) or puts back (1) the effects of each of the player's cities.
+        /// </summary>
+        protected virtual void resetAllCityEffect(int iChange)
+        {
+            for (int i = 0; i < getNumCities(); i++)
+            {
+                cityAt(i).resetAllCityEffect(iChange);
             }
         }
         public virtual int getReligionCount(ReligionType eReligion)
@@ -811,15 +815,15 @@ namespace WelmeZa.GameCore
                 // The cities hold the effect of the state religion's opinion level, so it is taken
                 // off and put back around the change.
                 bool bStateReligion = (getStateReligion() == eReligion);
-                for (int i = 0; bStateReligion && i < getNumCities(); i++)
+                if (bStateReligion)
                 {
-                    cityAt(i).resetAllCityEffect(-1);
+                    resetAllCityEffect(-1);
                 }
                 updateLastData(DirtyType.maiReligionOpinionRate, mpCurrentData.maiReligionOpinionRate, ref mpLastUpdateData.maiReligionOpinionRate);
                 mpCurrentData.maiReligionOpinionRate[(int)eReligion] = iRate;
-                for (int i = 0; bStateReligion && i < getNumCities(); i++)
+                if (bStateReligion)
                 {
-                    cityAt(i).resetAllCityEffect(1);
+                    resetAllCityEffect(1);
                 }
             }
         }
