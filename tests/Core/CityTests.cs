@@ -187,20 +187,26 @@ namespace Tests.Core
             const ReligionType religion = 0;
             EffectCityType state = Globals.LUXURY_EFFECTCITY;
             game.infos().religion(religion).meStateEffectCity = state;
-            game.infos().maOpinionReligions.Add(new InfoOpinionReligion { meEffectCity = EffectCityType.NONE });
-            // A fourth opinion level, reached at five cities of the state religion, has an effect.
+            // A third opinion level, reached at rate 100 (the state religion in one city), has an
+            // effect; a fourth, reached at five cities of the state religion, has none.
             const EffectCityType pleased = 0;
             game.infos().maOpinionReligions.Add(new InfoOpinionReligion { meEffectCity = pleased });
+            game.infos().maOpinionReligions.Add(new InfoOpinionReligion { meEffectCity = EffectCityType.NONE });
             City city = FoundCapital();
             City second = FoundSecond();
             city.spreadReligion(religion);
+            int capital = city.getEffectCityCount(pleased);
             P0.setStateReligion(religion);
             Assert.Equal(new[] { 1, 0 }, new[] { city.getEffectCityCount(state), second.getEffectCityCount(state) });
-            int capital = city.getEffectCityCount(pleased);
+            Assert.Equal(new[] { capital + 1, 0 }, new[] { city.getEffectCityCount(pleased), second.getEffectCityCount(pleased) });
             P0.changeReligionCount(religion, 4); // as four more cities holding it would
-            Assert.Equal(capital + 1, city.getEffectCityCount(pleased));
-            P0.changeReligionCount(religion, -4);
             Assert.Equal(capital, city.getEffectCityCount(pleased));
+            P0.changeReligionCount(religion, -4);
+            Assert.Equal(capital + 1, city.getEffectCityCount(pleased));
+            second.spreadReligion(religion);
+            Assert.Equal(1, second.getEffectCityCount(pleased));
+            second.removeReligion(religion);
+            Assert.Equal(new[] { 0, 0 }, new[] { second.getEffectCityCount(state), second.getEffectCityCount(pleased) });
             second.spreadReligion(religion);
             P0.setStateReligion(ReligionType.NONE);
             Assert.Equal(new[] { 0, 0 }, new[] { city.getEffectCityCount(state), second.getEffectCityCount(state) });

@@ -752,8 +752,8 @@ namespace WelmeZa.GameCore
                 resetAllCityEffect(-1);
                 updateLastData(DirtyType.meStateReligion, mpCurrentData.meStateReligion, ref mpLastUpdateData.meStateReligion);
                 mpCurrentData.meStateReligion = eReligion;
-                updateReligionOpinionAll();
                 resetAllCityEffect(1);
+                updateReligionOpinionAll();
             }
         }
         /// <summary>
