@@ -209,7 +209,7 @@ namespace WelmeZa.ClientCore
 							{
 								subTag.ItemType = widgetData.Type;
 								subTag.DataSB = widgetData.DataList;
-								subTag.IsInteractable = true;
+								subTag.IsInteractable = (eFamily == FamilyType.NONE) || player.canFoundCityFamily(eFamily);
 							}
 						}
 
