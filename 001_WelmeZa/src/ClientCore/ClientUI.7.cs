@@ -72,9 +72,9 @@ namespace WelmeZa.ClientCore
 						if (character.isAlive())
 							selectedRelative.Add(character.getID());
 						foreach (int siblingID in character.getChildren()) {
-							// Siblings are not tested for being alive, and one seen under both
+							// Only living siblings are added, and one seen under both
 							// parents is added once because of the Contains check.
-							if (characterID != siblingID && !selectedRelative.Contains(siblingID)) 
+							if (characterID != siblingID && !selectedRelative.Contains(siblingID) && Game.character(siblingID).isAlive()) 
 								selectedRelative.Add(siblingID);							
 						}
 					}
@@ -84,7 +84,7 @@ namespace WelmeZa.ClientCore
 						if (character.isAlive())
 							selectedRelative.Add(character.getID());
 						foreach (int siblingID in character.getChildren()) {
-							if (characterID != siblingID && !selectedRelative.Contains(siblingID)) 
+							if (characterID != siblingID && !selectedRelative.Contains(siblingID) && Game.character(siblingID).isAlive()) 
 								selectedRelative.Add(siblingID);							
 						}
 					}
