@@ -572,7 +572,7 @@ namespace WelmeZa.ClientCore
 							// ends up with its own value plus the source, whichever comes first in
 							// index order: the assignment on the target's own turn does not erase
 							// a source that was added earlier, it only adds its own current value.
-							yields[(int)eYield] = pCity.calculateCurrentYield(eYield);
+							yields[(int)eYield] += pCity.calculateCurrentYield(eYield);
 							YieldType eAdd = Infos.yield(eYield).meAddToYield;
 							if (eAdd != YieldType.NONE)
 							{
