@@ -13,11 +13,11 @@ namespace WelmeZa.ClientCore
         {
             new Vector2(-1f, -1f),
             new Vector2(0f, -1f),
-            new Vector2(1f, 1f),
+            new Vector2(1f, -1f),
             new Vector2(-1f, 0f),
             new Vector2(0f, 0f),
             new Vector2(1f, 0f),
-            new Vector2(1f, 1f),
+            new Vector2(-1f, 1f),
             new Vector2(0f, 1f),
             new Vector2(1f, 1f)
         };
