@@ -181,6 +181,11 @@ namespace WelmeZa.GameCore
                 // stockpile is in debt.
                 if (bTestEnabled)
                 {
+                    if (!canHaveGovenor())
+                    {
+                        return false;
+                    }
+
                     if (bTestCost)
                     {
                         for (YieldType eYield = 0; eYield < infos().yieldsNum(); eYield++)
