@@ -215,7 +215,7 @@ namespace Example
 		/// A new game on the example map class, one human and one AI player, started as the host
 		/// starts it.
 		/// </summary>
-		public static Game Create(ModSettings pModSettings, ulong ulSeed = 1)
+		public static Game Create(ModSettings pModSettings, ulong ulSeed = 7)
 		{
 			GameParameters pParameters = new GameParameters();
 			pParameters.eMapClass = (MapClassType)0;

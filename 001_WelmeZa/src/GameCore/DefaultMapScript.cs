@@ -155,7 +155,7 @@ namespace WelmeZa.GameCore
 
                     int iBendIntensity = random.Next(2) == 0 ? 1 : -1;
                     int iBendAmount = iBendIntensity * random.Next(iAngleRange);
-                    iFaceAngle2 += iBendIntensity * iBendAmount;
+                    iFaceAngle2 += iBendAmount;
 
                     if (iFaceAngle2 > iMaxLimit || iFaceAngle2 < iMinLimit)
                     {
@@ -970,7 +970,7 @@ namespace WelmeZa.GameCore
 
                         int iBendIntensity = random.Next(2) == 0 ? 1 : -1;
                         int iBendAmount = iBendIntensity * random.Next(iAngleRange);
-                        iFaceAngle2 += iBendIntensity * iBendAmount;
+                        iFaceAngle2 += iBendAmount;
 
                         if (iFaceAngle2 > iMaxLimit || iFaceAngle2 < iMinLimit)
                         {
