@@ -282,6 +282,7 @@ namespace WelmeZa.GameCore
 						case MessageType.UPDATE:
 							{
 								BinaryFormatter formatter = new BinaryFormatter();
+								formatter.Binder = new UpdateDataTypeBinder();
 
 								UpdateData pUpdate;
 								
@@ -970,6 +971,38 @@ namespace WelmeZa.GameCore
 			else
 			{
 				App.CreateSimplePopup(textManager().TEXT("TEXT_GAME_PLAYER_FAILED_TO_UPLOAD_TO_CLOUD_POPUP"));
+			}
+		}
+
+		private sealed class UpdateDataTypeBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type pType = Type.GetType(typeName + ", " + assemblyName);
+				if (pType == null || !isAllowedType(pType))
+				{
+					throw new System.Runtime.Serialization.SerializationException("Type not allowed in update data: " + typeName);
+				}
+				return pType;
+			}
+
+			private static bool isAllowedType(Type pType)
+			{
+				if (pType.IsArray)
+				{
+					return isAllowedType(pType.GetElementType());
+				}
+				if (pType.IsPrimitive || pType.IsEnum || pType == typeof(string) || pType == typeof(decimal) || pType == typeof(DateTime) || pType == typeof(TimeSpan) || pType == typeof(Guid))
+				{
+					return true;
+				}
+				if (pType.IsGenericType)
+				{
+					Type pDef = pType.GetGenericTypeDefinition();
+					bool bKnownDef = pDef.Namespace == typeof(List<>).Namespace || pDef == typeof(Nullable<>) || pDef.Assembly == typeof(UpdateData).Assembly || pDef.Assembly == typeof(Game).Assembly;
+					return bKnownDef && pType.GetGenericArguments().All(isAllowedType);
+				}
+				return pType.Assembly == typeof(UpdateData).Assembly || pType.Assembly == typeof(Game).Assembly;
 			}
 		}
 
