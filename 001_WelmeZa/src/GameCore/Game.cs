@@ -932,6 +932,7 @@ namespace WelmeZa.GameCore
             mpCurrentData = createNetworkData(eNumTeams, GameModeType.NONE);
 
             meNumPlayers = eNumPlayers;
+            meNumTeams = eNumTeams;
             miWidth = iWidth;
             miHeight = iHeight;
 
