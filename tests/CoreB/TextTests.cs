@@ -98,6 +98,7 @@ namespace Tests.CoreB
 		{
 			Infos pInfos = mpGame.infos();
 			pInfos.maTerrains[1].mName = CoreGame.AddText(mpGame, "TEXT_TERRAIN_LUSH", "Lush");
+			pInfos.maTerrains[4].mName = CoreGame.AddText(mpGame, "TEXT_TERRAIN_DESERT", "Desert");
 			pInfos.maGlobalsInts.Add(new InfoGlobalsInt { mzType = "BONUS", miValue = 25 });
 			pInfos.maGlobalsInts.Add(new InfoGlobalsInt { mzType = "MALUS", miValue = -10 });
 			HelpLinkParser pParser = new HelpLinkParser(mpGame.modSettings(), null);
@@ -114,6 +115,8 @@ namespace Tests.CoreB
 				pParser.ParseXmlHelpLinkTags("See link(TERRAIN_LUSH) and link(terrain_lush), link(NO_SUCH) modifier(BONUS) modifier(MALUS) int(BONUS) int(NOPE)"));
 			Ixretec.SystemCore.StringBuilder pText = new Ixretec.SystemCore.StringBuilder().Append("<link=\"x\">on link(TERRAIN_LUSH)</link>");
 			Assert.Equal("<link=\"x\">on Lush</link>", mpGame.HelpText.replaceTextLinks(pText).ToString());
+			// Tags close together, each replaced by its shorter name, are all replaced.
+			Assert.Equal("<link=\"x\">Lush Desert</link>", pParser.ParseXmlHelpLinkTags("<link=\"x\">link(TERRAIN_LUSH) link(TERRAIN_DESERT)</link>"));
 		}
 	}
 }

@@ -257,6 +257,7 @@ namespace WelmeZa.GameCore
 						// help text allows links globally. Otherwise the creator is still run, but
 						// under a scope that disallows links.
 						bool allowLinks = !intermediateResult && modSettings.HelpText.allowLinks;
+						int nextIdx = match.Index + match.Length;
 
 						// The scope covers only this one creation, so the link permission applies
 						// to this tag alone.
@@ -273,12 +274,13 @@ namespace WelmeZa.GameCore
 								// repeated tag is fully handled in a single pass. A null link
 								// leaves the tag text in place.
 								zText = zText.Replace(matchString, link);
+								nextIdx = match.Index + link.Length;
 							}
 						}
 
-						// Advances by the match length. The loop ends at the end of the text or
-						// when no match is found.
-						idx += match.Length;
+						// Advances past the tag or its replacement. The loop ends at the end of
+						// the text or when no match is found.
+						idx = nextIdx;
 
 					} while (match.Success && idx < zText.Length);
 
