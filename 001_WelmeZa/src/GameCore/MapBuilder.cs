@@ -699,6 +699,7 @@ namespace WelmeZa.GameCore
 								azSortedCitySites.RemoveAt(j);
 							}
 						}
+						--i;
 					}
 				}
 			}
