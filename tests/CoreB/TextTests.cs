@@ -37,6 +37,7 @@ namespace Tests.CoreB
 			CoreGame.AddText(mpGame, "TEXT_HELPTEXT_NEWLINE_CONCAT_TWO", "{0}<br>{1}");
 			CoreGame.AddText(mpGame, "TEXT_HELPTEXT_BULLET_LIST_BUILDER_FIRST", "* {0}");
 			CoreGame.AddText(mpGame, "TEXT_HELPTEXT_CONCAT_TWO", "{0}{1}");
+			CoreGame.AddText(mpGame, "TEXT_HELPTEXT_ENCLOSED_PARENTHESIS", "({0})");
 			CoreGame.AddText(mpGame, "TEXT_HELLO", "Hello, {0}!");
 			CoreGame.AddText(mpGame, "TEXT_UNITS", "{LIST-COUNT} units: {LIST}");
 
@@ -62,7 +63,12 @@ namespace Tests.CoreB
 				using (pBuilder.BeginScope(TextBuilder.ScopeType.COMMA_AND))
 				{
 				}
-				Assert.Equal("Hello, Arn!<br>a, b, and c<br>a and b<br>2 units: x, y<br>* p<br>* q", pBuilder.ProfiledToString());
+				// A parenthesis opening a scope counts as its first item.
+				using (pBuilder.BeginScope(TextBuilder.ScopeType.COMMA))
+				{
+					pBuilder.AddWithParenthesis("r").Add("s");
+				}
+				Assert.Equal("Hello, Arn!<br>a, b, and c<br>a and b<br>2 units: x, y<br>* p<br>* q<br>(r), s", pBuilder.ProfiledToString());
 			}
 		}
 

@@ -533,6 +533,10 @@ namespace WelmeZa.GameCore.Text
 			{
 				return BeginScope("TEXT_HELPTEXT_NEWLINE_CONCAT_TWO", null, null, true, null, null, surroundingText, emptyScopeText, singleItemOverrideSurroundingText, null, scopeKey, scopeCountKey);
 			}
+			if (scopeType == ScopeType.CUSTOM)
+			{
+				return BeginScope(_args.separator, _args.eachItem, _args.accumulativeEachItem, _args.allowAccumulative, _args.twoItemSeparator, _args.lastItemSeparator, surroundingText, emptyScopeText, singleItemOverrideSurroundingText, null, scopeKey, scopeCountKey);
+			}
 			return BeginScope(GetScopeType, surroundingText, emptyScopeText, singleItemOverrideSurroundingText, null, scopeKey, scopeCountKey);
 		}
 
@@ -636,6 +640,7 @@ namespace WelmeZa.GameCore.Text
 			// nothing pending, it starts the pending entry instead.
 			if (prevScopeItem == null || prevItemNewline)
 			{
+				if (prevScopeItem == null && scopeType != ScopeType.NONE) scopeItemCount++;
 				prevScopeItem = TextExtensions.TEXTVAR("TEXT_HELPTEXT_ENCLOSED_PARENTHESIS", textManager, item);
 				if (scopeType != ScopeType.NONE)
 				{
