@@ -73,7 +73,7 @@ namespace WelmeZa.GameCore.Text
 				string rawResult = argumentValue.Evaluate(scope.Value, 0, languageInfo).ProfiledToString();
 				// The argument text is a zero-based option index, so "1" selects the second
 				// option. Text that is not an integer writes nothing.
-				if (int.TryParse(rawResult, out int choiceIndex))
+				if (int.TryParse(rawResult, out int choiceIndex) && choiceIndex >= 0 && choiceIndex < choiseNodes.Count)
 				{
 					choiseNodes[choiceIndex].Evaluate(output, index, arguments, languageInfo);
 				}
