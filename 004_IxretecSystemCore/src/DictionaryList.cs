@@ -56,7 +56,8 @@ namespace Ixretec.SystemCore
 
 		public bool Contains(KeyValuePair<T, U> pair)
 		{
-			return this.ContainsKey(pair.Key);
+			U value;
+			return TryGetValue(pair.Key, out value) && EqualityComparer<U>.Default.Equals(value, pair.Value);
 		}
 
 		public bool TryGetValue(T key, out U value)
@@ -100,6 +101,8 @@ namespace Ixretec.SystemCore
 
 		public bool Remove(KeyValuePair<T, U> pair)
 		{
+			if(!Contains(pair))
+				return false;
 			return this.Remove(pair.Key);
 		}
 
