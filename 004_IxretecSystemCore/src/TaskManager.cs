@@ -105,7 +105,7 @@ namespace Ixretec.SystemCore
                 // unregisters from another thread blocks until the pass ends.
                 lock (perFrameCallbacks)
                 {
-                    foreach (var callback in perFrameCallbacks)
+                    foreach (var callback in new List<Action>(perFrameCallbacks))
                     {
                         using (var callbackProfileScope = new UnityProfileScope("TaskManager.PerFrameCallback"))
                             callback?.Invoke();

@@ -70,14 +70,19 @@ namespace SystemCoreTests
             int background = 0;
             int callbacks = 0;
             Action callback = () => callbacks++;
+            Action later = () => { };
+            Action adder = () => TaskManager.RegisterPerFrameCallback(later);
             TaskManager.AddMainThreadTask(() => ++mainRuns > 0);
             Assert.Equal(1, mainRuns);
             TaskManager.Init(1);
             try
             {
                 TaskManager.AddMainThreadTask(() => ++mainRuns >= 3);
+                // A callback may register another while the callbacks run.
+                TaskManager.RegisterPerFrameCallback(adder);
                 TaskManager.RegisterPerFrameCallback(callback);
                 TaskManager.Update();
+                Assert.Equal(3, TaskManager.PerFrameCallbackCount);
                 Assert.Equal(1, TaskManager.MainThreadTaskCount);
                 TaskManager.Update();
                 Assert.Equal(3, mainRuns);
@@ -92,6 +97,8 @@ namespace SystemCoreTests
             finally
             {
                 TaskManager.UnregisterPerFrameCallback(callback);
+                TaskManager.UnregisterPerFrameCallback(adder);
+                TaskManager.UnregisterPerFrameCallback(later);
                 TaskManager.Shutdown();
             }
             TaskManager.Update();
