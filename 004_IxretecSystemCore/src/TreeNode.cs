@@ -42,6 +42,7 @@ namespace Ixretec.SystemCore
                         continue;
                     
                     bool allParentsAreSet = true;
+                    int maxParentGeneration = node.generation;
                     foreach (var parent in child.parentNodes)
                     {
                         if (parent.generation == -1)
@@ -49,6 +50,8 @@ namespace Ixretec.SystemCore
                             allParentsAreSet = false;
                             break;
                         }
+                        if (parent.generation > maxParentGeneration)
+                            maxParentGeneration = parent.generation;
                     }
 
                     // A child skipped here is revisited when a later parent is dequeued; a child
@@ -56,9 +59,9 @@ namespace Ixretec.SystemCore
                     if (!allParentsAreSet)
                         continue;
                     
-                    // Takes the generation of the last parent to finish, plus one. In A→C, A→B→C,
+                    // Takes the generation of the deepest parent, plus one. In A→C, A→B→C,
                     // C is reached through B, giving A 0, B 1, C 2.
-                    child.generation = node.generation + 1;
+                    child.generation = maxParentGeneration + 1;
                     remainingNodes.AddBack(child);
                 }
             }

@@ -77,13 +77,16 @@ namespace SystemCoreTests
             var a = new TreeNode<string>("A");
             var b = new TreeNode<string>("B");
             var c = new TreeNode<string>("C");
-            foreach (var (parent, child) in new[] { (a, c), (a, b), (b, c) })
+            var d = new TreeNode<string>("D");
+            var e = new TreeNode<string>("E");
+            foreach (var (parent, child) in new[] { (a, c), (a, b), (b, c), (a, d), (d, e), (c, e) })
             {
                 parent.AddChild(child);
                 child.AddParent(parent);
             }
             TreeNode<string>.DoGenerations(new[] { a });
-            Assert.Equal(new[] { 0, 1, 2 }, new[] { a, b, c }.Select(x => x.Generation));
+            // E is reached through D (1) after C (2) has its number, and still follows C.
+            Assert.Equal(new[] { 0, 1, 2, 1, 3 }, new[] { a, b, c, d, e }.Select(x => x.Generation));
             Assert.True(a.IsAncestorOf("C"));
             Assert.False(c.IsDescendantOf("C"));
             Assert.True(c.IsDescendantOf("C", true));
