@@ -28,26 +28,27 @@ namespace Ixretec.SystemCore
 
         #region Operators
         /// <summary>
-        /// Calls Equals on lhs, so a null left operand throws NullReferenceException instead of
-        /// comparing.
+        /// Calls Equals on lhs when it is not null; two null operands compare equal.
         /// </summary>
         public static bool operator==(Triple<T, U, V> lhs, Triple<T, U, V> rhs)
         {
-            return lhs.Equals(rhs);
+            return ReferenceEquals(lhs, null) ? ReferenceEquals(rhs, null) : lhs.Equals(rhs);
         }
         public static bool operator !=(Triple<T, U, V> lhs, Triple<T, U, V> rhs)
         {
-            return !lhs.Equals(rhs);
+            return !(lhs == rhs);
         }
         #endregion
 
         #region Equality Comparison
         /// <summary>
-        /// Dereferences other, so a null argument throws; each element is compared with its type's
+        /// Returns false for a null argument; each element is compared with its type's
         /// default comparer.
         /// </summary>
         public bool Equals(Triple<T, U, V> other)
         {
+            if (ReferenceEquals(other, null))
+                return false;
             return EqualityComparer<T>.Default.Equals(First, other.First)
                 && EqualityComparer<U>.Default.Equals(Second, other.Second)
                 && EqualityComparer<V>.Default.Equals(Third, other.Third);
