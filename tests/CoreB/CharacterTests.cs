@@ -1,4 +1,4 @@
-// Job 7: character rules on a game made by the example host.
+// Character rules on a game made by the example host.
 using System;
 using Example;
 using WelmeZa.GameCore;

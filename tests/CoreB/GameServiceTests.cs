@@ -1,4 +1,4 @@
-// Job 9: game services (scheduled pauses, client values and messages, map-class choice, shutdown).
+// Game services (scheduled pauses, client values and messages, map-class choice, shutdown).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Jobs 10 and 11: text built from entries (TextManager, TextBuilder, the text nodes) and help links.
+// Text built from entries (TextManager, TextBuilder, the text nodes) and help links.
 using System.Collections.Generic;
 using System.Linq;
 using WelmeZa.GameCore;
