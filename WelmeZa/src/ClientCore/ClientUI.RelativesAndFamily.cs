@@ -358,7 +358,7 @@ namespace WelmeZa.ClientCore
 					if (character.getFamily() != eSelectedFamily)
 						continue;
 
-					// Family Leader:  Case 97654
+					// Family Leader
 					if (!character.isFamilyHead())
 					{
 						// numVisibleCharacterButtons is the row index, so skipped characters leave
