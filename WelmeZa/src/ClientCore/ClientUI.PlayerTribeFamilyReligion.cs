@@ -159,17 +159,17 @@ namespace WelmeZa.ClientCore
                 }
             }
 
-            int orageValue = 0;
+            int opinionRate = 0;
             // The opinion rate is filled in by ref. The text is added only when the opinion is
             // known, even though an opinion type is always worked out from the rate.
-            bool opinionKnown = activePlayer.calculateTribeOpinionRate(eTribe, ref orageValue);
-            OpinionTribeType opinionTribe = Infos.Helpers.getOpinionTribeFromRate(orageValue);
+            bool opinionKnown = activePlayer.calculateTribeOpinionRate(eTribe, ref opinionRate);
+            OpinionTribeType opinionTribe = Infos.Helpers.getOpinionTribeFromRate(opinionRate);
 
             if (opinionKnown)
             {
                 TEXT(builder, "TEXT_HELPTEXT_CONCAT_SPACE_TWO", 
                     HelpText.buildOpinionTribeLinkVariable(opinionTribe, eTribe, activePlayer.getPlayer()),
-                    HelpText.buildColorTextVariable(HelpText.buildSignedTextVariable(orageValue), Infos.opinionTribe(opinionTribe).meColor));
+                    HelpText.buildColorTextVariable(HelpText.buildSignedTextVariable(opinionRate), Infos.opinionTribe(opinionTribe).meColor));
             }
 
 
@@ -304,12 +304,12 @@ namespace WelmeZa.ClientCore
 
                 if (activePlayer.hasFamilyOpinionValues(eSelectedFamily))
                 {
-                    int orageValue = activePlayer.getFamilyOpinionRate(eSelectedFamily);
-                    OpinionFamilyType opinionFamily = Infos.Helpers.getOpinionFamilyFromRate(orageValue);
+                    int opinionRate = activePlayer.getFamilyOpinionRate(eSelectedFamily);
+                    OpinionFamilyType opinionFamily = Infos.Helpers.getOpinionFamilyFromRate(opinionRate);
 
                     TextVariable result = TEXTVAR_TYPE("TEXT_HELPTEXT_CONCAT_SPACE_TWO",
                         HelpText.buildOpinionFamilyLinkVariable(opinionFamily),
-                        HelpText.buildSignedTextVariable(orageValue));
+                        HelpText.buildSignedTextVariable(opinionRate));
 
                     SelectedFamily.SetTEXT("Info",
                         HelpText.buildColorTextVariable(result, ColorManager.GetColorHex(Infos.opinionFamily(opinionFamily).meColor)));
@@ -382,13 +382,13 @@ namespace WelmeZa.ClientCore
                     SelectedReligionTag.DataSB = dataScope.DataList;
                 }
 
-                int orageValue = activePlayer.getReligionOpinionRate(eReligion);
+                int opinionRate = activePlayer.getReligionOpinionRate(eReligion);
                 OpinionReligionType eOpinion = activePlayer.getReligionOpinion(eReligion);
                 string eOpinionColor = ColorManager.GetColorHex(Infos.opinionReligion(eOpinion).meColor);
 
                 var finalText = TEXTVAR_TYPE("TEXT_HELPTEXT_CONCAT_SPACE_TWO",
                     HelpText.buildOpinionReligionLinkVariable(eOpinion, eReligion, activePlayer.getPlayer()),
-                    HelpText.buildSignedTextVariable(orageValue));
+                    HelpText.buildSignedTextVariable(opinionRate));
                 SelectedReligionTag.SetTEXT("Opinion", HelpText.buildColorTextVariable(finalText, eOpinionColor));
 
                 // Religions tied to a pagan nation have no theology tiers. The tier rows and their
