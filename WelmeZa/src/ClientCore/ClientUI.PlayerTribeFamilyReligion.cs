@@ -407,9 +407,9 @@ namespace WelmeZa.ClientCore
                     }
                     for (int iTier = 0; iTier <= maxTier; iTier++)
                     {
-                        UIAttributeTag thologyTag = SelectedReligionTag.GetSubTag("-Theology", iTier);
-                        thologyTag.SetKey("TierLabel", TEXT("TEXT_UI_SELECTED_RELIGION_THEOLOGY", (iTier + 1).TEXTVAR()));
-                        thologyTag.SetTEXT("Label", HelpText.buildAdoptTheologyTierLinkVariable(Game, eReligion, iTier));
+                        UIAttributeTag theologyTag = SelectedReligionTag.GetSubTag("-Theology", iTier);
+                        theologyTag.SetKey("TierLabel", TEXT("TEXT_UI_SELECTED_RELIGION_THEOLOGY", (iTier + 1).TEXTVAR()));
+                        theologyTag.SetTEXT("Label", HelpText.buildAdoptTheologyTierLinkVariable(Game, eReligion, iTier));
                     }
                     SelectedReligionTag.SetInt("Theologies-Count", maxTier + 1);
                 }
