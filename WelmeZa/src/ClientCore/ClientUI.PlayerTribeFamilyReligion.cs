@@ -393,8 +393,8 @@ namespace WelmeZa.ClientCore
 
                 // Religions tied to a pagan nation have no theology tiers. The tier rows and their
                 // count are skipped entirely, and only the visibility flag is set.
-                bool InfoReligionPaganNation = pInfo.mePaganNation != NationType.NONE;
-                if (!InfoReligionPaganNation)
+                bool bPaganNation = pInfo.mePaganNation != NationType.NONE;
+                if (!bPaganNation)
                 {
                     // Tier rows span from 0 up to the highest tier found in any theology. The
                     // labels are 1-based, so tier 0 shows as "1". If there are no theologies,
@@ -413,7 +413,7 @@ namespace WelmeZa.ClientCore
                     }
                     SelectedReligionTag.SetInt("Theologies-Count", maxTier + 1);
                 }
-                SelectedReligionTag.SetBool("Theologies-IsVisible", !InfoReligionPaganNation);
+                SelectedReligionTag.SetBool("Theologies-IsVisible", !bPaganNation);
 
                 bool bHasFamilies = false;
                 using (CollectionCache.GetStringBuilderScoped(out StringBuilder builder))
@@ -544,7 +544,7 @@ namespace WelmeZa.ClientCore
 
                 // The scroll area is needed when there are members to list or theology tiers to
                 // show. It is hidden only for a pagan religion with no members.
-                SelectedReligionTag.SetBool("ScrollRect-IsActive", bHasMembers || ! InfoReligionPaganNation);
+                SelectedReligionTag.SetBool("ScrollRect-IsActive", bHasMembers || ! bPaganNation);
             }
         }
         protected virtual int updateReligionActions(UIAttributeTag tag, ReligionType eReligion, int maxButtons)
