@@ -429,16 +429,16 @@ namespace WelmeZa.ClientCore
 
             using (var scopedStringBuilderValues = CollectionCache.GetStringBuilderScoped())
             {
-                var w1 = ColorManager.GetColor(Infos.yield(eProductionYield).meColor);
+                var primaryFillColor = ColorManager.GetColor(Infos.yield(eProductionYield).meColor);
                 // The second fill colour is the yield colour darkened halfway toward black, giving
                 // a two-tone bar.
-                var w2 = Color.Lerp(w1, Color.black, 0.5f);
-                var csoV = scopedStringBuilderValues.Value;
+                var overlayColor = Color.Lerp(primaryFillColor, Color.black, 0.5f);
+                var fillColors = scopedStringBuilderValues.Value;
 
-                csoV.ToHtmlStringRGBA(w1).Append(',');
-                csoV.ToHtmlStringRGBA(w2);
+                fillColors.ToHtmlStringRGBA(primaryFillColor).Append(',');
+                fillColors.ToHtmlStringRGBA(overlayColor);
                 tag.SetTEXT("Production-FillAmounts", TextManager, textVariable);
-                tag.SetKey("Production-FillColors", csoV);
+                tag.SetKey("Production-FillColors", fillColors);
             }
 
             TextVariable turnsText = HelpText.buildTurnsTextVariable(turns, Game, false);
