@@ -56,10 +56,10 @@ namespace WelmeZa.ClientCore
 
 					//Append the rest of the children to the list
 					foreach (int id in pSelectedCharacter.getChildren()) {
-						Character loopSpouse = Game.character(id);
+						Character loopChild = Game.character(id);
 						// Children already placed under a spouse are skipped through the hash set,
 						// so a shared child appears once.
-						if (!spouseChildren.Contains(id) && loopSpouse.isAlive()) {
+						if (!spouseChildren.Contains(id) && loopChild.isAlive()) {
 							selectedRelative.Add(id);
 						}
 					}
