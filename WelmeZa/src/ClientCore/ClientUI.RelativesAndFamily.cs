@@ -146,7 +146,7 @@ namespace WelmeZa.ClientCore
 		{
 			using (new UnityProfileScope("ClientUI.updateFamilyActions"))
 			{
-				bool bShift = Interfaces.Input.isControlDown();
+				bool bControl = Interfaces.Input.isControlDown();
 				Player activePlayer = mManager.activePlayer();
 
 				using (ReleasePool<List<UIActionButtonData>>.AcquireScope pool0
