@@ -35,7 +35,7 @@ namespace WelmeZa.ClientCore
                     for (YieldType yield = 0; yield < Infos.yieldsNum(); yield++)
                     {
                         UIAttributeTag yieldTag = ui.GetUIAttributeTag("CityList-Yield", (int)yield);
-                        yieldTag.SetTEXT("Data", TextManager, HelpText.buildCommaData(7.TEXTVAR(), ((int)yield).TEXTVAR()), "-");
+                        yieldTag.SetTEXT("Data", TextManager, HelpText.buildCommaData(((int)CityListSortType.YIELD).TEXTVAR(), ((int)yield).TEXTVAR()), "-");
                         yieldTag.SetKey("Icon", Infos.yield(yield).mzIconName, "-");
                         // The maintenance yield has no column in the city list.
                         if (yield == Infos.Globals.MAINTENANCE_YIELD)
