@@ -77,7 +77,7 @@ namespace WelmeZa.ClientCore
 								// Slot 0 is CITY_GOVERNOR; the running counter picks the sub-tag,
 								// so rows fill in order 0, 1, 2 before the counter is bumped
 								// below.
-								UIAttributeTag data = ui.GetUIAttributeTag("NotificationLog-Category", 0).GetSubTag("-Reminder", reminders[0]);
+								UIAttributeTag data = ui.GetUIAttributeTag("NotificationLog-Category", (int)ReminderType.CITY_GOVERNOR).GetSubTag("-Reminder", reminders[(int)ReminderType.CITY_GOVERNOR]);
 								using (TextBuilder textBuilder = TextBuilder.GetTextBuilder(TextManager))
 								{
 									HelpText.buildChooseGovernorHelp(textBuilder, city, mManager, false, true);
@@ -88,7 +88,7 @@ namespace WelmeZa.ClientCore
 									data.SetKey("Type", widgetData.Type);
 									data.SetKey("Data", widgetData.DataList);
 								}
-								reminders[0]++;
+								reminders[(int)ReminderType.CITY_GOVERNOR]++;
 							}
 						}
 						else if (city.isAgentPlayer(eActivePlayer))
@@ -107,8 +107,8 @@ namespace WelmeZa.ClientCore
 								{
 									// Slot 2 is AGENT_MISSION; passing the counter before the
 									// increment keeps the row index equal to the count so far.
-									fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE", agentCharacter, ReminderType.AGENT_MISSION, reminders[2]);
-									reminders[2]++;
+									fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE", agentCharacter, ReminderType.AGENT_MISSION, reminders[(int)ReminderType.AGENT_MISSION]);
+									reminders[(int)ReminderType.AGENT_MISSION]++;
 								}
 							}
 							else
@@ -116,7 +116,7 @@ namespace WelmeZa.ClientCore
 								if (city.canMakeAgentCharacter(null, player, true, true))
 								{
 									// Slot 1 is CHOOSE_AGENT.
-									UIAttributeTag data = ui.GetUIAttributeTag("NotificationLog-Category", 1).GetSubTag("-Reminder", reminders[1]);
+									UIAttributeTag data = ui.GetUIAttributeTag("NotificationLog-Category", (int)ReminderType.CHOOSE_AGENT).GetSubTag("-Reminder", reminders[(int)ReminderType.CHOOSE_AGENT]);
 									using (TextBuilder textBuilder = TextBuilder.GetTextBuilder(TextManager))
 									{
 										HelpText.buildChooseAgentHelp(textBuilder, city, mManager, false, true);
@@ -127,7 +127,7 @@ namespace WelmeZa.ClientCore
 										data.SetKey("Type", widgetData.Type);
 										data.SetKey("Data", widgetData.DataList);
 									}
-									reminders[1]++;
+									reminders[(int)ReminderType.CHOOSE_AGENT]++;
 								}
 							}
 						}
@@ -147,7 +147,7 @@ namespace WelmeZa.ClientCore
 							if (player.canMakeCouncil(eCouncil))
 							{
 								// Slot 3 is CHOOSE_COUNCIL.
-								UIAttributeTag data = ui.GetUIAttributeTag("NotificationLog-Category", 3).GetSubTag("-Reminder", reminders[3]);
+								UIAttributeTag data = ui.GetUIAttributeTag("NotificationLog-Category", (int)ReminderType.CHOOSE_COUNCIL).GetSubTag("-Reminder", reminders[(int)ReminderType.CHOOSE_COUNCIL]);
 								using (TextBuilder textBuilder = TextBuilder.GetTextBuilder(TextManager))
 								{
 									using (var charactersListScoped = CollectionCache.GetListScoped<int>())
@@ -191,7 +191,7 @@ namespace WelmeZa.ClientCore
 									data.SetKey("Type", widgetData.Type);
 									data.SetKey("Data", widgetData.DataList);
 								}
-								reminders[3]++;
+								reminders[(int)ReminderType.CHOOSE_COUNCIL]++;
 							}
 						}
 						else if (!player.hasCharacterMissionAny(councilCharacter))
@@ -201,8 +201,8 @@ namespace WelmeZa.ClientCore
 								continue;
 							}
 							// Slot 4 is COUNCIL_MISSION.
-							fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE", councilCharacter, ReminderType.COUNCIL_MISSION, reminders[4]);
-							reminders[4]++;
+							fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE", councilCharacter, ReminderType.COUNCIL_MISSION, reminders[(int)ReminderType.COUNCIL_MISSION]);
+							reminders[(int)ReminderType.COUNCIL_MISSION]++;
 						}
 					}
 
@@ -251,8 +251,8 @@ namespace WelmeZa.ClientCore
 							if (bCanBeTutored)
 							{
 								// Slot 5 is TUTOR.
-								fillCharacterReminderData("TEXT_CHARACTER_TUTOR_AVAILABLE", character, ReminderType.TUTOR, reminders[5]);
-								reminders[5]++;
+								fillCharacterReminderData("TEXT_CHARACTER_TUTOR_AVAILABLE", character, ReminderType.TUTOR, reminders[(int)ReminderType.TUTOR]);
+								reminders[(int)ReminderType.TUTOR]++;
 							}
 						}
 					}
@@ -277,8 +277,8 @@ namespace WelmeZa.ClientCore
 								if (player.isValidSubjectCharacter(mission.meSubjectCharacter, pFamilyHead) && player.isValidSubjectCharacter(mission.meSubjectCharacterEnabled, pFamilyHead))
 								{
 									// found family head who can do an intercession
-									fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_HEAD", pFamilyHead, ReminderType.FAMILY_RELIGION_HEAD, reminders[6]);
-									reminders[6]++;
+									fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_HEAD", pFamilyHead, ReminderType.FAMILY_RELIGION_HEAD, reminders[(int)ReminderType.FAMILY_RELIGION_HEAD]);
+									reminders[(int)ReminderType.FAMILY_RELIGION_HEAD]++;
 								}
 							}
 						}
@@ -301,8 +301,8 @@ namespace WelmeZa.ClientCore
 								if (player.isValidSubjectCharacter(mission.meSubjectCharacter, pReligionHead) && player.isValidSubjectCharacter(mission.meSubjectCharacterEnabled, pReligionHead))
 								{
 									// found religion head who can do an intercession
-									fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_HEAD", pReligionHead, ReminderType.FAMILY_RELIGION_HEAD, reminders[6]);
-									reminders[6]++;
+									fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_HEAD", pReligionHead, ReminderType.FAMILY_RELIGION_HEAD, reminders[(int)ReminderType.FAMILY_RELIGION_HEAD]);
+									reminders[(int)ReminderType.FAMILY_RELIGION_HEAD]++;
 								}
 								else
 								{
@@ -310,8 +310,8 @@ namespace WelmeZa.ClientCore
 									if (player.isValidSubjectCharacter(mission.meSubjectCharacter, pReligionHead) && player.isValidSubjectCharacter(mission.meSubjectCharacterEnabled, pReligionHead))
 									{
 										// found religion head who can do a conversion
-										fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_HEAD", pReligionHead, ReminderType.FAMILY_RELIGION_HEAD, reminders[6]);
-										reminders[6]++;
+										fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_HEAD", pReligionHead, ReminderType.FAMILY_RELIGION_HEAD, reminders[(int)ReminderType.FAMILY_RELIGION_HEAD]);
+										reminders[(int)ReminderType.FAMILY_RELIGION_HEAD]++;
 									}
 								}
 							}
@@ -335,8 +335,8 @@ namespace WelmeZa.ClientCore
 									// subject check.
 									if (missionInfo.meSubjectCharacterEnabled == SubjectType.NONE || player.isValidSubjectCharacter(missionInfo.meSubjectCharacterEnabled, pLeader))
 									{
-										fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_LEADER", pLeader, ReminderType.LEADER, reminders[7]);
-										reminders[7]++;
+										fillCharacterReminderData("TEXT_CHARACTER_MISSIONS_AVAILABLE_LEADER", pLeader, ReminderType.LEADER, reminders[(int)ReminderType.LEADER]);
+										reminders[(int)ReminderType.LEADER]++;
 										break;
 									}
 								}
