@@ -293,7 +293,7 @@ namespace WelmeZa.ClientCore
 
             // Exactly five buttons are filled. IdleCyclePriority must hold at least five entries,
             // and a state not listed in the switch leaves its button untouched.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int)IdleTurnState.NUM_TYPES; i++)
             {
                 bool isCurrent = false;
                 switch (getIdleButton(i))
