@@ -134,7 +134,7 @@ namespace WelmeZa.ClientCore
 					}
 
 					// check councils
-					for (CouncilType eCouncil = 0; eCouncil < (CouncilType)Infos.councilsNum(); eCouncil++)
+					for (CouncilType eCouncil = 0; eCouncil < Infos.councilsNum(); eCouncil++)
 					{
 						if (player.isCouncilIgnoreReminder(eCouncil))
 						{
@@ -258,7 +258,7 @@ namespace WelmeZa.ClientCore
 					}
 
 					// check family/religion heads
-					for (FamilyType eFamily = 0; eFamily < (FamilyType)Infos.familiesNum(); eFamily++)
+					for (FamilyType eFamily = 0; eFamily < Infos.familiesNum(); eFamily++)
 					{
 						if (player.isFamilyStarted(eFamily))
 						{
@@ -285,7 +285,7 @@ namespace WelmeZa.ClientCore
 					}
 
 					// Only religions that are founded and are world religions are looked at.
-					for (ReligionType eReligion = 0; eReligion < (ReligionType)Infos.religionsNum(); eReligion++)
+					for (ReligionType eReligion = 0; eReligion < Infos.religionsNum(); eReligion++)
 					{
 						if (Game.isReligionFounded(eReligion) && Game.isWorldReligion(eReligion))
 						{
@@ -558,14 +558,14 @@ namespace WelmeZa.ClientCore
 				if (bPlayer || bIsTeamOrAgent)
 				{
 					List<int> yields = new List<int>((int)Infos.yieldsNum());
-					for (YieldType eYield = 0; eYield < (YieldType)Infos.yieldsNum(); eYield++)
+					for (YieldType eYield = 0; eYield < Infos.yieldsNum(); eYield++)
 						yields.Add(0);
 
 					using (var yieldListScoped = CollectionCache.GetStringBuilderScoped())
 					{
 						var yieldList = yieldListScoped.Value;
 
-						for (YieldType eYield = 0; eYield < (YieldType)Infos.yieldsNum(); eYield++)
+						for (YieldType eYield = 0; eYield < Infos.yieldsNum(); eYield++)
 						{
 							// A yield with an add-to target is folded into that target only for
 							// the player's own cities. Because this runs in one pass, the target
@@ -583,7 +583,7 @@ namespace WelmeZa.ClientCore
 							}
 						}
 
-						for (YieldType eYield = 0; eYield < (YieldType)Infos.yieldsNum(); eYield++)
+						for (YieldType eYield = 0; eYield < Infos.yieldsNum(); eYield++)
 						{
 							// Yields that fold into another get no row of their own and are never
 							// listed.
@@ -628,7 +628,7 @@ namespace WelmeZa.ClientCore
 					{
 						var luxuriesLink = luxuriesLinkScoped.Value;
 						int iNumLuxuries = 0;
-						for (ResourceType eResource = 0; eResource < (ResourceType)Infos.resourcesNum(); eResource++)
+						for (ResourceType eResource = 0; eResource < Infos.resourcesNum(); eResource++)
 						{
 							if (pCity.isLuxury(eResource))
 							{
@@ -729,7 +729,7 @@ namespace WelmeZa.ClientCore
 					if (pCity.isReligionHolyCityAny())
 					{
 						bHasReligion = true;
-						for (ReligionType eReligion = 0; eReligion < (ReligionType)Infos.religionsNum(); eReligion++)
+						for (ReligionType eReligion = 0; eReligion < Infos.religionsNum(); eReligion++)
 						{
 							if (pCity.isReligionHolyCity(eReligion))
 							{
@@ -738,7 +738,7 @@ namespace WelmeZa.ClientCore
 						}
 					}
 
-					for (ReligionType eReligion = 0; eReligion < (ReligionType)Infos.religionsNum(); eReligion++)
+					for (ReligionType eReligion = 0; eReligion < Infos.religionsNum(); eReligion++)
 					{
 						if (pCity.isReligion(eReligion))
 						{
