@@ -89,8 +89,8 @@ namespace WelmeZa.ClientCore
 
 					// The hover action is the opposite of the current state: a targeted card
 					// offers untargeting, any other card offers targeting.
-					var techType = (TechTree.TechNodeHelpType)(targetState == TechNodeTargetState.TARGETED ? TechTree.TechNodeHelpType.ES_TT_ClickToUntarget : TechTree.TechNodeHelpType.ES_TT_ClickToTarget);
-					using ( WidgetDataScope widgetData = new WidgetDataScope("TECH_TREE_NODE_STATUS_ICON", e.ToStringCached(), ((int)techType).ToStringCached()) ) {
+					var helpType = targetState == TechNodeTargetState.TARGETED ? TechTree.TechNodeHelpType.ES_TT_ClickToUntarget : TechTree.TechNodeHelpType.ES_TT_ClickToTarget;
+					using ( WidgetDataScope widgetData = new WidgetDataScope("TECH_TREE_NODE_STATUS_ICON", e.ToStringCached(), ((int)helpType).ToStringCached()) ) {
 						chooseResearchCard.SetKey("Target-State", targetState.ToStringCached());
 						chooseResearchCard.SetKey("Target-ItemType", widgetData.Type);
 						chooseResearchCard.SetKey("Target-Data", widgetData.DataList);
