@@ -706,8 +706,7 @@ namespace WelmeZa.ClientCore
                         // A help type not listed above leaves sb empty, so no tooltip is shown.
                         if (sb.Length > 0)
                         {
-                            string sName = pWidget.ToString();
-                            ui.SetSimpleTooltip(sb, sName, positionFunc, false);
+                            ui.SetSimpleTooltip(sb, pWidget.ToString(), positionFunc, false);
                         }
                         break;
                     }
