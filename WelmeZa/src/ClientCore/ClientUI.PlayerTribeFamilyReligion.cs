@@ -246,8 +246,7 @@ namespace WelmeZa.ClientCore
 
 
             //Contexts
-            var eType = Infos.tribe(eTribe).SafeTypeString();
-            int numContexts = CreateContextButtons(tag, actionButtonDatas, null, eType, Infos.Globals.TRIBE_SUBJECTCLASS);
+            int numContexts = CreateContextButtons(tag, actionButtonDatas, null, Infos.tribe(eTribe).SafeTypeString(), Infos.Globals.TRIBE_SUBJECTCLASS);
             //Number of buttons
             if (maxButtons < actionButtonDatas.Count)
             {
