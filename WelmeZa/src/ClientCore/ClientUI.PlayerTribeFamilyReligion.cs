@@ -421,8 +421,8 @@ namespace WelmeZa.ClientCore
                     {
                         if (activePlayer.isFamilyStarted(eFamily))
                         {
-                            ReligionType eDomain = activePlayer.getFamilyReligion(eFamily);
-                            if (eDomain == eReligion)
+                            ReligionType eFamilyReligion = activePlayer.getFamilyReligion(eFamily);
+                            if (eFamilyReligion == eReligion)
                             {
                                 HelpText.buildFamilyCrestLink(builder, eFamily, Game).Append("  ");
                                 bHasFamilies = true;
