@@ -43,7 +43,7 @@ namespace WelmeZa.ClientCore
 
             using (new UnityProfileScope("ClientUI.updateTribeWidget"))
             {
-                Player pGenericPlayer = mManager.activePlayer();
+                Player pActivePlayer = mManager.activePlayer();
 
                 UIAttributeTag tag = ui.GetUIAttributeTag("TribeWidget", iID);
 
@@ -59,7 +59,7 @@ namespace WelmeZa.ClientCore
                 tag.SetKey("Color2", Infos.color(Infos.playerColor(eColor).meAssetColor).mzHexValue);
 
                 // Diplomacy
-                if (Game.tribeAlly(siteTribe) == pGenericPlayer)
+                if (Game.tribeAlly(siteTribe) == pActivePlayer)
                 {
                     tag.SetTEXT("Diplomacy-Icon", TextManager, HelpText.buildAllianceLinkIconVariable(true));
                 }
@@ -67,7 +67,7 @@ namespace WelmeZa.ClientCore
                 {
                     DiplomacyType eDiplo = Game.getTribeDiplomacy(siteTribe, eActiveTeam);
 
-                    OpinionTribeType eOpinion = pGenericPlayer.calculateTribeOpinion(siteTribe);
+                    OpinionTribeType eOpinion = pActivePlayer.calculateTribeOpinion(siteTribe);
                     // relation icon.
                     if (eDiplo != DiplomacyType.NONE)
                     {
@@ -136,7 +136,7 @@ namespace WelmeZa.ClientCore
                             {
                                 if (tile.isReligion(eReligion))
                                 {
-                                    HelpText.buildReligionIconLink(religionSB.Value, eReligion, Game, pGenericPlayer, getHolyCityHexString(eReligion));
+                                    HelpText.buildReligionIconLink(religionSB.Value, eReligion, Game, pActivePlayer, getHolyCityHexString(eReligion));
                                 }
                             }
 
