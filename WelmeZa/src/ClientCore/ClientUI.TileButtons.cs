@@ -650,7 +650,7 @@ namespace WelmeZa.ClientCore
                 {
                     if (pSelectedUnit.canCancelImprovement(pActivePlayer))
                     {
-                        UIActionButtonData lCancelUpgradeImprovement = new UIActionButtonData(
+                        UIActionButtonData cancelImprovement = new UIActionButtonData(
                             TEXT("TEXT_HELPTEXT_TILE_CANCEL_IMPROVEMENT_BUTTON", TEXTVAR_TYPE(pTile.improvement().mName)),
                             null,
                             null,
@@ -659,7 +659,7 @@ namespace WelmeZa.ClientCore
                             spriteRepo.GetSpriteName(pTile.getImprovement()),
                             false);
 
-                        actionButtons.Add(lCancelUpgradeImprovement);
+                        actionButtons.Add(cancelImprovement);
                     }
                 }
 
