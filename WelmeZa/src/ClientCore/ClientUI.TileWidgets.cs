@@ -368,7 +368,7 @@ namespace WelmeZa.ClientCore
                         // This flag makes the "adjacent" header row appear once, just before the
                         // first non-zero adjacency yield. When every yield is zero, no header is
                         // added.
-                        bool addedAdjacent = true;
+                        bool needAdjacentHeader = true;
                         for (YieldType eYield = 0; eYield < Infos.yieldsNum(); eYield++)
                         {
                             // Only base yields get a row of their own. Each one includes the
@@ -388,7 +388,7 @@ namespace WelmeZa.ClientCore
                                 // Non-zero adjacency values are shown, including negative ones.
                                 if (yield != 0)
                                 {
-                                    if (addedAdjacent)
+                                    if (needAdjacentHeader)
                                     {
                                         UIAttributeTag tag = tileTag.GetSubTag("-Yield", yieldCount);
                                         tag.SetKey("Label", TextManager.TEXT("TEXT_HELPTEXT_ADJACENT"));
@@ -397,7 +397,7 @@ namespace WelmeZa.ClientCore
                                         tag.SetBool("IsUnitPromotionsOrTitle", false);
                                         tag.IsVisible = true;
                                         yieldCount++;
-                                        addedAdjacent = false;
+                                        needAdjacentHeader = false;
                                     }
 
                                     UIAttributeTag tagYield = tileTag.GetSubTag("-Yield", yieldCount);
