@@ -38,7 +38,7 @@ namespace WelmeZa.ClientCore
                 case ItemType.LOG_ICON_MESSAGE:
                     {
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_EVENTLOG");
@@ -141,7 +141,7 @@ namespace WelmeZa.ClientCore
                             mManager.Selection.setMouseoverTile(pUnit.tile(), true);
 
                             ui.SetTooltip(
-                                presentWidget => true,
+                                tooltipID => true,
                                 pWidget.ToString(),
                                 positionFunc,
                                 "TOOLTIP_UNIT",
@@ -155,7 +155,7 @@ namespace WelmeZa.ClientCore
                 case ItemType.DISCARDED_TECH:
                     {
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_TECHS");
@@ -165,7 +165,7 @@ namespace WelmeZa.ClientCore
                 case ItemType.TECH_TREE:
                     {
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_TECHS");
@@ -175,7 +175,7 @@ namespace WelmeZa.ClientCore
                 case ItemType.BUILD_IMPROVEMENT:
                     {
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_IMPROVEMENT");
@@ -188,7 +188,7 @@ namespace WelmeZa.ClientCore
                         mManager.Selection.setMouseoverTile(Game.tile(pWidget.GetDataInt(2)), true);
 
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_IMPROVEMENT_FIXED");
@@ -200,7 +200,7 @@ namespace WelmeZa.ClientCore
                         SpecialistType eSpecialist = pWidget.GetDataEnum<SpecialistType>(1, Infos);
                         bool bTileTooltip = pWidget.GetDataBool(2);
 
-                        ui.SetTooltip(presentWidget => true, pWidget.ToString(), positionFunc, bTileTooltip ? "TOOLTIP_FIXED" : "TOOLTIP_GENERAL");
+                        ui.SetTooltip(tooltipID => true, pWidget.ToString(), positionFunc, bTileTooltip ? "TOOLTIP_FIXED" : "TOOLTIP_GENERAL");
                         break;
                     }
                 case ItemType.CHOOSE_GOVERNOR:
@@ -276,7 +276,7 @@ namespace WelmeZa.ClientCore
                         }
 
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_CITY_FIXED",
@@ -288,7 +288,7 @@ namespace WelmeZa.ClientCore
                     {
                         City pCity = Game.city(pWidget.GetDataInt(0));
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_CITY_FIXED",
@@ -369,7 +369,7 @@ namespace WelmeZa.ClientCore
                                     // replaced.
                                     bool bFixed = ui.IsTooltipTypeActive("TOOLTIP_CITY_FIXED") || !ui.IsFixedTooltipActive();
                                     ui.SetTooltip(
-                                        presentWidget => true,
+                                        tooltipID => true,
                                         pWidget.ToString(),
                                         positionFunc,
                                         bFixed ? "TOOLTIP_CITY_FIXED" : "TOOLTIP_CITY",
@@ -418,7 +418,7 @@ namespace WelmeZa.ClientCore
                                     if (pUnit != null && pUnit.isVisibleTo(mManager.activePlayer().getTeam()))
                                     {
                                         ui.SetTooltip(
-                                            presentWidget => true,
+                                            tooltipID => true,
                                             pWidget.ToString(),
                                             positionFunc,
                                             "TOOLTIP_UNIT",
@@ -666,7 +666,7 @@ namespace WelmeZa.ClientCore
                 case ItemType.TECH_TREE_NODE:
                     TechType eTech = pWidget.GetDataEnum<TechType>(0);
                     ui.SetTooltip(
-                        presentWidget => true,
+                        tooltipID => true,
                         pWidget.ToString(),
                         positionFunc,
                         "TOOLTIP_TECH");
@@ -729,7 +729,7 @@ namespace WelmeZa.ClientCore
                     if (eTab == TabOverlayState.TECHS || eTab == TabOverlayState.TECHS_FULL)
                     {
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_TECHS");
@@ -737,7 +737,7 @@ namespace WelmeZa.ClientCore
                     else if (eTab == TabOverlayState.CITIES)
                     {
                         ui.SetTooltip(
-                            presentWidget => true,
+                            tooltipID => true,
                             pWidget.ToString(),
                             positionFunc,
                             "TOOLTIP_COLUMNS");
