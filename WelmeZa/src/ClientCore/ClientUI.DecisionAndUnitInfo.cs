@@ -430,12 +430,12 @@ namespace WelmeZa.ClientCore
 
 				if (pUnit.canDamage())
 				{
-					int eAttack = pUnit.modifiedAttack();
-					int eDefense = pUnit.modifiedDefense();
+					int iAttack = pUnit.modifiedAttack();
+					int iDefense = pUnit.modifiedDefense();
 
 					// When attack and defense differ, both are shown. When they are equal, one
 					// strength value stands for both and the defense slot is hidden.
-					if (eAttack != eDefense)
+					if (iAttack != iDefense)
 					{
 						subTag.SetTEXT("Strength", TextManager, HelpText.buildAttackUnitLinkVariable(pUnit));
 						subTag.SetTEXT("Defense", TextManager, HelpText.buildDefenseUnitLinkVariable(pUnit));
