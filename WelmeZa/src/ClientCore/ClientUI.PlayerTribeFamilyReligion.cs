@@ -383,12 +383,12 @@ namespace WelmeZa.ClientCore
 
                 int opinionRate = activePlayer.getReligionOpinionRate(eReligion);
                 OpinionReligionType eOpinion = activePlayer.getReligionOpinion(eReligion);
-                string eOpinionColor = ColorManager.GetColorHex(Infos.opinionReligion(eOpinion).meColor);
+                string zOpinionColor = ColorManager.GetColorHex(Infos.opinionReligion(eOpinion).meColor);
 
                 var finalText = TEXTVAR_TYPE("TEXT_HELPTEXT_CONCAT_SPACE_TWO",
                     HelpText.buildOpinionReligionLinkVariable(eOpinion, eReligion, activePlayer.getPlayer()),
                     HelpText.buildSignedTextVariable(opinionRate));
-                SelectedReligionTag.SetTEXT("Opinion", HelpText.buildColorTextVariable(finalText, eOpinionColor));
+                SelectedReligionTag.SetTEXT("Opinion", HelpText.buildColorTextVariable(finalText, zOpinionColor));
 
                 // Religions tied to a pagan nation have no theology tiers. The tier rows and their
                 // count are skipped entirely, and only the visibility flag is set.
