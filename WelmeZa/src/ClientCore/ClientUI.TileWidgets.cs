@@ -208,7 +208,7 @@ namespace WelmeZa.ClientCore
                         // This is the share of the total build time covered by the units working
                         // this turn. For example, 2 units on a 4-turn build give 0.5. The value
                         // can exceed 1.
-                        float iUnitProgress = (float)tile.countUnitsImproving(null) / iBuildTurns; 
+                        float fUnitProgress = (float)tile.countUnitsImproving(null) / iBuildTurns; 
 
                         // progress bar
                         PlayerColorType eColor = tile.owner()?.getPrimaryPlayerColor(mManager.activePlayer()) ?? PlayerColorType.NONE;
@@ -222,7 +222,7 @@ namespace WelmeZa.ClientCore
                         // Both fill amounts are written with culture-invariant formatting, so the
                         // decimal separator is never a comma. That matters because the two values
                         // are themselves joined with a comma.
-                        tag.SetTEXT("ProgressFillAmounts", TextManager, HelpText.buildCommaData(buildProgress.TEXTVAR(0, 2, NumberFormatOptions.CULTURE_INVARIANT), iUnitProgress.TEXTVAR(0, 2, NumberFormatOptions.CULTURE_INVARIANT)));
+                        tag.SetTEXT("ProgressFillAmounts", TextManager, HelpText.buildCommaData(buildProgress.TEXTVAR(0, 2, NumberFormatOptions.CULTURE_INVARIANT), fUnitProgress.TEXTVAR(0, 2, NumberFormatOptions.CULTURE_INVARIANT)));
                         tag.SetTEXT("ProgressFillColors", TextManager, HelpText.buildCommaData(ColorManager.GetColorHex(eTextColor).TEXTVAR(), IxretecColorUtility.ToHtmlStringRGB(overlayColor).TEXTVAR()));
 
                         tag.Label = HelpText.concatenate(spriteRepo.GetInlineIconVariable(HUDIconTypes.BUILD), HelpText.buildTurnsTextVariable(tile.calculateUnitImprovementBuildTurns(), Game, false, true)).ToString(TextManager);                }
