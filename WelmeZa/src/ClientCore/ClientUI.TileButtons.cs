@@ -230,7 +230,7 @@ namespace WelmeZa.ClientCore
                     // when this block ends, so only its elements may be kept past that point.
                     using (var _ = CollectionCache.GetListScoped<UIActionButtonData>())
                     {
-                        List<UIActionButtonData> loopIconButtons = _.Value;
+                        List<UIActionButtonData> caravanButtons = _.Value;
 
                         // Dead players are skipped, so they never get a caravan button.
                         for (PlayerType eLoopPlayer = 0; eLoopPlayer < Game.getNumPlayers(); eLoopPlayer++)
@@ -250,7 +250,7 @@ namespace WelmeZa.ClientCore
                                     pSelectedUnit.canStartCaravanMission(eLoopPlayer, true),
                                     "");
 
-                                loopIconButtons.Add(caravanMissionStart);
+                                caravanButtons.Add(caravanMissionStart);
                             }
                         }
 
@@ -258,24 +258,24 @@ namespace WelmeZa.ClientCore
                         // tag instead of actionButtons. Each one shows that player's crest and
                         // name color. The player is read back from data slot 1 of the widget data,
                         // which is where CreateWidgetData put eLoopPlayer.
-                        if (loopIconButtons.Count > 1)
+                        if (caravanButtons.Count > 1)
                         {
-                            for (int i = 0; i < loopIconButtons.Count; i++)
+                            for (int i = 0; i < caravanButtons.Count; i++)
                             {
                                 var buttonTag = tag.GetSubTag("-CaravanButton", i);
-                                Player buttonPlayer = Game.player(loopIconButtons[i].Data.GetDataEnum<PlayerType>(1));
+                                Player buttonPlayer = Game.player(caravanButtons[i].Data.GetDataEnum<PlayerType>(1));
                                 buttonTag.SetTEXT("Label", TextManager, HelpText.buildPlayerLinkVariable(buttonPlayer, pActivePlayer, false, true));
                                 buttonTag.SetKey("Icon", spriteRepo.GetSpritePath(buttonPlayer.getCrest()));
                                 buttonTag.SetKey("Icon-Color", ColorManager.GetColorHex(buttonPlayer.getPlayerNameColor(pActivePlayer)));
-                                buttonTag.IsInteractable = loopIconButtons[i].IsInteractable;
-                                buttonTag.ItemType = loopIconButtons[i].Data.GetWidgetType().ToStringCached();
-                                buttonTag.Data = loopIconButtons[i].Data.FormatDataString();
+                                buttonTag.IsInteractable = caravanButtons[i].IsInteractable;
+                                buttonTag.ItemType = caravanButtons[i].Data.GetWidgetType().ToStringCached();
+                                buttonTag.Data = caravanButtons[i].Data.FormatDataString();
                             }
 
                             // The count is written so the layout knows how many "-CaravanButton"
                             // sub-tags are valid. Sub-tags left from an earlier, larger count are
                             // not cleared here.
-                            tag.SetInt("CaravanButtons-Count", loopIconButtons.Count);
+                            tag.SetInt("CaravanButtons-Count", caravanButtons.Count);
                             tag.SetBool("CaravanButtons-IsActive", true);
                         }
                         else
@@ -285,9 +285,9 @@ namespace WelmeZa.ClientCore
                             // action doesn't just vanish.
                             tag.SetBool("CaravanButtons-IsActive", false);
 
-                            if (loopIconButtons.Count == 1)
+                            if (caravanButtons.Count == 1)
                             {
-                                actionButtons.Add(loopIconButtons[0]);
+                                actionButtons.Add(caravanButtons[0]);
                             }
                             else if (pSelectedUnit.info().mbCaravan)
                             {
