@@ -488,9 +488,9 @@ namespace WelmeZa.ClientCore
 							ui.SetUIAttribute("VictoryPopup-IsDirty", true.ToStringCached(), false);
 							break;
 						case DirtyType.CHOOSE_RESEARCH:
-							Player pPlayerTree = mManager.activePlayer();
-							bool bRedraw = pPlayerTree != null && pPlayerTree.isTechRedraw();
-							bool bResearch = pPlayerTree != null && pPlayerTree.getTechResearching() == TechType.NONE;
+							Player pActivePlayer = mManager.activePlayer();
+							bool bRedraw = pActivePlayer != null && pActivePlayer.isTechRedraw();
+							bool bResearch = pActivePlayer != null && pActivePlayer.getTechResearching() == TechType.NONE;
 							// The research chooser is shown when a redraw is pending or nothing is
 							// being researched. The second argument is true only when both hold.
 							mManager.Selection.selectResearch(bRedraw || bResearch, bRedraw && bResearch);
