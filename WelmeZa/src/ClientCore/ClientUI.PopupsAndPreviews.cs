@@ -341,8 +341,7 @@ namespace WelmeZa.ClientCore
 			case ItemType.BUY_TILE:
 				Unit unitBuyTile = Game.unit(pWidget.GetDataInt(0));
 				if (unitBuyTile != null) {
-					Tile tileBuyTile = unitBuyTile.tile();
-					updateExpansionPreview(tileBuyTile);
+					updateExpansionPreview(unitBuyTile.tile());
 				}
 				break;
 			case ItemType.BUILD_SPECIALIST:
