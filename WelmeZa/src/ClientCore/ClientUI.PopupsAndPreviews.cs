@@ -301,8 +301,7 @@ namespace WelmeZa.ClientCore
 			if (IsScrolling())
 				return;
 
-			var widgetType = pWidget.GetWidgetType();
-			switch (widgetType) {
+			switch (pWidget.GetWidgetType()) {
 			case ItemType.LAUNCH_OFFENSIVE:
 				mManager.Selection.setPreviewOffensive(true);
 				break;
@@ -466,8 +465,7 @@ namespace WelmeZa.ClientCore
 		{
 			// Each exit case undoes its matching enter case. Widgets with no case of their own
 			// fall through to clearing the shared tooltips.
-			var widgetType = pWidget.GetWidgetType();
-			switch (widgetType) {
+			switch (pWidget.GetWidgetType()) {
 			case ItemType.UNIT_WIDGET:
 				mManager.Selection.setMouseoverUnit(null);
 				break;
