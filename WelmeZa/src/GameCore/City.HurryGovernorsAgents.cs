@@ -691,7 +691,7 @@ namespace WelmeZa.GameCore
         // Dirty Bits
 
         [SkipCheckSaveConsistency]
-        protected BitMaskMulti mDirtyBits = new BitMaskMulti(103);
+        protected BitMaskMulti mDirtyBits = new BitMaskMulti((int)DirtyType.NUM_TYPES);
 
         //
         // Data
