@@ -238,7 +238,7 @@ namespace WelmeZa.GameCore
 
             // Player start tiles are excluded so that start areas, which get their own mix, are
             // not seeded a second time as city sites.
-            List<TileData> tiles = Tiles.Where(x => x.meCitySite != CitySiteType.NONE && !playerStarts.ContainsValue((int)x.ID)).ToList();
+            List<TileData> tiles = Tiles.Where(x => x.meCitySite != CitySiteType.NONE && !playerStarts.ContainsValue(x.ID)).ToList();
             // The shuffle decides which sites land in each tier, because the tiers below take
             // consecutive slices of this list.
             tiles.Shuffle(random.NextSeed());
@@ -452,7 +452,7 @@ namespace WelmeZa.GameCore
             // Every placement must go through here so that placedResources and resourceCounts stay
             // in step. AddUnaffiliatedResources reads the counts to enforce minimums and find
             // missing luxuries.
-            placedResources[(int)tile.ID] = resource;
+            placedResources[tile.ID] = resource;
 
             resourceCounts[resource] = resourceCounts.GetOrDefault(resource, 0) + 1;
 

@@ -461,7 +461,7 @@ namespace WelmeZa.GameCore
             {
                 for (TileData stepTile = GetTile(startTile); stepTile != null; stepTile = TileAdjacent(stepTile, downwindDir))
                 {
-                    int strength = 2 * rainImpactsFromElevationData.GetOrDefault((int)stepTile.ID, 0) / blockStrengthDivider;
+                    int strength = 2 * rainImpactsFromElevationData.GetOrDefault(stepTile.ID, 0) / blockStrengthDivider;
 
                     if (IsMountainAny(stepTile))
                     {
@@ -476,7 +476,7 @@ namespace WelmeZa.GameCore
                             TileData portTile = TileAdjacent(stepTile, infos.utils().wrapDirection(downwindDir, 5));
                             if (portTile != null)
                             {
-                                int portStrength = 2 * rainImpactsFromElevationData.GetOrDefault((int)portTile.ID, 0) / blockStrengthDivider;
+                                int portStrength = 2 * rainImpactsFromElevationData.GetOrDefault(portTile.ID, 0) / blockStrengthDivider;
                                 int sideEffectStrength = Math.Min(portStrength, blockStrength);
                                 ApplyDesert(portTile, downwindDir, sideEffectStrength, true);
                             }
@@ -488,7 +488,7 @@ namespace WelmeZa.GameCore
                             TileData starboardTile = TileAdjacent(stepTile, infos.utils().wrapDirection(downwindDir, 1));
                             if (starboardTile != null)
                             {
-                                int portStrength = 2 * rainImpactsFromElevationData.GetOrDefault((int)starboardTile.ID, 0) / blockStrengthDivider;
+                                int portStrength = 2 * rainImpactsFromElevationData.GetOrDefault(starboardTile.ID, 0) / blockStrengthDivider;
                                 int sideEffectStrength = Math.Min(portStrength, blockStrength);
                                 ApplyDesert(starboardTile, downwindDir, sideEffectStrength, true);
                             }
