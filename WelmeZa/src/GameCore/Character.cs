@@ -677,13 +677,12 @@ namespace WelmeZa.GameCore
 			Character pFather = father();
 			Character pMother = mother();
 
-			// A step parent is a spouse of one parent who is not the other parent. The loop
-			// variable holds spouse IDs despite its name.
+			// A step parent is a spouse of one parent who is not the other parent.
 			if (pFather != null && pMother != pCharacter)
 			{
-				foreach (int iChildID in pFather.getSpouses())
+				foreach (int iSpouseID in pFather.getSpouses())
 				{
-					if (iChildID == pCharacter.getID())
+					if (iSpouseID == pCharacter.getID())
 					{
 						return true;
 					}
@@ -692,9 +691,9 @@ namespace WelmeZa.GameCore
 
 			if (pMother != null && pFather != pCharacter)
 			{
-				foreach (int iChildID in pMother.getSpouses())
+				foreach (int iSpouseID in pMother.getSpouses())
 				{
-					if (iChildID == pCharacter.getID())
+					if (iSpouseID == pCharacter.getID())
 					{
 						return true;
 					}
