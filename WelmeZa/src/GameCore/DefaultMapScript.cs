@@ -488,8 +488,8 @@ namespace WelmeZa.GameCore
                             TileData starboardTile = TileAdjacent(stepTile, infos.utils().wrapDirection(downwindDir, 1));
                             if (starboardTile != null)
                             {
-                                int portStrength = 2 * rainImpactsFromElevationData.GetOrDefault(starboardTile.ID, 0) / blockStrengthDivider;
-                                int sideEffectStrength = Math.Min(portStrength, blockStrength);
+                                int starboardStrength = 2 * rainImpactsFromElevationData.GetOrDefault(starboardTile.ID, 0) / blockStrengthDivider;
+                                int sideEffectStrength = Math.Min(starboardStrength, blockStrength);
                                 ApplyDesert(starboardTile, downwindDir, sideEffectStrength, true);
                             }
                         }
