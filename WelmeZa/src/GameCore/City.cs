@@ -1075,9 +1075,9 @@ namespace WelmeZa.GameCore
             return Math.Max(0, getBuildDiff(pQueueInfo) / 10);
         }
 
-        public virtual int getBuildRate(BuildType eBuild, int iData)
+        public virtual int getBuildRate(BuildType eBuild, int iType)
         {
-            return getYield(getBuildYieldType(eBuild, iData), eBuild, iData);
+            return getYield(getBuildYieldType(eBuild, iType), eBuild, iType);
         }
 
         public virtual int getBuildTurnsLeft(CityQueueData pQueueInfo)
