@@ -1135,8 +1135,7 @@ namespace WelmeZa.GameCore
         {
             using (var yieldCostScope = CollectionCache.GetDictionaryScoped<YieldType, int>())
             {
-                Dictionary<YieldType, int> aiProjectYieldCost = yieldCostScope.Value;
-                player().getProjectYieldCost(eProject, this, aiProjectYieldCost);
+                player().getProjectYieldCost(eProject, this, yieldCostScope.Value);
 
                 pushBuildQueue(new CityQueueData(infos().Globals.PROJECT_BUILD, (int)eProject, -1, 0, false, yieldCostScope.Value), true);
             }
