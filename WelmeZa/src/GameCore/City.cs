@@ -900,8 +900,8 @@ namespace WelmeZa.GameCore
         {
             CityQueueData pBuildQueue = getCurrentBuild();
 
-            // With no current build this returns -1 cast to BuildType.
-            return (BuildType)(pBuildQueue == null ? -1 : (int)pBuildQueue.meBuild);
+            // With no current build this returns BuildType.NONE.
+            return (pBuildQueue == null) ? BuildType.NONE : pBuildQueue.meBuild;
         }
         
         public virtual int getBuildCount()
