@@ -757,12 +757,12 @@ namespace WelmeZa.GameCore
 		{
 			Player pPlayer = manager()?.activePlayer();
 
-			for (PlayerType eIdx2 = 0; eIdx2 < getNumPlayers(); eIdx2++)
+			for (PlayerType eLoopPlayer = 0; eLoopPlayer < getNumPlayers(); eLoopPlayer++)
 			{
-				Player pIdx2 = player(eIdx2);
-				if (pIdx2.getNation() == eNation)
+				Player pLoopPlayer = player(eLoopPlayer);
+				if (pLoopPlayer.getNation() == eNation)
 				{
-					return pIdx2.getPlayerNameColor(pPlayer);
+					return pLoopPlayer.getPlayerNameColor(pPlayer);
 				}
 			}
 			return infos().Globals.COLOR_UNDEFINED;
