@@ -217,7 +217,7 @@ namespace WelmeZa.GameCore
 
                     int iDirInt = (iAngleInDegrees < 180) ? 1 : -1; // if the angle is 'downward', we use 1 as our way of expressing this.  Upwards, -1.
 
-                    double yFactor = cos;
+                    double xFactor = cos;
 
                     for (int iLoop_y = iOriginY + iDirInt; iLoop_y != iOriginY + (iDirInt * (iLength + 1)); iLoop_y += iDirInt)
                     {
@@ -238,7 +238,7 @@ namespace WelmeZa.GameCore
                             if (val.x == iMountainVariationSampleCounter) numLowPercentilePicksOnMountainRow = 4;
                         }
 
-                        realX += yFactor;
+                        realX += xFactor;
 
                         double dest_x = YIsEven(iLoop_y) ? realX : realX + 0.5;
 
