@@ -921,9 +921,9 @@ namespace WelmeZa.GameCore
 		{
 			using (var releaseMapList = CollectionCache.GetListScoped<MapClassType>())
 			{
-				var aaeAvailableMaps = releaseMapList.Value;
-				infos().Helpers.GetAvailableMapsScripts(aaeAvailableMaps, InfoHelpers.MapShowOptions.HIDE_HIDDEN);
-				foreach (var eMapClass in aaeAvailableMaps)
+				var aeAvailableMaps = releaseMapList.Value;
+				infos().Helpers.GetAvailableMapsScripts(aeAvailableMaps, InfoHelpers.MapShowOptions.HIDE_HIDDEN);
+				foreach (var eMapClass in aeAvailableMaps)
 				{
 					if (infos().mapClass(eMapClass).mbRandom)
 						return eMapClass;
