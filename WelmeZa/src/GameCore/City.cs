@@ -213,9 +213,9 @@ namespace WelmeZa.GameCore
                     {
                         TeamType eTeam = game().player(eIndex).getTeam();
 
-                        foreach (int eTile in getTerritoryTiles())
+                        foreach (int iTileID in getTerritoryTiles())
                         {
-                            game().tile(eTile).doTileReveal(eTeam, eIndex, 1, false);
+                            game().tile(iTileID).doTileReveal(eTeam, eIndex, 1, false);
                         }
                     }
                 }
@@ -313,9 +313,9 @@ namespace WelmeZa.GameCore
                 {
                     TeamType eTeam = game().player(eIndex).getTeam();
 
-                    foreach (int eTile in getTerritoryTiles())
+                    foreach (int iTileID in getTerritoryTiles())
                     {
-                        game().tile(eTile).doTileReveal(eTeam, eIndex, 1, false);
+                        game().tile(iTileID).doTileReveal(eTeam, eIndex, 1, false);
                     }
                 }
 
