@@ -649,20 +649,20 @@ namespace WelmeZa.GameCore
 
 		virtual public int getPlayerTurnIndex(PlayerType ePlayer)
 		{
-			TeamType iTeamTurn = TeamType.NONE;
-			PlayerType iPlayerTurn = PlayerType.NONE;
+			TeamType eTeamTurn = TeamType.NONE;
+			PlayerType ePlayerTurn = PlayerType.NONE;
 
 			if (!isSimultaneous())
 			{
-				iTeamTurn = player(ePlayer).getTeam();
+				eTeamTurn = player(ePlayer).getTeam();
 
 				if (turnStyle().mbTeamSplit)
 				{
-					iPlayerTurn = ePlayer;
+					ePlayerTurn = ePlayer;
 				}
 			}
 
-			return ((int)iTeamTurn + 1) * getNumPlayersInt() + (int)iPlayerTurn + 1;
+			return ((int)eTeamTurn + 1) * getNumPlayersInt() + (int)ePlayerTurn + 1;
 		}
 
 		virtual public PlayerType getLoadPlayer(string playerId)
