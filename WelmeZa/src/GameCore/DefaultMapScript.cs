@@ -1468,7 +1468,7 @@ namespace WelmeZa.GameCore
         protected virtual DirectionType AngleToDirection(int iAngle)
         {
             DirectionType[] aeDirections = { DirectionType.E, DirectionType.NE, DirectionType.NW, DirectionType.W, DirectionType.SW, DirectionType.SE };
-            int iSector = (int)Math.Round((((iAngle % 360) + 360) % 360) / 60.0) % 6;
+            int iSector = (int)Math.Round((((iAngle % 360) + 360) % 360) / 60.0) % (int)DirectionType.NUM_TYPES;
             return aeDirections[iSector];
         }
 
