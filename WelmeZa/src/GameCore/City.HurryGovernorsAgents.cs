@@ -638,7 +638,7 @@ namespace WelmeZa.GameCore
         /// </summary>
         public virtual int getBuildTurnChange()
         {
-            using (new UnityProfileScope("City.getUrbanBuildTurnChange"))
+            using (new UnityProfileScope("City.getBuildTurnChange"))
             {
                 int iValue = 0;
 

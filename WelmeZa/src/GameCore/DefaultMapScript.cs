@@ -100,7 +100,7 @@ namespace WelmeZa.GameCore
 
         protected virtual LineSegmentDestinationTile DrawDesertDefiningRidgeline(int iSourceX, int iSourceY, int iCoreAngle, int iAngleRange, int iRangeLength, int iGapMin, int iGapMax, int iExtraWidePercent, int iFourWidePercent)
         {
-            using (var unused1 = new UnityProfileScope("DefaultMapScript.AddMountains"))
+            using (var unused1 = new UnityProfileScope("DefaultMapScript.DrawDesertDefiningRidgeline"))
             {
                 LineSegmentDestinationTile line_segment_destination = null;
 
