@@ -707,9 +707,8 @@ namespace WelmeZa.GameCore
 		{
 			// Order sets priority when several relations hold at once. Spouse is tested before
 			// blood ties, direct lines before siblings, and sibling-in-law before half-sibling, so
-			// a half-sibling who is also a sibling-in-law reports as sibling-in-law. The profile
-			// label names Player even though this is Character.
-			using (new UnityProfileScope("Player.getCharacterRelation", true))
+			// a half-sibling who is also a sibling-in-law reports as sibling-in-law.
+			using (new UnityProfileScope("Character.getCharacterRelation", true))
 			{
 				if (this == pOfCharacter)
 				{
