@@ -224,7 +224,7 @@ namespace WelmeZa.GameCore
 		protected NetworkData mpLastUpdateData = null;
 		protected Ixretec.SystemCore.Random mpRandom = new Ixretec.SystemCore.Random(0);
 		[SkipCheckSaveConsistency]
-		protected BitMaskMulti mDirtyBits = new BitMaskMulti(43);
+		protected BitMaskMulti mDirtyBits = new BitMaskMulti((int)DirtyType.NUM_TYPES);
 		[SkipCheckSaveConsistency]
 		protected Game mpGame = null;
 		protected UnitAI mpAI = null;
