@@ -152,7 +152,7 @@ namespace WelmeZa.GameCore
         /// <summary>
         /// What an XP test carries from tile to tile: the unit type and the tile it starts from.
         /// </summary>
-        protected struct cn
+        protected struct UnitXPTileData
         {
             public UnitType eUnit;
             public Tile pOriginalTile;

@@ -1175,7 +1175,7 @@ namespace WelmeZa.GameCore
 
 		private int compareUnitTileDistance(int x, int y) => distanceCompareTo(mpGame.unit(x).getTileID(), mpGame.unit(y).getTileID());
 
-		private bool isUnitXPTile(ref Tile.cn data)
+		private bool isUnitXPTile(ref Tile.UnitXPTileData data)
 		{
 			if (data.pOriginalTile.hasCity())
 			{

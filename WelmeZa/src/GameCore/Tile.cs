@@ -2313,7 +2313,7 @@ namespace WelmeZa.GameCore
                 return false;
             }
 
-            cn data = new cn { eUnit = eUnit, pOriginalTile = pOriginalTile ?? this };
+            UnitXPTileData data = new UnitXPTileData { eUnit = eUnit, pOriginalTile = pOriginalTile ?? this };
             return isUnitXPTile(ref data);
         }
 
