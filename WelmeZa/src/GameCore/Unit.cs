@@ -237,7 +237,7 @@ namespace WelmeZa.GameCore
 		{
 		}
 
-		private int ib(int x, int y) => game().candidateCompare(x, y);
+		private int compareCandidates(int x, int y) => game().candidateCompare(x, y);
 
 		/// <summary>
 		/// Synced unit state. The constructor sets a freshly created unit's defaults: level 1, no
