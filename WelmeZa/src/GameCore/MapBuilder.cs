@@ -647,18 +647,18 @@ namespace WelmeZa.GameCore
 			assignPlayerStarts(pGame);
 
 			// assign AIs avg # cities
-			int humanPlayers = pGame.getNumPlayersInt() - pGame.getNumHumans();
+			int aiPlayers = pGame.getNumPlayersInt() - pGame.getNumHumans();
 
-			if (humanPlayers < 1)
+			if (aiPlayers < 1)
 			{
 				return;
 			}
 
 			// Example: 3 AIs, miAvgCities 4 gives 3*(4-1) = 9 extra sites; with a single AI,
 			// miLoneOpponentChange adjusts the total.
-			int nExtraSites = humanPlayers * (pGame.development().miAvgCities - 1);
+			int nExtraSites = aiPlayers * (pGame.development().miAvgCities - 1);
 			
-			if (humanPlayers == 1)
+			if (aiPlayers == 1)
 			{
 				nExtraSites += pGame.development().miLoneOpponentChange;
 			}
