@@ -240,7 +240,7 @@ namespace WelmeZa.GameCore
 						}
 
 						// if we're located within a link we should not add more links!
-						bool intermediateResult = false;
+						bool insideExistingLink = false;
 						// A tag counts as inside an existing link when that link starts at or
 						// before the tag and ends at or after the tag's end. Links that only
 						// partly overlap the tag do not count.
@@ -248,7 +248,7 @@ namespace WelmeZa.GameCore
 						{
 							if (m.Index <= match.Index && !(m.Index + m.Length < match.Index + match.Length))
 							{
-								intermediateResult = true;
+								insideExistingLink = true;
 								break;
 							}
 						}
@@ -256,7 +256,7 @@ namespace WelmeZa.GameCore
 						// Links are allowed only when the tag is outside every existing link and
 						// help text allows links globally. Otherwise the creator is still run, but
 						// under a scope that disallows links.
-						bool allowLinks = !intermediateResult && modSettings.HelpText.allowLinks;
+						bool allowLinks = !insideExistingLink && modSettings.HelpText.allowLinks;
 						int nextIdx = match.Index + match.Length;
 
 						// The scope covers only this one creation, so the link permission applies
