@@ -574,10 +574,10 @@ namespace WelmeZa.GameCore
 
 		private string ProcessAttackType(string linkName, int index, GenderType eGender)
 		{
-			AttackType effect = modSettings.Infos.getType<AttackType>(linkName);
+			AttackType eAttack = modSettings.Infos.getType<AttackType>(linkName);
 			using (ReleasePool<StringBuilder>.AcquireScope tempStringBuilder = CollectionCache.GetStringBuilderScoped())
 			{
-				TextVariable variable = modSettings.HelpText.buildAttackLinkVariable(effect);
+				TextVariable variable = modSettings.HelpText.buildAttackLinkVariable(eAttack);
 				return variable.Evaluate(tempStringBuilder.Value, index, modSettings.HelpText.TextManager.CurrentLanguageInfo).ProfiledToString();
 			}
 		}
