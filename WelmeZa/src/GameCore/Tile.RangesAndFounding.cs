@@ -423,25 +423,25 @@ namespace WelmeZa.GameCore
 								// Cleave takes the neighbours of the attacker that turn i+1 steps
 								// from the target direction on both sides; with large values the
 								// two sides can meet and add a tile twice.
-								DirectionType eDirectionCCW = infos().utils().wrapDirection(eDirection, i + 1);
-								DirectionType eDirectionCW = infos().utils().wrapDirection(eDirection, -(i + 1));
+								DirectionType eDirectionCW = infos().utils().wrapDirection(eDirection, i + 1);
+								DirectionType eDirectionCCW = infos().utils().wrapDirection(eDirection, -(i + 1));
 
-								Tile pToTileCCW = tileAdjacent(eDirectionCCW);
 								Tile pToTileCW = tileAdjacent(eDirectionCW);
-
-								if (pToTileCCW != null)
-								{
-									if (tileAttackValid(pToTileCCW, eUnit))
-									{
-										liTiles.Add(pToTileCCW.getID());
-									}
-								}
+								Tile pToTileCCW = tileAdjacent(eDirectionCCW);
 
 								if (pToTileCW != null)
 								{
 									if (tileAttackValid(pToTileCW, eUnit))
 									{
 										liTiles.Add(pToTileCW.getID());
+									}
+								}
+
+								if (pToTileCCW != null)
+								{
+									if (tileAttackValid(pToTileCCW, eUnit))
+									{
+										liTiles.Add(pToTileCCW.getID());
 									}
 								}
 							}
