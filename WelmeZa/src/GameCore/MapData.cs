@@ -214,8 +214,7 @@ namespace WelmeZa.GameCore
 		{
 			try
 			{
-				string description = pRootNode.Attributes.GetNamedItem("Description")?.Value ?? "";
-				return description;
+				return pRootNode.Attributes.GetNamedItem("Description")?.Value ?? "";
 			}
 			catch (Exception e)
 			{
