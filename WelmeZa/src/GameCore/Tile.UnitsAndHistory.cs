@@ -456,7 +456,7 @@ namespace WelmeZa.GameCore {
         if (isLand()) { // can't ZOC across water even if the city is land, this was causing city on peninsula zoc to extend across water
           if (bAny || pAdjacent.isHostileCity(eTeam, eTribe)) {
             if (pUnit == null || !pUnit.hasIgnoreZOC(this)) {
-              // ANCIENT_VILLAGES_AND_HOLY_SITES - this is needed to allow triggering ambush from a unit attacking a wild city/holy site
+              // this is needed to allow triggering ambush from a unit attacking a wild city/holy site
               if (!(pAdjacent.city().getTribe() == infos().Globals.ANARCHY_TRIBE)) {
                 return true;
               }
@@ -692,7 +692,7 @@ namespace WelmeZa.GameCore {
       }
 
       // The XP check uses pOriginalTile, not this tile.
-      if (bRequiresXP && !isRevealedXP(eUnit, ePlayer, pOriginalTile)) { // TERRAIN_EXPLOSIONS - use pOriginalTile instead of this
+      if (bRequiresXP && !isRevealedXP(eUnit, ePlayer, pOriginalTile)) { // use pOriginalTile instead of this
         return false;
       }
 
