@@ -11,7 +11,7 @@ namespace WelmeZa.GameCore.Text
 	class TextNodeChoice : TextNodeContainer, TextNode
 	{
 		string key;
-		List<TextNodeList> choiseNodes = new List<TextNodeList>();
+		List<TextNodeList> choiceNodes = new List<TextNodeList>();
 		
 		public TextNodeChoice(string key)
 		{
@@ -23,12 +23,12 @@ namespace WelmeZa.GameCore.Text
 		/// </summary>
 		public void BeginNextOption()
 		{
-			choiseNodes.Add(new TextNodeList());
+			choiceNodes.Add(new TextNodeList());
 		}
 
 		public void Add(TextNode node)
 		{
-			choiseNodes[choiseNodes.Count - 1].Add(node);
+			choiceNodes[choiceNodes.Count - 1].Add(node);
 		}
 
 		public string Evaluate()
@@ -38,13 +38,13 @@ namespace WelmeZa.GameCore.Text
 				StringBuilder result = scope.Value;
 
 				result.Append("<choice_").Append(key).Append(">");
-				for (int i = 0; i < choiseNodes.Count; i++)
+				for (int i = 0; i < choiceNodes.Count; i++)
 				{
 					if (i > 0)
 					{
 						result.Append("<or>");
 					}
-					result.Append(choiseNodes[i].Evaluate());
+					result.Append(choiceNodes[i].Evaluate());
 				}
 				result.Append("<end>");
 
@@ -58,11 +58,11 @@ namespace WelmeZa.GameCore.Text
 			if (argumentValue == null)
 			{
 				output.Append("<choice_").Append(key).Append(">");
-				for (int i = 0; i < choiseNodes.Count; i++)
+				for (int i = 0; i < choiceNodes.Count; i++)
 				{
 					if (i > 0)
 						output.Append("<or>");
-					output.Append(choiseNodes[i].Evaluate());
+					output.Append(choiceNodes[i].Evaluate());
 				}
 				output.Append("<end>");
 				return;
@@ -73,9 +73,9 @@ namespace WelmeZa.GameCore.Text
 				string rawResult = argumentValue.Evaluate(scope.Value, 0, languageInfo).ProfiledToString();
 				// The argument text is a zero-based option index, so "1" selects the second
 				// option. Text that is not an integer writes nothing.
-				if (int.TryParse(rawResult, out int choiceIndex) && choiceIndex >= 0 && choiceIndex < choiseNodes.Count)
+				if (int.TryParse(rawResult, out int choiceIndex) && choiceIndex >= 0 && choiceIndex < choiceNodes.Count)
 				{
-					choiseNodes[choiceIndex].Evaluate(output, index, arguments, languageInfo);
+					choiceNodes[choiceIndex].Evaluate(output, index, arguments, languageInfo);
 				}
 			}
 		}

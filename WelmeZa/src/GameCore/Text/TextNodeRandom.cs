@@ -12,7 +12,7 @@ namespace WelmeZa.GameCore.Text
 	{
 		string key;
 		int argument;
-		List<TextNodeList> choiseNodes = new List<TextNodeList>();
+		List<TextNodeList> choiceNodes = new List<TextNodeList>();
 		Ixretec.SystemCore.Random r;
 
 		public TextNodeRandom(string key, int argument)
@@ -24,12 +24,12 @@ namespace WelmeZa.GameCore.Text
 
 		public void BeginNextOption()
 		{
-			choiseNodes.Add(new TextNodeList());
+			choiceNodes.Add(new TextNodeList());
 		}
 
 		public void Add(TextNode node)
 		{
-			choiseNodes[choiseNodes.Count - 1].Add(node);
+			choiceNodes[choiceNodes.Count - 1].Add(node);
 		}
 
 		public string Evaluate()
@@ -39,13 +39,13 @@ namespace WelmeZa.GameCore.Text
 				StringBuilder result = scope.Value;
 
 				result.Append("<random_").Append(key).Append(">");
-				for (int i = 0; i < choiseNodes.Count; i++)
+				for (int i = 0; i < choiceNodes.Count; i++)
 				{
 					if (i > 0)
 					{
 						result.Append("<or>");
 					}
-					result.Append(choiseNodes[i].Evaluate());
+					result.Append(choiceNodes[i].Evaluate());
 				}
 				result.Append("<end>");
 
@@ -59,11 +59,11 @@ namespace WelmeZa.GameCore.Text
 			if (argumentValue == null)
 			{
 				output.Append("<random_").Append(key).Append(">");
-				for (int i = 0; i < choiseNodes.Count; i++)
+				for (int i = 0; i < choiceNodes.Count; i++)
 				{
 					if (i > 0)
 						output.Append("<or>");
-					output.Append(choiseNodes[i].Evaluate());
+					output.Append(choiceNodes[i].Evaluate());
 				}
 				output.Append("<end>");
 				return;
@@ -84,8 +84,8 @@ namespace WelmeZa.GameCore.Text
 				// Reseeding from the argument before every pick ties the choice to the argument
 				// value rather than to call order.
 				r.SetSeed(value);
-				int randomValue = r.Next(choiseNodes.Count);
-				choiseNodes[randomValue].Evaluate(output, index, arguments, languageInfo);
+				int randomValue = r.Next(choiceNodes.Count);
+				choiceNodes[randomValue].Evaluate(output, index, arguments, languageInfo);
 			}
 		}
 	}
