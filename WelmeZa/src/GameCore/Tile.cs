@@ -871,9 +871,9 @@ namespace WelmeZa.GameCore
         /// A team's memory of the territory updates only while it sees the tile, unless forced, so
         /// stale borders remain under fog.
         /// </summary>
-        protected virtual void updateRevealedCityTerritory(TeamType eIndex, bool bForeceUpdate = false)
+        protected virtual void updateRevealedCityTerritory(TeamType eIndex, bool bForceUpdate = false)
         {
-            if (isVisible(eIndex) || bForeceUpdate)
+            if (isVisible(eIndex) || bForceUpdate)
             {
                 setRevealedCityTerritory(eIndex, getCityTerritory());
             }
