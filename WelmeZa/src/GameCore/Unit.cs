@@ -9,9 +9,9 @@ namespace WelmeZa.GameCore
 	{
 		public virtual GenderType getInitialGender()
 		{
-			using (ReleasePool<List<FormationType>>.AcquireScope iter = CollectionCache.GetListScoped<FormationType>())
+			using (ReleasePool<List<FormationType>>.AcquireScope scope = CollectionCache.GetListScoped<FormationType>())
 			{
-				List<FormationType> aeShuffledFormationTypes = iter.Value;
+				List<FormationType> aeShuffledFormationTypes = scope.Value;
 				// Fills the pooled list with every valid formation, then shuffles it with the game
 				// seed so the pick is random but reproducible from the seed.
 				getValidFormations(aeShuffledFormationTypes);
@@ -1767,9 +1767,9 @@ namespace WelmeZa.GameCore
 		{
 			public override string ToString()
 			{
-				using (ReleasePool<StringBuilder>.AcquireScope iter = CollectionCache.GetStringBuilderScoped())
+				using (ReleasePool<StringBuilder>.AcquireScope scope = CollectionCache.GetStringBuilderScoped())
 				{
-					StringBuilder sb = iter.Value;
+					StringBuilder sb = scope.Value;
 					game.HelpText.buildUnitName(sb, unit.info().meType, game)
 						.Append(" ")
 						.Append(unit.ToString())
@@ -2546,9 +2546,9 @@ namespace WelmeZa.GameCore
 			{
 				using (new UnityProfileScope("UnitAI.doTurn"))
 				{
-					using (ReleasePool<PathFinder>.AcquireScope iter = game.mpAICache.GetPathfinderScoped(unit.tile(), unit, true, true, false, unit.getTeam()))
+					using (ReleasePool<PathFinder>.AcquireScope scope = game.mpAICache.GetPathfinderScoped(unit.tile(), unit, true, true, false, unit.getTeam()))
 					{
-						PathFinder pPathfinder = iter.Value;
+						PathFinder pPathfinder = scope.Value;
 						miMoveIterations++;
 
 						// do role move
