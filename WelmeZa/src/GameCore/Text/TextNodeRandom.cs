@@ -13,13 +13,13 @@ namespace WelmeZa.GameCore.Text
 		string key;
 		int argument;
 		List<TextNodeList> choiceNodes = new List<TextNodeList>();
-		Ixretec.SystemCore.Random r;
+		Ixretec.SystemCore.Random random;
 
 		public TextNodeRandom(string key, int argument)
 		{
 			this.key = key;
 			this.argument = argument;
-			this.r = new Ixretec.SystemCore.Random(0);
+			this.random = new Ixretec.SystemCore.Random(0);
 		}
 
 		public void BeginNextOption()
@@ -83,8 +83,8 @@ namespace WelmeZa.GameCore.Text
 				}
 				// Reseeding from the argument before every pick ties the choice to the argument
 				// value rather than to call order.
-				r.SetSeed(value);
-				int randomValue = r.Next(choiceNodes.Count);
+				random.SetSeed(value);
+				int randomValue = random.Next(choiceNodes.Count);
 				choiceNodes[randomValue].Evaluate(output, index, arguments, languageInfo);
 			}
 		}
