@@ -26,24 +26,24 @@ namespace Ixretec.SystemCore {
 		/// <param name="hitDistance">The distance (if any) between the point of origin of the ray and the first point where it will intersect.</param>
 		public bool Raycast(Ray ray, out float hitDistance) {
 			hitDistance = 0f;
-			Vector3 rhs = ray.origin - Center;
+			Vector3 centerToOrigin = ray.origin - Center;
 			// Quadratic coefficients of |origin + t·dir - Center|² = r², so the direction need not
 			// be normalised.
-			float num = Vector3.Dot(ray.direction, ray.direction);
-			float num2 = 2.0f * Vector3.Dot(rhs, ray.direction);
-			float num3 = Vector3.Dot(rhs, rhs) - Radius * Radius;
+			float a = Vector3.Dot(ray.direction, ray.direction);
+			float b = 2.0f * Vector3.Dot(centerToOrigin, ray.direction);
+			float c = Vector3.Dot(centerToOrigin, centerToOrigin) - Radius * Radius;
 			// A negative discriminant means the line misses the sphere.
-			float num4 = num2 * num2 - 4.0f * num * num3;
-			if(num4 < 0.0f)
+			float discriminant = b * b - 4.0f * a * c;
+			if(discriminant < 0.0f)
 				return false;
-			num4 = Mathf.Sqrt(num4);
+			discriminant = Mathf.Sqrt(discriminant);
 			// The nearer root is tried first; if it is behind the origin, the origin may be inside
 			// the sphere, so the farther root is used.
-			hitDistance = (-num2 - num4) / (2.0f * num);
+			hitDistance = (-b - discriminant) / (2.0f * a);
 			// hitDistance is measured in units of ray.direction, which are world distance only for
 			// a unit-length direction.
 			if(hitDistance < 0.0f)
-				hitDistance = (-num2 + num4) / (2.0f * num);
+				hitDistance = (-b + discriminant) / (2.0f * a);
 			// False when both roots are negative, meaning the sphere lies entirely behind the ray.
 			return hitDistance >= 0.0f;
 		}
