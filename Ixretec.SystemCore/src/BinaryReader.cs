@@ -19,7 +19,7 @@ namespace Ixretec.SystemCore
         /// type and then cast. For any other T, the unboxing cast only succeeds when T is exactly
         /// int.
         /// </summary>
-        protected static T ConvertFomInt<T>(int intVal)
+        protected static T ConvertFromInt<T>(int intVal)
         {
             return typeof(T).IsEnum ?
                 (T)Convert.ChangeType(intVal, Enum.GetUnderlyingType(typeof(T))) :
@@ -85,7 +85,7 @@ namespace Ixretec.SystemCore
 
         public virtual void Read<T>(ref T value)
         {
-            value = ConvertFomInt<T>(ReadInt32());
+            value = ConvertFromInt<T>(ReadInt32());
         }
 
         #endregion
@@ -158,7 +158,7 @@ namespace Ixretec.SystemCore
                 ArrayUtilities.SetSize(ref value, size);
                 for (int i = 0; i < value.Length; ++i)
                 {
-                    value[i] = ConvertFomInt<T>(ReadInt32());
+                    value[i] = ConvertFromInt<T>(ReadInt32());
                 }
             }
         }
@@ -226,7 +226,7 @@ namespace Ixretec.SystemCore
                 {
                     for (int y = 0; y < size1; ++y)
                     {
-                        value[x, y] = ConvertFomInt<T>(ReadInt32());
+                        value[x, y] = ConvertFromInt<T>(ReadInt32());
                     }
                 }
             }
@@ -314,7 +314,7 @@ namespace Ixretec.SystemCore
                 ClearList(ref value, count);
                 for (int i = 0; i < count; ++i)
                 {
-                    value.Add(ConvertFomInt<T>(ReadInt32()));
+                    value.Add(ConvertFromInt<T>(ReadInt32()));
                 }
             }
         }
@@ -383,7 +383,7 @@ namespace Ixretec.SystemCore
                 ClearHashSet(ref value);
                 for (int i = 0; i < count; ++i)
                 {
-                    value.Add(ConvertFomInt<T>(ReadInt32()));
+                    value.Add(ConvertFromInt<T>(ReadInt32()));
                 }
             }
         }
@@ -402,8 +402,8 @@ namespace Ixretec.SystemCore
                 {
                     // The pair is read as two consecutive ints, first then second, and must match
                     // the writer's order.
-                    T firstValue = ConvertFomInt<T>(ReadInt32());
-                    U secondValue = ConvertFomInt<U>(ReadInt32());
+                    T firstValue = ConvertFromInt<T>(ReadInt32());
+                    U secondValue = ConvertFromInt<U>(ReadInt32());
                     value.Add(PairStruct.Create(firstValue, secondValue));
                 }
             }
@@ -456,7 +456,7 @@ namespace Ixretec.SystemCore
                 ClearDictionary(ref value);
                 for (int i = 0; i < count; ++i)
                 {
-                    T key = ConvertFomInt<T>(ReadInt32());
+                    T key = ConvertFromInt<T>(ReadInt32());
                     var val = ReadInt32();
                     value.Add(key, val);
                 }
@@ -475,8 +475,8 @@ namespace Ixretec.SystemCore
                 ClearDictionary(ref value);
                 for (int i = 0; i < count; ++i)
                 {
-                    T key = ConvertFomInt<T>(ReadInt32());
-                    U val = ConvertFomInt<U>(ReadInt32());
+                    T key = ConvertFromInt<T>(ReadInt32());
+                    U val = ConvertFromInt<U>(ReadInt32());
                     value.Add(key, val);
                 }
             }
@@ -496,8 +496,8 @@ namespace Ixretec.SystemCore
                 {
                     // Each entry is three ints in a fixed order: the pair's first value, its
                     // second value, then the mapped int.
-                    T k = ConvertFomInt<T>(ReadInt32());
-                    U catIndex = ConvertFomInt<U>(ReadInt32());
+                    T k = ConvertFromInt<T>(ReadInt32());
+                    U catIndex = ConvertFromInt<U>(ReadInt32());
                     var val = ReadInt32();
                     value.Add(PairStruct.Create(k, catIndex), val);
                 }

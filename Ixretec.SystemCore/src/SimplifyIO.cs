@@ -252,7 +252,7 @@ namespace Ixretec.SystemCore
             return (int) Convert.ChangeType(val, typeof (int), CultureInfo.InvariantCulture);
         }
 
-        private static T ConvertFomInt<T>(int intVal)
+        private static T ConvertFromInt<T>(int intVal)
         {
             // For an enum, the int is converted to the underlying type and then unboxed as T. For
             // any other T the boxed int is cast directly, so only int or object succeed.
