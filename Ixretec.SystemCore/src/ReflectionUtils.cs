@@ -757,17 +757,17 @@ namespace Ixretec.SystemCore
             if (propInfo != null)
             {
                 valueType = propInfo.PropertyType;
-                UnaryExpression getValue = Expression.Convert(valueParameter, propInfo.PropertyType);
+                UnaryExpression propertyValue = Expression.Convert(valueParameter, propInfo.PropertyType);
 
                 MemberExpression mem = Expression.Property(Expression.Convert(sourceParameter, sourceType), propInfo);
                 // Expression.Assign throws ArgumentException here if the property has no setter.
-                Expression getProperty = Expression.Assign(mem, getValue);
+                Expression propertyAssign = Expression.Assign(mem, propertyValue);
                 if (!propInfo.PropertyType.IsClass)
                 {
-                    getProperty = Expression.Convert(getProperty, typeof(object));
+                    propertyAssign = Expression.Convert(propertyAssign, typeof(object));
                 }
 
-                var lambda = Expression.Lambda(typeof(Action<object, object>), getProperty, sourceParameter, valueParameter);
+                var lambda = Expression.Lambda(typeof(Action<object, object>), propertyAssign, sourceParameter, valueParameter);
 
                 return (Action<object, object>)lambda.Compile();
             }
