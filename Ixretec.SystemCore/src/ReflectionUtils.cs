@@ -291,7 +291,7 @@ namespace Ixretec.SystemCore
                 }
                 else
                 {
-                    bool flag = false;
+                    bool anyParsed = false;
                     for (int i = 0; i < array.Length; i++)
                     {
                         switch (i)
@@ -299,35 +299,35 @@ namespace Ixretec.SystemCore
                             case 0:
                                 if (float.TryParse(array[i], out value.x))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                             case 1:
                                 if (float.TryParse(array[i], out value.y))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                             case 2:
                                 if (float.TryParse(array[i], out value.z))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                             case 3:
                                 if (float.TryParse(array[i], out value.w))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                         }
                     }
 
-                    if (!flag)
+                    if (!anyParsed)
                     {
                         isSuccess = false;
                     }
@@ -369,7 +369,7 @@ namespace Ixretec.SystemCore
                 }
                 else
                 {
-                    bool flag = false;
+                    bool anyParsed = false;
                     for (int i = 0; i < array.Length; i++)
                     {
                         switch (i)
@@ -377,28 +377,28 @@ namespace Ixretec.SystemCore
                             case 0:
                                 if (float.TryParse(array[i], out value.x))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                             case 1:
                                 if (float.TryParse(array[i], out value.y))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                             case 2:
                                 if (float.TryParse(array[i], out value.z))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                         }
                     }
 
-                    if (!flag)
+                    if (!anyParsed)
                     {
                         isSuccess = false;
                     }
@@ -455,7 +455,7 @@ namespace Ixretec.SystemCore
                 }
                 else
                 {
-                    bool flag = false;
+                    bool anyParsed = false;
                     for (int i = 0; i < array.Length; i++)
                     {
                         switch (i)
@@ -463,21 +463,21 @@ namespace Ixretec.SystemCore
                             case 0:
                                 if (float.TryParse(array[i], out value.x))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                             case 1:
                                 if (float.TryParse(array[i], out value.y))
                                 {
-                                    flag = true;
+                                    anyParsed = true;
                                 }
 
                                 break;
                         }
                     }
 
-                    if (!flag)
+                    if (!anyParsed)
                     {
                         isSuccess = false;
                     }
