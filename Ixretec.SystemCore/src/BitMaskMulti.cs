@@ -16,8 +16,8 @@ namespace Ixretec.SystemCore
         {
             // Rounds up to whole 32-bit words. For example, 32 bits needs 1 word and 33 bits needs
             // 2. A numBits of 0 still gives 1 word.
-            int numArray = ((numBits - 1) / 32) + 1;
-            this.data = new int[numArray];
+            int numWords = ((numBits - 1) / 32) + 1;
+            this.data = new int[numWords];
         }
 
         /// <summary>
@@ -77,15 +77,15 @@ namespace Ixretec.SystemCore
             IxretecAssert.IsTrue(0 <= bit && bit < 32 * data.Length, "");
             // The word is bit / 32 and the bit within it is bit % 32. For example, bit 40 is word
             // 1, bit 8.
-            int numArray = bit >> 5;
+            int wordIndex = bit >> 5;
             int setBits = bit & 31;
             if (value)
             {
-                this.data[numArray] |= 1 << setBits;
+                this.data[wordIndex] |= 1 << setBits;
             }
             else
             {
-                this.data[numArray] &= ~(1 << setBits);
+                this.data[wordIndex] &= ~(1 << setBits);
             }
         }
 
@@ -97,10 +97,10 @@ namespace Ixretec.SystemCore
         public bool GetBit(int bit)
         {
             IxretecAssert.IsTrue(0 <= bit && bit < 32 * data.Length, "");
-            int numArray = bit >> 5;
+            int wordIndex = bit >> 5;
             int checkBits = bit & 31;
             int checkValue = 1 << checkBits;
-            return (this.data[numArray] & checkValue) == checkValue;
+            return (this.data[wordIndex] & checkValue) == checkValue;
         }
     }
 }
