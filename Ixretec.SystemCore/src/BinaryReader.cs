@@ -497,9 +497,9 @@ namespace Ixretec.SystemCore
                     // Each entry is three ints in a fixed order: the pair's first value, its
                     // second value, then the mapped int.
                     T k = ConvertFromInt<T>(ReadInt32());
-                    U catIndex = ConvertFromInt<U>(ReadInt32());
+                    U secondValue = ConvertFromInt<U>(ReadInt32());
                     var val = ReadInt32();
-                    value.Add(PairStruct.Create(k, catIndex), val);
+                    value.Add(PairStruct.Create(k, secondValue), val);
                 }
             }
         }
