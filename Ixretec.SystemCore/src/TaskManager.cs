@@ -65,17 +65,17 @@ namespace Ixretec.SystemCore
                     var temp = idx;
                     // Copying idx into temp gives each thread its own id instead of a shared loop
                     // variable.
-                    var tt   = new Thread(() => BackgroundThreadLoop(temp));
-                    tt.Name  = $"IxretecBackgroundThread{temp}";
-                    threads.Add(tt);
-                    tt.Start();
+                    var thread   = new Thread(() => BackgroundThreadLoop(temp));
+                    thread.Name  = $"IxretecBackgroundThread{temp}";
+                    threads.Add(thread);
+                    thread.Start();
                 }
                 
                 // The long-running thread is not kept in threads, so Shutdown does not join it; it
                 // only stops when it sees the shutdown flag.
-                var tl = new Thread(LongRunningBackgroundThreadLoop);
-                tl.Name = "IxretecLongRunningBackgroundThread";
-                tl.Start();
+                var longRunningThread = new Thread(LongRunningBackgroundThreadLoop);
+                longRunningThread.Name = "IxretecLongRunningBackgroundThread";
+                longRunningThread.Start();
             }
         }
 
@@ -123,8 +123,8 @@ namespace Ixretec.SystemCore
                 // Snapshotting the count stops requeued tasks from running again in the same
                 // frame.
                 var count = MainThreadTaskCount;
-                var tms   = MainThreadTimeSliceMS;
-                for (var idx = 0; idx < count && mainThreadStopwatch.Elapsed.TotalMilliseconds < tms; ++idx)
+                var timeSlice = MainThreadTimeSliceMS;
+                for (var idx = 0; idx < count && mainThreadStopwatch.Elapsed.TotalMilliseconds < timeSlice; ++idx)
                 {
                     Func<bool> task;
                     lock (threadLockObject)
