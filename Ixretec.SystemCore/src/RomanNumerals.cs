@@ -31,16 +31,16 @@ namespace Ixretec.SystemCore
 
                 // Splits the value into decimal digits: 1994 gives 1, 9, 9, 4, which is M + CM +
                 // XC + IV = MCMXCIV.
-                int num3 = value / 1000;
-                int num2 = (value % 1000) / 100;
-                int num1 = (value % 100) / 10;
-                int num0 = (value % 10) / 1;
+                int thousands = value / 1000;
+                int hundreds = (value % 1000) / 100;
+                int tens = (value % 100) / 10;
+                int ones = (value % 10) / 1;
 
                 // Thousands repeat M with no upper limit, so 5000 gives MMMMM.
-                output.Append(m, num3);
-                output.Append(c[num2]);
-                output.Append(x[num1]);
-                output.Append(i[num0]);
+                output.Append(m, thousands);
+                output.Append(c[hundreds]);
+                output.Append(x[tens]);
+                output.Append(i[ones]);
                 return output;
             }
         }
