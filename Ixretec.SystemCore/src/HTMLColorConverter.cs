@@ -11,8 +11,7 @@ namespace Ixretec.SystemCore
 		/// gives "FF8000".
 		/// </summary>
 		public static string RGBToHex( Color32 color ) {
-            string text = color.r.ToString( "X2" ) + color.g.ToString( "X2" ) + color.b.ToString( "X2" );
-            return text;
+            return color.r.ToString( "X2" ) + color.g.ToString( "X2" ) + color.b.ToString( "X2" );
         }
 
 		/// <summary>
