@@ -49,8 +49,7 @@ namespace Ixretec.SystemCore
 		}
 		
 		public AllPaths CalculateAllPaths() {
-			AllPaths allPaths = new AllPaths( this.nodes, this.edges );
-			return allPaths;
+			return new AllPaths( this.nodes, this.edges );
 		}
 		
 		/// <summary>
@@ -202,8 +201,7 @@ namespace Ixretec.SystemCore
 			}
 			
 			public bool IsConnected( T startNode, T endNode ) {
-				float d = this.GetPathDistance( startNode, endNode );
-				return d < float.MaxValue;
+				return this.GetPathDistance( startNode, endNode ) < float.MaxValue;
 			}
 
 			public bool GetPath(T startNode, T endNode, ref List<T> path) {
