@@ -250,8 +250,7 @@ namespace Ixretec.SystemCore
 
             try
             {
-                var result = task();
-                return result;
+                return task();
             }
             catch (Exception e)
             {
