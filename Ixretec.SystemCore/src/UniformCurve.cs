@@ -143,8 +143,7 @@ namespace Ixretec.SystemCore
                     float remainder = EvaluateInverseSegment(currentSearchSegment, value);
                     // Maps the local parameter back to the whole curve, e.g. segment 2 of 4 with
                     // remainder 0.5 gives 0.625.
-                    float t = (currentSearchSegment + remainder) / numSegments;
-                    return t;
+                    return (currentSearchSegment + remainder) / numSegments;
                 }
                 ++currentSearchSegment;
             }
@@ -282,8 +281,7 @@ namespace Ixretec.SystemCore
                     for (int i = 0; i < newSegments; ++i)
                     {
                         float percentage = ((float)i + 1) / ((float)newSegments);
-                        float value = EvaluateInverse(percentage, true);
-                        output.AddPoint(value);
+                        output.AddPoint(EvaluateInverse(percentage, true));
                     }
                 }
                 else if (mode == UniformCurveMode.CUBIC_BEZIER)
