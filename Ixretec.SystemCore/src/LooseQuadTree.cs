@@ -80,9 +80,7 @@ namespace Ixretec.SystemCore {
 				// out-of-bounds Add costs O(N).
 				head = new LooseQuadTreeNode<T>(head.Center, head.RootExtents, head.MaxDepth, 0, head.EdgeExpansion);
 				foreach(var kvp in allInstances) {
-					var o = kvp.Key;
-					var b = kvp.Value;
-					head.Add(o, b, yExtents);
+					head.Add(kvp.Key, kvp.Value, yExtents);
 				}
 			}
 		}
