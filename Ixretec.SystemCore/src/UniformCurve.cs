@@ -280,7 +280,7 @@ namespace Ixretec.SystemCore
                     // Set all other points
                     for (int i = 0; i < newSegments; ++i)
                     {
-                        float percentage = ((float)i + 1) / ((float)newSegments);
+                        float percentage = ((float)i + 1) / newSegments;
                         output.AddPoint(EvaluateInverse(percentage, true));
                     }
                 }
@@ -296,9 +296,9 @@ namespace Ixretec.SystemCore
                     {
                         // Samples at 1/3 and 2/3 of each output segment are turned into control
                         // points that make the Bezier pass through those samples.
-                        float percentageP1 = (i + 0.33333334f) / (float)(newSegments);
-                        float percentageP2 = (i + 0.6666667f) / (float)(newSegments);
-                        float percentageP3 = (i + 1.000000f) / (float)(newSegments);
+                        float percentageP1 = (i + 0.33333334f) / newSegments;
+                        float percentageP2 = (i + 0.6666667f) / newSegments;
+                        float percentageP3 = (i + 1.000000f) / newSegments;
 
                         // Evaluate each control point
                         float v_p0 = p0;
