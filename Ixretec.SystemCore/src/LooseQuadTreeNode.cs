@@ -98,7 +98,7 @@ namespace Ixretec.SystemCore {
 			this.rootExtents = rootExtents;
 			// The size halves at each depth. Example: root extents (4,1,4) at depth 2 give size
 			// (2,0.5,2).
-			this.bounds = new Bounds(center, rootExtents * 2.0f / Mathf.Pow(2, (float)depth));
+			this.bounds = new Bounds(center, rootExtents * 2.0f / Mathf.Pow(2, depth));
 			this.expandedBounds = new Bounds(
 				this.bounds.center,
 				this.bounds.size * (depth == 0 ? 1 : edgeExpansion)
