@@ -370,7 +370,7 @@ namespace Ixretec.SystemCore
         {
             for (int index = 0; index < this.size; index++)
             {
-                yield return (object)this.GetAt(index);
+                yield return this.GetAt(index);
             }
         }
 
