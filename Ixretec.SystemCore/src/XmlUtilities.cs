@@ -26,10 +26,6 @@ namespace Ixretec.SystemCore
         }
         
         /// <summary>
-        /// Values containing markup characters are written as CDATA; a value already containing
-        /// "]]&gt;" is not split, and null value throws.
-        /// </summary>
-        /// <summary>
         /// The attribute's integer value, or defaultValue when it is missing or not an integer.
         /// </summary>
         public static int GetIntAttribute(XmlNode node, string zName, int defaultValue)
@@ -44,6 +40,10 @@ namespace Ixretec.SystemCore
             return (attribute != null && bool.TryParse(attribute.Value, out bool value)) ? value : defaultValue;
         }
 
+        /// <summary>
+        /// Values containing markup characters are written as CDATA; a value already containing
+        /// "]]&gt;" is not split, and null value throws.
+        /// </summary>
         public static void WriteElementString(XmlWriter writer, string node, string value)
         {
             if (value.Contains("<") || value.Contains(">") || value.Contains("&"))
