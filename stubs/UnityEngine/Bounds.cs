@@ -30,12 +30,12 @@ namespace UnityEngine
         /// </summary>
         public void Encapsulate(Bounds bounds)
         {
-            Vector3 a = min;
-            Vector3 b = max;
-            Vector3 c = bounds.min;
-            Vector3 d = bounds.max;
-            Vector3 newMin = new Vector3(Mathf.Min(a.x, c.x), Mathf.Min(a.y, c.y), Mathf.Min(a.z, c.z));
-            Vector3 newMax = new Vector3(Mathf.Max(b.x, d.x), Mathf.Max(b.y, d.y), Mathf.Max(b.z, d.z));
+            Vector3 thisMin = min;
+            Vector3 thisMax = max;
+            Vector3 otherMin = bounds.min;
+            Vector3 otherMax = bounds.max;
+            Vector3 newMin = new Vector3(Mathf.Min(thisMin.x, otherMin.x), Mathf.Min(thisMin.y, otherMin.y), Mathf.Min(thisMin.z, otherMin.z));
+            Vector3 newMax = new Vector3(Mathf.Max(thisMax.x, otherMax.x), Mathf.Max(thisMax.y, otherMax.y), Mathf.Max(thisMax.z, otherMax.z));
             m_Center = (newMin + newMax) * 0.5f;
             m_Extents = (newMax - newMin) * 0.5f;
         }
