@@ -46,7 +46,7 @@ namespace ModTests
         Tile Find(Func<Tile, bool> condition) => ExampleGame.FindTile(start, condition);
 
         // A bare tile whose neighbours no city holds yet, so an urban site made there is all its own.
-        Tile Bare(int minDistance = 3) => Find(tile => ExampleGame.IsBare(tile, 0) && tile.distanceTile(start) >= minDistance && tile.countAdjacentUrban() == 0 && Enumerable.Range(0, 6).All(d => tile.tileAdjacent((DirectionType)d)?.hasCityTerritory() != true));
+        Tile Bare(int minDistance = 3) => Find(tile => ExampleGame.IsBare(tile, 0) && tile.distanceTile(start) >= minDistance && tile.countAdjacentUrban() == 0 && Enumerable.Range(0, (int)DirectionType.NUM_TYPES).All(d => tile.tileAdjacent((DirectionType)d)?.hasCityTerritory() != true));
 
         City FoundCapital() => player.unitAt(0).foundCity(FamilyType.NONE, player.getNation(), player);
 
