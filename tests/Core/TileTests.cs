@@ -14,12 +14,12 @@ namespace Tests.Core
         public void FoundingClaimsTerritoryThatEachTeamRemembersAsItLastSawIt()
         {
             Tile start = Start;
-            Assert.True(start.isValidFoundLocation(0, 0));
+            Assert.True(start.isValidFoundLocation(T0, T0));
             City city = FoundCapital();
             Assert.All(city.getTerritoryTiles().Select(game.tile), t => Assert.True(t.getCityTerritory() == city.getID() && t.hasRivalOwner(T1) && !t.hasRivalOwner(T0)));
             Assert.Same(city, start.revealedCityTerritory(T0));
             Assert.Equal(-1, start.getRevealedCityTerritory(T1));
-            Assert.False(start.isValidFoundLocation(0, 0));
+            Assert.False(start.isValidFoundLocation(T0, T0));
 
             // Team 1 learns the territory when the tile is revealed to it and keeps it under fog.
             Tile tile2 = game.tile(city.getTerritoryTiles().First(id => id != start.getID()));
@@ -34,21 +34,21 @@ namespace Tests.Core
         public void TheGamesFoundingCheckWantsRevealedUrbanGroundOnAnActiveSiteAndNoForeignUnit()
         {
             Tile start = Start;
-            Assert.False(Find(t => t.isRevealed(T0) && Open(t)).isValidFoundLocation(0, 0));
+            Assert.False(Find(t => t.isRevealed(T0) && Open(t)).isValidFoundLocation(T0, T0));
             Tile otherStart = game.player(P1).startingTile();
             Assert.True(otherStart.isValidFoundLocation(T1, T1));
-            Assert.False(otherStart.isRevealed(T0) || otherStart.isValidFoundLocation(0, 0));
+            Assert.False(otherStart.isRevealed(T0) || otherStart.isValidFoundLocation(T0, T0));
 
             // A unit seen on the start's urban ground blocks founding unless it is team 0's own.
             Tile urban = Neighbours(start).First(t => t.isUrban());
-            urban.changeVisibleCount(0, 1);
+            urban.changeVisibleCount(T0, 1);
             game.createUnit(0, urban, 0, TribeType.NONE);
-            Assert.True(start.isValidFoundLocation(0, 0));
+            Assert.True(start.isValidFoundLocation(T0, T0));
             game.createUnit(0, urban, P1, TribeType.NONE);
-            Assert.False(start.isValidFoundLocation(0, 0));
-            Assert.True(start.isValidFoundLocation(0, 0, false));
+            Assert.False(start.isValidFoundLocation(T0, T0));
+            Assert.True(start.isValidFoundLocation(T0, T0, false));
             start.makeCitySiteUsed();
-            Assert.False(start.isValidFoundLocation(0, 0, false));
+            Assert.False(start.isValidFoundLocation(T0, T0, false));
         }
 
         [Fact]
@@ -79,9 +79,9 @@ namespace Tests.Core
             Assert.Equal(VisibilityType.REVEALED, tile.getVisibility(T0));
             tile.makeUrban(PlayerType.NONE);
             Assert.False(tile.isRevealedUrban(T0));
-            tile.changeVisibleCount(0, 1);
+            tile.changeVisibleCount(T0, 1);
             Assert.True(tile.isVisible(T0) && tile.isRevealedUrban(T0));
-            tile.changeVisibleCount(0, -1);
+            tile.changeVisibleCount(T0, -1);
             Assert.True(tile.isVisible(T0) && !tile.isVisible(T1));
         }
 
@@ -91,8 +91,8 @@ namespace Tests.Core
             Tile tile = Find(t => !t.isRevealed(T0) && Open(t));
             FoundCapital();
             tile.makeRevealed(T0, 0);
-            tile.changeVisibleCount(0, 1);
-            tile.changeVisibleCount(0, -1);
+            tile.changeVisibleCount(T0, 1);
+            tile.changeVisibleCount(T0, -1);
             Assert.True(tile.isVisible(T0));
             CoreB.CoreGame.EndTurn(game);
             Assert.Equal(1, game.getTurn());
@@ -133,7 +133,7 @@ namespace Tests.Core
         public void ATileKnowsItsUnitsAndTheHostileOnesBesideIt()
         {
             Tile next = Neighbours(Start).First(Open);
-            next.changeVisibleCount(0, 1);
+            next.changeVisibleCount(T0, 1);
             TribeType barbarians = Globals.BARBARIANS_TRIBE;
             Unit raider = game.createUnit(0, next, PlayerType.NONE, barbarians);
             Assert.True(Start.hasPlayerUnit(0) && !next.hasPlayerUnit(0) && next.countTribeUnits(barbarians) == 1);

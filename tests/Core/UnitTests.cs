@@ -184,7 +184,7 @@ namespace Tests.Core
             game.makeFullyRevealedMap(true);
             Tile tile = E(Find(t => Enumerable.Range(0, 5).All(i => Open(E(t, i)) && !E(t, i).hasUnit()) && Ids(l => E(t, 2).getTilesInRange(1, l)).All(id => Open(game.tile(id)))), 2);
             Tile enemy = tile.tileAdjacent(DirectionType.W).tileAdjacent(DirectionType.W);
-            enemy.changeVisibleCount(0, 1);
+            enemy.changeVisibleCount(T0, 1);
             Barbarian(enemy);
             Unit unit = game.createUnit(Settler, tile, 0, TribeType.NONE);
 
