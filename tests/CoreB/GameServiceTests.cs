@@ -5,7 +5,6 @@ using System.IO;
 using Ixretec.SystemCore;
 using WelmeZa.GameCore;
 using WelmeZa.GameCore.Text;
-using WelmeZa.GameCore;
 using Xunit;
 
 namespace Tests.CoreB
