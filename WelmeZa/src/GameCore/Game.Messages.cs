@@ -511,7 +511,7 @@ namespace WelmeZa.GameCore
 
 		virtual protected void AI_moveTribeUnits()
 		{
-			using (new UnityProfileScope("Game.AI_moveBarbUnits"))
+			using (new UnityProfileScope("Game.AI_moveTribeUnits"))
 			{
 				for (TribeType eTribe = 0; eTribe < infos().tribesNum(); eTribe++)
 				{
