@@ -104,8 +104,10 @@ namespace Ixretec.SystemCore
                 // The set is locked for the whole pass, so a callback that registers or
                 // unregisters from another thread blocks until the pass ends.
                 lock (perFrameCallbacks)
+                using (var callbacksScope = CollectionCache.GetListScoped<Action>(out List<Action> callbacks))
                 {
-                    foreach (var callback in new List<Action>(perFrameCallbacks))
+                    callbacks.AddRange(perFrameCallbacks);
+                    foreach (var callback in callbacks)
                     {
                         using (var callbackProfileScope = new UnityProfileScope("TaskManager.PerFrameCallback"))
                             callback?.Invoke();
