@@ -999,10 +999,10 @@ namespace WelmeZa.GameCore
 				if (pType.IsGenericType)
 				{
 					Type pDef = pType.GetGenericTypeDefinition();
-					bool bKnownDef = pDef.Namespace == typeof(List<>).Namespace || pDef == typeof(Nullable<>) || pDef.Assembly == typeof(UpdateData).Assembly || pDef.Assembly == typeof(Game).Assembly;
+					bool bKnownDef = pDef.Namespace == typeof(List<>).Namespace || pDef == typeof(Nullable<>) || pDef.Assembly == typeof(Game).Assembly;
 					return bKnownDef && pType.GetGenericArguments().All(isAllowedType);
 				}
-				return pType.Assembly == typeof(UpdateData).Assembly || pType.Assembly == typeof(Game).Assembly;
+				return pType.Assembly == typeof(Game).Assembly;
 			}
 		}
 
