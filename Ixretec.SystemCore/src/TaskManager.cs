@@ -37,6 +37,8 @@ namespace Ixretec.SystemCore
         private static volatile float       mainThreadTimeSliceMS       = cDEFAULT_MAIN_THREAD_TIME_SLICE_MS;
 
         private static int inFlightTaskCount = 0;
+        [ThreadStatic]
+        private static int threadInFlightTaskCount;
 
         public static int  BackgroundTaskCount              { get { lock (threadLockObject) { return backgroundTasks.Count; } } }
         public static int  LongRunningBackgroundTaskCount   { get { lock (threadLockObject) { return longRunningBackgroundTasks.Count; } } }
@@ -245,10 +247,12 @@ namespace Ixretec.SystemCore
         {
             lock (threadLockObject)
             {
-                // Incremented under the lock so HaltTasksAndExecute, which holds the lock while
-                // waiting, cannot start its action between a dequeue and this count.
+                // Incremented under the lock so HaltTasksAndExecute, which holds the lock from its
+                // last check of the count until its action returns, cannot start its action
+                // between a dequeue and this count.
                 Interlocked.Increment(ref inFlightTaskCount);
             }
+            ++threadInFlightTaskCount;
 
             try
             {
@@ -263,6 +267,7 @@ namespace Ixretec.SystemCore
             finally
             {
                 Interlocked.Decrement(ref inFlightTaskCount);
+                --threadInFlightTaskCount;
             }
         }
         
@@ -290,10 +295,11 @@ namespace Ixretec.SystemCore
 
             lock (threadLockObject)
             {
-                // Holding the lock blocks all enqueue and dequeue, so once the count is zero no
-                // task can start until the action returns.
-                while (inFlightTaskCount > 0)
-                    Thread.Sleep(10);
+                // Waiting releases the lock so running tasks can still enqueue; once only this
+                // thread's own tasks are in flight the lock is held, so no task can start until
+                // the action returns.
+                while (inFlightTaskCount > threadInFlightTaskCount)
+                    Monitor.Wait(threadLockObject, 10);
                 
                 action();
             } 

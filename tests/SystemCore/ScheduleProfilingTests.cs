@@ -103,6 +103,25 @@ namespace SystemCoreTests
             }
             TaskManager.Update();
             Assert.Equal(2, callbacks);
+
+            // A running task may add a task, or halt the tasks itself, while another thread waits to halt them.
+            TaskManager.Init(1);
+            var started = new ManualResetEventSlim();
+            int halts = 0;
+            TaskManager.AddBackgroundTask(() =>
+            {
+                started.Set();
+                Thread.Sleep(50);
+                TaskManager.AddBackgroundTask(() => true);
+                TaskManager.HaltTasksAndExecute(() => Interlocked.Increment(ref halts));
+                return true;
+            });
+            started.Wait();
+            var halt = new Thread(() => TaskManager.HaltTasksAndExecute(() => Interlocked.Increment(ref halts))) { IsBackground = true };
+            halt.Start();
+            Assert.True(halt.Join(2000));
+            Assert.Equal(2, halts);
+            TaskManager.Shutdown();
         }
 
         [Fact]
